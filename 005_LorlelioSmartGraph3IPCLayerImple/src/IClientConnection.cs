@@ -1,0 +1,13 @@
+using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Interfaces;
+using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Interfaces;
+
+namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
+{
+    internal interface IClientConnection
+    {
+        /// <summary>
+        /// Implementations report whether the connection was re-established.
+        /// </summary>
+        bool ReConnect();
+    }
+}
