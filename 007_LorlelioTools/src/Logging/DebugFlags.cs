@@ -57,6 +57,59 @@ namespace Lorlelio.Tools.Logging
 		/// This is the highest bit, 40; a new category should take the next single bit,
 		/// 0x0000020000000000, to stay combinable.
 		/// </summary>
-		DebugPrinting			 = (ulong)0x0000010000000000
+		DebugPrinting			 = (ulong)0x0000010000000000,
+
+		// Names the callers use for the categories above: each one points at the flag that means
+		// the same, so it adds no bit of its own.
+		// 001 Communication
+		DEVICE_MSG                         = DebugDeviceIOL1,
+		DEBUG_COMM_CONNECTION              = DebugDeviceIOL1,
+		DEBUGFLAG_COMM                     = DebugSerial,
+		DEBUG_SERIAL_COMM                  = DebugSerial,
+		DEBUG_TCPIP_COMM                   = DebugIP,
+		// 002 BackgroundServices
+		CONFIG_UPLOAD                      = DebugDataStore,
+		DEVICE_CONFIG                      = DebugDataStore,
+		DATASOURCE_ADD_FILE_INFO           = DebugDataStore,
+		DATASOURCE_GET_FILES               = DebugDataStore,
+		DB_DATA_STORE                      = DebugDataStore,
+		DEBUG_FLAGS_DATASOURCE             = DebugDataStore,
+		DEBUG_FLAGS_TEMP_TRACE             = DebugDataStore,
+		SG3_DEBUGFLAGS_SYSTEM              = DebugDataStore,
+		DB_MEASURE_VALUES                  = DebugDataStorePerf,
+		SG3_DEBUGFLAGS_SYSEVENTS           = DebugDataStorePerf,
+		SG3_DEBUGFLAGS_IPC                 = DebugDataStoreLocking,
+		SG3BackgroundServicesFlag          = DebugDeviceAccess,
+		UDPFrame                           = DebugUDPServer,
+		UDPLayerCalls                      = DebugUDPServer,
+		CriticalSection                    = DebugUDPServerLocking,
+		USBConnectionscan                  = DebugUSB,
+		UsbMonitor                         = DebugUSB,
+		UsbMonitorCore                     = DebugUSB,
+		LockSection                        = DebugUSBDeviceListLocking,
+		UsbDeviceList                      = DebugUSBDeviceListLocking,
+		MoreDeviceInfo                     = DebugUSBDeviceListLocking,
+		ThreadSync                         = DebugUSBServerLocking,
+		// general trace categories (called, done, already started)
+		General                            = DebugMsg,
+		ErrorCall                          = DebugMsg,
+		Function                           = DebugMsg,
+		Detail                             = DebugMsg,
+		// 003 BusinessLayer
+		F_CommandProcessor                 = DebugDeviceIOL2,
+		REPORT_CS_LOCK                     = DebugUDPServerLocking,
+		// 005 IPCLayer, 006 Service
+		IPC                                = DebugIPC,
+		EVENTS                             = DebugIPC,
+		SERVICE_COMMUNICATION              = DebugIPC,
+		DEBUG_ENABLE_EVENT_LOGGING         = DebugIPC,
+		Low                                = DebugIPCL1,
+		RemotingInternal                   = DebugIPCL2,
+		SpecialIPCDebug                    = DebugIPCL1,
+		DEBUG_ENABLE_LOGGING_LOCKING       = DebugIPCLocking,
+		DEBUG_ENABLE_LOGGING_LOCK_REQUESTS = DebugIPCLocking,
+		// 009 GUI
+		PrintHighlevel                     = DebugPrinting,
+		XML                                = DebugAutoUpdate
 	}
 }
