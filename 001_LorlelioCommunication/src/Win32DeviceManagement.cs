@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using Lorlelio.Tools;
 using Lorlelio.Tools.Logging;
 
-namespace Lorlelio.Communication
+namespace Lorlelio.Communication.Implementation
 {
     /// <summary>
     /// Collection of Win32-DeviceManagement-Functions 
@@ -39,6 +39,35 @@ namespace Lorlelio.Communication
         /// LParam then points to a DEV_BROADCAST_HDR.
         /// </summary>
         public const Int32 DBT_DEVICEREMOVECOMPLETE = 0x8004;
+
+        /// <summary>
+        /// The names the USB monitor compares the WParam of WM_DEVICECHANGE with.
+        /// </summary>
+        public const Int32 DeviceArrival = DBT_DEVICEARRIVAL;
+        public const Int32 DeviceRemovecomplete = DBT_DEVICEREMOVECOMPLETE;
+
+        /// <summary>
+        /// Names the event a WM_DEVICECHANGE WParam carries, for the log.
+        /// </summary>
+        public static string MessageTypeToString(int wparam)
+        {
+            switch (wparam)
+            {
+                case 0x0007: return "DBT_DEVNODES_CHANGED";
+                case 0x0017: return "DBT_QUERYCHANGECONFIG";
+                case 0x0018: return "DBT_CONFIGCHANGED";
+                case 0x0019: return "DBT_CONFIGCHANGECANCELED";
+                case DBT_DEVICEARRIVAL: return "DBT_DEVICEARRIVAL";
+                case 0x8001: return "DBT_DEVICEQUERYREMOVE";
+                case 0x8002: return "DBT_DEVICEQUERYREMOVEFAILED";
+                case 0x8003: return "DBT_DEVICEREMOVEPENDING";
+                case DBT_DEVICEREMOVECOMPLETE: return "DBT_DEVICEREMOVECOMPLETE";
+                case 0x8005: return "DBT_DEVICETYPESPECIFIC";
+                case 0x8006: return "DBT_CUSTOMEVENT";
+                case 0xFFFF: return "DBT_USERDEFINED";
+                default: return String.Format("unknown device change event 0x{0:X4}", wparam);
+            }
+        }
 
 		/// <summary>
 		/// Source: Microsoft
@@ -332,8 +361,9 @@ namespace Lorlelio.Communication
         /// <param name="form_handle">Handle to the window</param>
         /// <param name="class_guid">Interface class guid</param>
         /// <param name="device_notification_handle">Returns the device notification handle</param>
+        /// <param name="handle_is_service">'True' if form_handle is a service status handle</param>
         /// <returns>'True' if the method succeeded, 'false' if it failed</returns>
-        public static bool RegisterForDeviceNotifications(IntPtr form_handle, Guid class_guid, ref IntPtr device_notification_handle)
+        public static bool RegisterForDeviceNotifications(IntPtr form_handle, Guid class_guid, ref IntPtr device_notification_handle, bool handle_is_service)
         {
             DEV_BROADCAST_DEVICEINTERFACE DevBroadcastDeviceInterface = new DEV_BROADCAST_DEVICEINTERFACE();
             IntPtr devBroadcastDeviceInterfaceBuffer = IntPtr.Zero;
@@ -350,12 +380,12 @@ namespace Lorlelio.Communication
                 devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(size);
                 Marshal.StructureToPtr(DevBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
                 // With DEVICE_NOTIFY_WINDOW_HANDLE, notices arrive as WM_DEVICECHANGE messages to
-                // the window behind form_handle.
-                device_notification_handle = RegisterDeviceNotification(form_handle, devBroadcastDeviceInterfaceBuffer, DEVICE_NOTIFY_WINDOW_HANDLE);
+                // the window behind form_handle; a service gets them as SERVICE_CONTROL_DEVICEEVENT.
+                device_notification_handle = RegisterDeviceNotification(form_handle, devBroadcastDeviceInterfaceBuffer, handle_is_service ? DEVICE_NOTIFY_SERVICE_HANDLE : DEVICE_NOTIFY_WINDOW_HANDLE);
                 Marshal.PtrToStructure(devBroadcastDeviceInterfaceBuffer, DevBroadcastDeviceInterface);
                 // A non-zero handle means success. It must later be passed to
                 // StopReceivingDeviceNotifications.
-                if (device_notification_handle.ToInt32() != IntPtr.Zero.ToInt32())
+                if (device_notification_handle != IntPtr.Zero)
                 {
                     return true;
                 }

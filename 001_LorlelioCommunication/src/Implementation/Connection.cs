@@ -94,7 +94,7 @@ namespace Lorlelio.Communication.Implementation {
     }
 
     protected void ResetError() {
-      m_last_error_code = CommErrorCodeEnum.ERROR_NONE;
+      m_last_error_code = CommErrorCodeEnum.NoError;
       m_last_error_detail = "";
     }
 

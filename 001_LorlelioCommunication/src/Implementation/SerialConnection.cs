@@ -3,7 +3,6 @@ using System.IO.Ports;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Implementation;
 using System.Reflection;
 using Lorlelio.Tools.Logging;
-using Lorlelio.Communication.Exceptions;
 using Lorlelio.Communication.Model;
 
 namespace Lorlelio.Communication.Implementation {
@@ -47,7 +46,6 @@ namespace Lorlelio.Communication.Implementation {
         m_port.Handshake = Handshake.RequestToSend;
         m_port.ReadTimeout = (int)m_communication_timeout;
         m_port.WriteTimeout = (int)m_communication_timeout;
-        m_port.DiscardNull = false;
         // RTS and DTR are raised by the code, not only left to the handshake.
         m_port.RtsEnable = true;
         m_port.DtrEnable = true;
@@ -68,42 +66,42 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("SerialConnection.Open(): port in use {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_ACCESS, e.Message);
+        SetError(CommErrorCodeEnum.ErrorConnectionInUse, e.Message);
       }
       catch (ArgumentOutOfRangeException e) {
         if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_SERIAL_COMM)) {
           ErrorLog.WriteLog("SerialConnection.Open(): invalid port configuration {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_CONFIG, e.Message);
+        SetError(CommErrorCodeEnum.ErrorInvalidPortConfig, e.Message);
       }
       catch (ArgumentException e) {
         if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_SERIAL_COMM)) {
           ErrorLog.WriteLog("SerialConnection.Open(): invalid port name / type {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_PARAMETER, e.Message);
+        SetError(CommErrorCodeEnum.ErrorInvalidPortName, e.Message);
       }
       catch (System.IO.IOException e) {
         if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_SERIAL_COMM)) {
           ErrorLog.WriteLog("SerialConnection.Open(): invalid port state or parameter {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_STATE, e.Message);
+        SetError(CommErrorCodeEnum.ErrorInvalidPortState, e.Message);
       }
       catch (UnauthorizedAccessException e) {
         if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_SERIAL_COMM)) {
           ErrorLog.WriteLog("SerialConnection.Open(): access denied {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_ACCESS_DENIED, e.Message);
+        SetError(CommErrorCodeEnum.ErrorUnauthorizedAccess, e.Message);
       }
       catch (Exception e) {
         if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_SERIAL_COMM)) {
           ErrorLog.WriteLog("SerialConnection.Open(): error opening port {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_UNKNOWN, e.Message);
+        SetError(CommErrorCodeEnum.ErrorOpeningPort, e.Message);
       }
 
       return false;      
@@ -126,7 +124,7 @@ namespace Lorlelio.Communication.Implementation {
     }
 
     /// <summary>
-    /// Failures are recorded as ERROR_PORT_CLOSE but never thrown, so callers cannot rely on the
+    /// Failures are recorded as ErrorClosingPort but never thrown, so callers cannot rely on the
     /// port being closed.
     /// </summary>
     public override void Close() {
@@ -143,7 +141,7 @@ namespace Lorlelio.Communication.Implementation {
                 MethodBase.GetCurrentMethod().DeclaringType + "." +  
                 MethodBase.GetCurrentMethod().Name + 
                 "(): error closing port {0}", e.Message);
-        SetError(CommErrorCodeEnum.ERROR_PORT_CLOSE, e.Message);
+        SetError(CommErrorCodeEnum.ErrorClosingPort, e.Message);
       }
 
       return; // no more guarantee and in particular not on this low level
@@ -161,7 +159,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("SerialConnection.Write(): write failed {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_WRITE, e.Message);
+        SetError(CommErrorCodeEnum.ErrorWritingPort, e.Message);
         return false;
       }
     }
@@ -180,7 +178,7 @@ namespace Lorlelio.Communication.Implementation {
         // read the requested number of bytes
         while(idx < to_read) {
           // The caller must size buffer to hold offset + to_read bytes; an overrun ends up as
-          // ERROR_PORT_READ.
+          // ErrorReadingPort.
           buffer[offset] = (byte)m_port.ReadByte();
           offset++;
 
@@ -192,7 +190,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("SerialConnection.Read(): error {0}", e.Message);
         }
 
-        SetError(CommErrorCodeEnum.ERROR_PORT_READ, e.Message);
+        SetError(CommErrorCodeEnum.ErrorReadingPort, e.Message);
         return false;
       }
 

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Config.Implementation;
 using Lorlelio.Tools.Logging;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -37,7 +36,7 @@ namespace Lorlelio.Communication.Implementation {
                 MethodBase.GetCurrentMethod().DeclaringType + "." +  
                 MethodBase.GetCurrentMethod().Name + 
                 "(): no host/ip address specified !");
-          SetError(CommErrorCodeEnum.ERROR_TCPIP_HOSTNAME,"");
+          SetError(CommErrorCodeEnum.ErrorNoIpOrHostName,"");
 
           return false;
         }
@@ -74,7 +73,7 @@ namespace Lorlelio.Communication.Implementation {
           catch (SocketException e) {
             ErrorLog.WriteLog("TcpIpConnection.Open(): invalid ip address/host name {0} {1}",
                               DestinationAddress, e.ToString());
-            SetError(CommErrorCodeEnum.ERROR_TCPIP_ADDRESS, DestinationAddress);
+            SetError(CommErrorCodeEnum.ErrorInvalidIpOrHostName, DestinationAddress);
             return false;
           }
         }
@@ -86,7 +85,7 @@ namespace Lorlelio.Communication.Implementation {
         else {
           ErrorLog.WriteLog("TcpIpConnection.Open(): invalid ip address/host name {0}",
                             DestinationAddress);
-          SetError(CommErrorCodeEnum.ERROR_TCPIP_ADDRESS, DestinationAddress);
+          SetError(CommErrorCodeEnum.ErrorInvalidIpOrHostName, DestinationAddress);
           return false;
         }
 
@@ -103,7 +102,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIpConnection.Open: ArgumentNullException: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_INVALID_ARGUMENTS, e.Message);
+        SetError(CommErrorCodeEnum.ErrorArgumentnullException, e.Message);
         // Close() disposes the socket and sets it to null, so a later Open() builds a fresh
         // socket.
         Close();
@@ -114,7 +113,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIpConnection.Open: SocketException: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_NETWORK, e.Message);
+        SetError(CommErrorCodeEnum.ErrorSocketConnectException, e.Message);
         Close();
         return false;
       }
@@ -123,7 +122,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIpConnection.Open: Exception: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_UNKNOWN, e.Message);
+        SetError(CommErrorCodeEnum.ErrorSocketConnect, e.Message);
         Close();
         return false;
       }
@@ -221,7 +220,7 @@ namespace Lorlelio.Communication.Implementation {
     }
 
     /// <summary>
-    /// With m_socket null this throws; the exception is caught and recorded as ERROR_TCPIP_WRITE.
+    /// With m_socket null this throws; the exception is caught and recorded as ErrorSocketWrite.
     /// </summary>
     public override bool Write(byte[] buffer, uint offset, uint message_size) {
       try {
@@ -235,7 +234,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIPConnection.Write(): exception: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_WRITE, e.Message);
+        SetError(CommErrorCodeEnum.ErrorSocketWrite, e.Message);
         Close();
         return false;
       }
@@ -268,7 +267,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIPConnection.Read(): exception: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_READ, e.Message);
+        SetError(CommErrorCodeEnum.ErrorSocketRead, e.Message);
         // Any failure, timeouts included, closes the socket; the caller must call Open() again.
         Close();
         return false;
@@ -287,7 +286,7 @@ namespace Lorlelio.Communication.Implementation {
           ErrorLog.WriteLog("TcpIPConnection.RxAvail(): exception: {0}", e.ToString());
         }
 
-        SetError(CommErrorCodeEnum.ERROR_TCPIP_READ, e.Message);
+        SetError(CommErrorCodeEnum.ErrorSocketRead, e.Message);
         Close();
         return 0;
       }

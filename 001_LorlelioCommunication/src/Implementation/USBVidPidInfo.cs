@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Lorlelio.Communication.Exceptions;
 using Lorlelio.Communication.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Config.Implementation;
 using System.Net.Sockets;
 using Lorlelio.Tools.Logging;
 using Lorlelio.Tools.StringUtils;
@@ -18,7 +16,7 @@ namespace Lorlelio.Communication.Implementation {
   [Serializable]
   public class USBVidPidInfo : IUSBVidPidInfo {
     /// <summary>
-    /// Maps to DEVICE_TYPE_UNKNOWN but still counts as a valid PID, so PidIsValid(17) is true while
+    /// Maps to OtherDevice but still counts as a valid PID, so PidIsValid(17) is true while
     /// GetDeviceClass(17) gives unknown.
     /// </summary>
     const int USB_PRODUCT_ID_DUMMY = 17;
@@ -59,28 +57,28 @@ namespace Lorlelio.Communication.Implementation {
     /// </summary>
     private void InitializeDictionary(bool allow_tallafen) {
       m_valid_pids.Clear();
-      m_valid_pids.Add(USB_PRODUCT_ID_DUMMY, DeviceTypeEnum.DEVICE_TYPE_UNKNOWN);
-      m_valid_pids.Add(USB_PRODUCT_ID_OPUS20, DeviceTypeEnum.DEVICE_TYPE_FILELOGGER);
-      m_valid_pids.Add(USB_PRODUCT_ID_XA1000, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_OMNIPORT_30, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_TALVANO, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_PALL_WS19D, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_XP200, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_XP400, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_CLIMMATE, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-      m_valid_pids.Add(USB_PRODUCT_ID_XC200, DeviceTypeEnum.DEVICE_TYPE_XC200);
+      m_valid_pids.Add(USB_PRODUCT_ID_DUMMY, DeviceTypeEnum.OtherDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_OPUS20, DeviceTypeEnum.LoggerNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_XA1000, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_OMNIPORT_30, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_TALVANO, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_PALL_WS19D, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_XP200, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_XP400, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_CLIMMATE, DeviceTypeEnum.HandheldNGDevice);
+      m_valid_pids.Add(USB_PRODUCT_ID_XC200, DeviceTypeEnum.HandheldNGDeviceXc);
       // The XC250 shares the XC200 class, so callers cannot tell the two apart by class.
-      m_valid_pids.Add(USB_PRODUCT_ID_XC250, DeviceTypeEnum.DEVICE_TYPE_XC200);
-      m_valid_pids.Add(USB_PRODUCT_ID_XP100, DeviceTypeEnum.DEVICE_TYPE_XP);
+      m_valid_pids.Add(USB_PRODUCT_ID_XC250, DeviceTypeEnum.HandheldNGDeviceXc);
+      m_valid_pids.Add(USB_PRODUCT_ID_XP100, DeviceTypeEnum.HandheldNGDeviceXp);
       if (allow_tallafen) {
-        m_valid_pids.Add(USB_PRODUCT_ID_DL200P, DeviceTypeEnum.DEVICE_TYPE_FILELOGGER);
-        m_valid_pids.Add(USB_PRODUCT_ID_T3000, DeviceTypeEnum.DEVICE_TYPE_GATEWAY);
-        m_valid_pids.Add(USB_PRODUCT_ID_T210, DeviceTypeEnum.DEVICE_TYPE_XC200);
-        m_valid_pids.Add(USB_PRODUCT_ID_T260, DeviceTypeEnum.DEVICE_TYPE_XC200);
-        m_valid_pids.Add(USB_PRODUCT_ID_HS1, DeviceTypeEnum.DEVICE_TYPE_XC200);
-        m_valid_pids.Add(USB_PRODUCT_ID_T660, DeviceTypeEnum.DEVICE_TYPE_XC200);
-        m_valid_pids.Add(USB_PRODUCT_ID_T510, DeviceTypeEnum.DEVICE_TYPE_XC200);
-        m_valid_pids.Add(USB_PRODUCT_ID_T610, DeviceTypeEnum.DEVICE_TYPE_XC200);
+        m_valid_pids.Add(USB_PRODUCT_ID_DL200P, DeviceTypeEnum.LoggerNGDevice);
+        m_valid_pids.Add(USB_PRODUCT_ID_T3000, DeviceTypeEnum.HandheldNGDevice);
+        m_valid_pids.Add(USB_PRODUCT_ID_T210, DeviceTypeEnum.HandheldNGDeviceXc);
+        m_valid_pids.Add(USB_PRODUCT_ID_T260, DeviceTypeEnum.HandheldNGDeviceXc);
+        m_valid_pids.Add(USB_PRODUCT_ID_HS1, DeviceTypeEnum.HandheldNGDeviceXc);
+        m_valid_pids.Add(USB_PRODUCT_ID_T660, DeviceTypeEnum.HandheldNGDeviceXc);
+        m_valid_pids.Add(USB_PRODUCT_ID_T510, DeviceTypeEnum.HandheldNGDeviceXc);
+        m_valid_pids.Add(USB_PRODUCT_ID_T610, DeviceTypeEnum.HandheldNGDeviceXc);
       }
 
     }
@@ -97,14 +95,14 @@ namespace Lorlelio.Communication.Implementation {
     }
 
     /// <summary>
-    /// An unlisted PID gives DEVICE_TYPE_UNKNOWN, the same class as the listed ID 17.
+    /// An unlisted PID gives OtherDevice, the same class as the listed ID 17.
     /// </summary>
     public DeviceTypeEnum GetDeviceClass(int usb_product_id) {
       if (m_valid_pids.ContainsKey(usb_product_id)) {
         return m_valid_pids[usb_product_id];
       }
       else {
-        return DeviceTypeEnum.DEVICE_TYPE_UNKNOWN;
+        return DeviceTypeEnum.OtherDevice;
       }
     }
   }

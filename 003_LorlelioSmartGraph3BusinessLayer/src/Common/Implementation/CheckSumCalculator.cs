@@ -16,7 +16,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         {
             ushort crc = 0;
 
-            for (ushort i = 0; i < data_length; i++)
+            for (uint i = 0; i < data_length; i++)
             {
                 crc = UpdCRCSum(buffer[i], crc);
             }
@@ -34,7 +34,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         {
             ushort crc = 0;
 
-            for (ushort i = 0; i < data_length; i++)
+            for (uint i = 0; i < data_length; i++)
             {
                 crc = UpdCRC16(buffer[i], crc);
             }
@@ -139,7 +139,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         {
             ushort crc = init_val;
             ushort tel_crc = 0;
-            ushort i = 0;
+            uint i = 0;
 
             try
             {

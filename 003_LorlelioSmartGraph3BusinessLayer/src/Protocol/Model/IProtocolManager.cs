@@ -1,9 +1,6 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Formatters;
 
-using Lorlelio.Base.Classes;
-using Lorlelio.DebugLogging;
-using Lorlelio.SmartGraph3.Framework.Core.Errors;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 

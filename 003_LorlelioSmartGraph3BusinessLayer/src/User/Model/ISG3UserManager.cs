@@ -1,8 +1,5 @@
 using System.Security.Principal;
 
-using Security.Cryptography;
-using Lorlelio.DebugLogging;
-using Lorlelio.Base.Classes;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
 

@@ -1,7 +1,6 @@
 using System;
 
 using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
-using Security.Cryptography.Symmetric;
 
 
 namespace Lorlelio.SmartGraph3.BusinessLayer.UserSpecificConfigData.Model

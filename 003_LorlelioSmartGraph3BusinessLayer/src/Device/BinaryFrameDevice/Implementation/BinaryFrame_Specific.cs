@@ -475,7 +475,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
     public SendUpdateFirmwareDataRequestLongFrame(UInt16 data_len, byte[] data_buf, UInt32 buffer_offset)
     {
       int index = 0;
-      // The total length must fit the ushort cast below. data_len above 65532 would wrap.
+      // InitFrame refuses a payload above 65535 bytes (data_len above 65532).
       byte[] bin_data_buf = new byte[3 + data_len];
       index = 0;
       bin_data_buf[index] = 0x10;
@@ -485,7 +485,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       Buffer.BlockCopy(data_buf, (int)buffer_offset, bin_data_buf, index, data_len);
 
-      InitFrame(true, 55, 16, bin_data_buf, (ushort)bin_data_buf.Length);
+      InitFrame(true, 55, 16, bin_data_buf, bin_data_buf.Length);
     }
   }
   internal class EndFirmwareUpdateRequest : BinaryFrame

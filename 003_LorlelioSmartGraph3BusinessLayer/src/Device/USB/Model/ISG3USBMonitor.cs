@@ -1,13 +1,9 @@
-using Lorlelio.DebugLogging;
-using Lorlelio.Base.Classes;
-using Lorlelio.SmartGraph3.Framework.Core.Errors;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L1PDevice.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
 

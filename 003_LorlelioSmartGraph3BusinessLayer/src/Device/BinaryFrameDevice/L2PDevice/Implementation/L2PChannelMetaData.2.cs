@@ -154,8 +154,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
         {
             // Upper-casing makes "mV" and "MV" both give Mv, and "mm" and "MM" both give Mm.
             // Because of this, every label below must be written in upper case, or it can never
-            // match. ToUpper uses the current culture.
-            switch (unit_name.ToUpper())
+            // match. The invariant culture keeps "µ" as it is under every current culture.
+            switch (unit_name.ToUpperInvariant())
             {
                 case "°C":
                     return UnitTypeEnum.DegC;

@@ -21,5 +21,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
         ushort DeviceUDPPort { get; set; }
         ushort PCUDPPort { get; set; }
         ushort DeviceTCPPort { get; set; }
+        /// <summary>
+        /// A copy that shares nothing with this one, so editing one leaves the other as it was.
+        /// </summary>
+        INetworkConfigAttributes DeepClone();
     }
 }

@@ -1,0 +1,125 @@
+namespace SmartGraph3.Tests.Models
+{
+	using System;
+	using System.IO;
+	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.User.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
+	using Xunit;
+
+	public class ModelTests : IDisposable
+	{
+		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3models_" + Guid.NewGuid().ToString("N"));
+
+		public void Dispose()
+		{
+			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+		}
+
+		private static SensorValue Value(DateTimeOffset time, double value)
+		{
+			return new SensorValue { MeasureDateTimeOffset = time, ErrorCode = 0, Value = value };
+		}
+
+		private static ISensorValueList ReadAll(string file_name, DateTime start, DateTime end)
+		{
+			ISensorValueList values = new SensorValueList();
+			Assert.True(new SensorValueFile().ReadSensorValues(null, file_name, start, end, values));
+			return values;
+		}
+
+		[Fact]
+		public void SensorValuesWrittenAndReadBackByRange()
+		{
+			string file_name = Path.Combine(m_temp_dir, "Data", "2024", "03", "05.dat");
+			DateTimeOffset t0 = new DateTimeOffset(2024, 3, 5, 11, 0, 0, TimeSpan.Zero);
+			SensorValueFile file = new SensorValueFile();
+			// the missing folders are made on the first write
+			for (int i = 0; i < 4; i++)
+				Assert.True(file.WriteSensorValue(null, file_name, Value(t0.AddMinutes(10 * i), 20 + i)));
+			file.CloseFile();
+
+			// the same time with the same value is not written twice
+			Assert.True(file.WriteSensorValue(null, file_name, Value(t0.AddMinutes(10), 21)));
+			file.CloseFile();
+			Assert.Equal(4 * SensorValue.ByteLength, new FileInfo(file_name).Length);
+
+			// the same time with another value or an error replaces the record in place
+			Assert.True(file.WriteSensorValue(null, file_name, Value(t0.AddMinutes(20), 25.5)));
+			file.CloseFile();
+			SensorValue failed = Value(t0.AddMinutes(30), 23);
+			failed.ErrorCode = 4;
+			Assert.True(file.WriteSensorValue(null, file_name, failed));
+			file.CloseFile();
+			Assert.Equal(4 * SensorValue.ByteLength, new FileInfo(file_name).Length);
+
+			// a range takes the values from start to end, both included, in file order
+			ISensorValueList range = ReadAll(file_name, t0.AddMinutes(10).LocalDateTime, t0.AddMinutes(30).LocalDateTime);
+			Assert.Equal(3, range.Count);
+			Assert.Equal(new[] { 21, 25.5, 23 }, new[] { range[0].Value, range[1].Value, range[2].Value });
+			Assert.Equal(t0.AddMinutes(20), range[1].MeasureDateTimeOffset);
+			Assert.True(range[1].IsValid);
+			Assert.False(range[2].IsValid);
+			Assert.Equal(4, range[2].ErrorCode);
+
+			// no limits read everything; first and last value come from the file's ends
+			Assert.Equal(4, ReadAll(file_name, DateTime.MinValue, DateTime.MaxValue).Count);
+			ISensorValue last = null;
+			Assert.True(file.ReadLastValue(null, file_name, ref last));
+			Assert.Equal(t0.AddMinutes(30), last.MeasureDateTimeOffset);
+			file.CloseFile();
+		}
+
+		[Fact]
+		public void DamagedRecordIsRefused()
+		{
+			byte[] record = Value(new DateTimeOffset(2024, 3, 5, 11, 0, 0, TimeSpan.FromHours(1)), 1.5).ToByteArray();
+			SensorValue copy = new SensorValue();
+			Assert.True(copy.FromByteArray(record));
+			Assert.Equal(TimeSpan.FromHours(1), copy.MeasureDateTimeOffset.Offset);
+			record[19] = 7;
+			Assert.False(new SensorValue().FromByteArray(record));
+		}
+
+		[Fact]
+		public void PasswordHashAcceptsOnlyTheRightPassword()
+		{
+			ISG3PasswordHasher hasher = new SG3PasswordHasher();
+			string hash = hasher.HashPassword("secret1");
+			Assert.DoesNotContain("secret1", hash);
+			// salted: the same password never gives the same hash
+			Assert.NotEqual(hash, hasher.HashPassword("secret1"));
+			Assert.Equal(SG3UserErrorEnum.NoError, hasher.VerifyHashedPassword(hash, "secret1"));
+			Assert.Equal(SG3UserErrorEnum.PasswordInvalid, hasher.VerifyHashedPassword(hash, "Secret1"));
+			Assert.Equal(SG3UserErrorEnum.PasswordInvalid, hasher.VerifyHashedPassword("secret1", "secret1"));
+		}
+
+		[Fact]
+		public void StatisticsOfAShortSeries()
+		{
+			StatisticsCalculator stat = new StatisticsCalculator(1);
+			Assert.Equal("", stat.GetAvg());
+			DateTimeOffset t0 = new DateTimeOffset(2024, 3, 5, 11, 0, 0, TimeSpan.Zero);
+			double[] series = { 4, 2, 4, 4, 5, 5, 7, 9, 9 };
+			for (int i = 0; i < series.Length; i++)
+				stat.AddValue(Value(t0.AddMinutes(i), series[i]));
+			SensorValue failed = Value(t0.AddMinutes(20), 1000);
+			failed.ErrorCode = 1;
+			stat.AddValue(failed);
+
+			Assert.Equal(9, stat.NumValues);
+			Assert.Equal(49.0 / 9, stat.Avg, 10);
+			Assert.Equal(2, stat.Min);
+			Assert.Equal(9, stat.Max);
+			Assert.Equal(t0.AddMinutes(1).LocalDateTime.ToString("T"), stat.GetMinTime());
+			// the first of two equal maxima keeps its time
+			Assert.Equal(t0.AddMinutes(7).LocalDateTime.ToString("T"), stat.GetMaxTime());
+			double variance = (313.0 / 9) - (49.0 / 9) * (49.0 / 9);
+			Assert.Equal(variance, stat.Variance, 10);
+			Assert.Equal(Math.Sqrt(variance * 9 / 8), stat.StddevN1, 10);
+			Assert.Equal((49.0 / 9).ToString("F1"), stat.GetAvg());
+		}
+	}
+}
