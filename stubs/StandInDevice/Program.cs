@@ -370,6 +370,7 @@ namespace StandInDevice
 					d.Channels.Add(new Channel { Nr = 200, Group = 2, MeasType = 16, DataType = 1, TypeName = "Humidity", Unit = "%", Min = 0, Max = 100, Base = 31, Amp = 2 });
 					break;
 			}
+			d.Label = d.Name;
 			foreach (Channel c in d.Channels)
 				d.Groups.Add(new Group { Nr = c.Group, Label = c.TypeName, AlarmMin = c.Min, AlarmMax = c.Max, AlarmHyst = 0.5 });
 			d.Eeprom = new byte[d.EeSize];

@@ -26,10 +26,10 @@ namespace SmartGraph3.Tests.Devices
 		{
 			get
 			{
-				string dir = AppDomain.CurrentDomain.BaseDirectory;
-				while (dir != null && !Directory.Exists(Path.Combine(dir, "stubs")))
-					dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-				return dir;
+				DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+				while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+					dir = dir.Parent;
+				return dir == null ? null : dir.FullName;
 			}
 		}
 

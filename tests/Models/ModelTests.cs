@@ -1,8 +1,12 @@
 namespace SmartGraph3.Tests.Models
 {
 	using System;
+	using System.Globalization;
 	using System.IO;
+	using System.Threading;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.User.Implementation;
@@ -120,6 +124,41 @@ namespace SmartGraph3.Tests.Models
 			Assert.Equal(variance, stat.Variance, 10);
 			Assert.Equal(Math.Sqrt(variance * 9 / 8), stat.StddevN1, 10);
 			Assert.Equal((49.0 / 9).ToString("F1"), stat.GetAvg());
+		}
+		[Fact]
+		public void L2PChannelNumberGivesSensorTypeAndUnit()
+		{
+			L2PDeviceConfigData config = new L2PDeviceConfigData(null);
+			IL2PSensorChannel channel = new L2PSensorChannel { ChannelNr = 200 };
+			Assert.True(config.SetSensorTypeAndUnit(ref channel, "%"));
+			Assert.Equal(SensorTypeEnum.RelHumidity, channel.STypeInfo.STypeEnum);
+			Assert.Equal(UnitTypeEnum.Percent, channel.STypeInfo.SensorUnit.UTypeEnum);
+			// a channel the table does not know keeps the unit of the device's unit text
+			channel = new L2PSensorChannel { ChannelNr = 300 };
+			Assert.True(config.SetSensorTypeAndUnit(ref channel, "hPa"));
+			Assert.Equal(SensorTypeEnum.Unknown, channel.STypeInfo.STypeEnum);
+			Assert.Equal(UnitTypeEnum.Hpa, channel.STypeInfo.SensorUnit.UTypeEnum);
+		}
+
+		[Fact]
+		public void UnitTextMappedUnderAnotherCulture()
+		{
+			CultureInfo old_culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				// upper-casing by this culture makes "µ" a Greek capital and "i" a dotted "İ"
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+				L2PDeviceConfigData config = new L2PDeviceConfigData(null);
+				IL2PSensorChannel channel = new L2PSensorChannel { ChannelNr = 7 };
+				Assert.True(config.SetSensorTypeAndUnit(ref channel, "µm"));
+				Assert.Equal(UnitTypeEnum.µM, channel.STypeInfo.SensorUnit.UTypeEnum);
+				Assert.True(config.SetSensorTypeAndUnit(ref channel, "mil/h"));
+				Assert.Equal(UnitTypeEnum.Milh, channel.STypeInfo.SensorUnit.UTypeEnum);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = old_culture;
+			}
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lorlelio.SmartGraph3.AppConfig.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;

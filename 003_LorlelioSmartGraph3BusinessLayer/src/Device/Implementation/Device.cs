@@ -37,7 +37,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
 
 		[NonSerialized]
 		private volatile bool m_abort;
-		protected readonly IDeviceSettings m_device_settings;
 		/// <summary>Bus address of the device (to-address of the addressed requests; 0 = the device on the link).</summary>
 		protected ushort m_bus_addr = 0;
 		/// <summary>Own address of the PC (from-address).</summary>
@@ -48,7 +47,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
 
 		protected Device(IDeviceSettings device_settings, IDeviceConfigData config_data)
 		{
-			m_device_settings = device_settings;
 			ConfigData = config_data;
 			Status = new DeviceStatus();
 			MaxDeviceNameLength = 40;

@@ -342,7 +342,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
 				m_current.AutoPollReadStore = false;
 			}
 			SetEditedValues();
-			return DeviceSpecificId != 0;
+			return true;
 		}
 
 		public void UpdateDeviceLastClockSync(IniFile ini_file)

@@ -241,7 +241,7 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
             get
             {
                 if (!UserManagementActive) return true;
-                return CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.IWAdmin);
+                return CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator);
             }
         }
 
@@ -251,10 +251,10 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
             {
                 // A null user or an empty id grants device manager rights, matching UserIsAdmin.
                 if (CurrentUser == null || CurrentUser.UserId.Equals(Guid.Empty)) return true;
-                if (CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.IWAdmin)) return true;
+                if (CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator)) return true;
                 // Only IWAdmin and DevMgr get device manager rights while user management is
                 // active.
-                return (CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.DevMgr));
+                return (CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.DeviceManager));
             }
         }
         #endregion

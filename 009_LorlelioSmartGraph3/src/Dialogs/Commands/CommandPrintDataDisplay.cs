@@ -122,10 +122,10 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
 				m_protocol_manager.AddEvent(
 					m_app_settings.Client,
 					false,
-					ElementTypeEnum.TypeApp,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.TypeGuiError,
-					SG3ErrorCodeEnum.ThePrintFailed,
+					EventTypeEnum.PrintingError,
+					SG3ErrorCodeEnum.ErrorGenericPrinitingError,
 					TransLator.TransLate( "VIEW_ELEMENT_VIEW", "<view>" ),
 					exception.Message,
 					true,

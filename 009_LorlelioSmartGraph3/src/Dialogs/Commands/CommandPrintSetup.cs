@@ -33,10 +33,10 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
 			m_protocol_manager.AddEvent(
 				m_app_settings.Client,
 				false,
-				ElementTypeEnum.TypeApp,
+				ElementTypeEnum.System,
 				Guid.Empty,
-				EventTypeEnum.DebugLowLevel,
-				SG3ErrorCodeEnum.SettingsChanged,
+				EventTypeEnum.ProgramOptionChanged,
+				SG3ErrorCodeEnum.NoError,
 				"CommandPrintSetup",
 				"",
 				true,

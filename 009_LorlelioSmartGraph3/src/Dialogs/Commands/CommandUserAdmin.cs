@@ -58,7 +58,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                 // With sign-in on but no current user, the command does nothing.
                 if(m_app_settings.CurrentUser != null)
                 {
-                    if (m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.IWAdmin))
+                    if (m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator))
                     {
                         /// Administration of IW admin functions
                         AdminUsers();
@@ -125,7 +125,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                         // Guid.Empty.
                         foreach (ISG3User user in user_dict)
                         {
-                            if (user.UserRole.Equals(SG3UserRoleTypeEnum.IWAdmin))
+                            if (user.UserRole.Equals(SG3UserRoleTypeEnum.Administrator))
                             {
                                 m_app_settings.CurrentUser = user;
                                 m_app_settings.Client.UserId = user.UserId;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Lorlelio.SmartGraph3.BusinessLayer;
-using Lorlelio.SmartGraph3.Data;
 using Lorlelio.Tools.Translator;
 using Lorlelio.Tools.Logging;
 

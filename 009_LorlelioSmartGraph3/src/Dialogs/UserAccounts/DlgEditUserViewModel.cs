@@ -95,11 +95,11 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 			{
 				if (IsNewUser)
 				{
-					m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.USER, m_user.UserId, EventTypeEnum.USER_ADD,SG3ErrorCodeEnum.NoError,m_user.UserName,(new SG3UserRole(m_user.UserRole)).Description, false, true);
+					m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.User, m_user.UserId, EventTypeEnum.UserAdded,SG3ErrorCodeEnum.NoError,m_user.UserName,(new SG3UserRole(m_user.UserRole)).Description, false, true);
 				}
 				else
 				{
-					m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.USER, m_user.UserId, EventTypeEnum.USER_EDIT,SG3ErrorCodeEnum.NoError,m_user.UserName,(new SG3UserRole(m_user.UserRole)).Description, false, true);
+					m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.User, m_user.UserId, EventTypeEnum.UserChanged,SG3ErrorCodeEnum.NoError,m_user.UserName,(new SG3UserRole(m_user.UserRole)).Description, false, true);
 				}
 			}
 			if (close_window)
@@ -143,8 +143,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): no user logged on but user auth is enabled !?!");
 					MessageBox.Show(m_dlg,TransLator.TransLate("USER_AUTH_INTERNAL_ERROR","internal error in user authentication. Please check log files"));
-					m_dlg.DialogResult = false;
-					m_dlg.Close();
+					// The window is not shown yet (DialogResult would throw): it closes itself once loaded.
+					m_dlg.Loaded += (sender, e) => m_dlg.DialogResult = false;
 					return;
 				}
 				if (user == null)
@@ -153,14 +153,14 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 				}
 				user.UserId = Guid.NewGuid();
 				user.UserName = "Administrator";
-				user.UserRole = SG3UserRoleTypeEnum.ADMIN;
+				user.UserRole = SG3UserRoleTypeEnum.Administrator;
 				m_is_new_user = true;
 			}
 			else if (user == null)
 			{
 				user = new SG3User();
 				user.UserId = Guid.NewGuid();
-				user.UserRole = SG3UserRoleTypeEnum.USER;
+				user.UserRole = SG3UserRoleTypeEnum.DataViewer;
 				m_is_new_user = true;
 			}
 			else
@@ -187,7 +187,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 				UserNameEnabled = true;
 				return;
 			}
-			if (m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.ADMIN))
+			if (m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator))
 			{
 				// An admin cannot change their own role. The name can only be edited for a new
 				// user, because the duplicate check in CommandSetUser covers new users only.
@@ -204,9 +204,9 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 		void FillUserRoles()
 		{
 			m_user_roles = new ObservableCollection<SG3UserRole>();
-			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.USER));
-			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.SERVICE));
-			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.ADMIN));
+			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.DataViewer));
+			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.DeviceManager));
+			m_user_roles.Add(new SG3UserRole(SG3UserRoleTypeEnum.Administrator));
 
 		}
 		public ObservableCollection<SG3UserRole> UserRoleList
@@ -335,7 +335,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 			{
 				// This uses the same condition as RestrictDevicesRowHeight and
 				// CommandAssignDevices.CanExecute. Keep them matching.
-				if (!m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.ADMIN) || m_device_list == null)
+				if (!m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator) || m_device_list == null)
 				{
 					return Visibility.Collapsed;
 				}
@@ -346,7 +346,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 		{
 			get
 			{
-				if (!m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.ADMIN) || m_device_list == null)
+				if (!m_app_settings.CurrentUser.UserRole.Equals(SG3UserRoleTypeEnum.Administrator) || m_device_list == null)
 				{
 					return 0;
 				}

@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Lorlelio.SmartGraph3.View;
 using Lorlelio.SmartGraph3.GUI.Model;
-using Lorlelio.SmartGraph3.ViewGui.Interfaces;
 using Lorlelio.SmartGraph3.Dialogs.GuiConfigDialogs;
 using Lorlelio.SmartGraph3.GUI.ConfigData.Implementation;
 

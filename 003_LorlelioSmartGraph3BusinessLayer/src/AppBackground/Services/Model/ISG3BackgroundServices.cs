@@ -34,5 +34,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model
 		/// </summary>
 		void StartServices(ISG3ServiceBase service_base);
 		void StopServices();
+		/// <summary>
+		/// Builds the devices: the data store reads its device folders through it.
+		/// </summary>
+		IDeviceFactory DeviceFactory { get; }
 	}
 }

@@ -59,7 +59,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
         /// </summary>
         public bool AddLoggerFormatedValue(ushort raw_value, DateTime meas_ts, DateTime poll_start_ts)
         {
-            if (poll_start_ts > DateTime.MinValue && meas_ts > poll_start_ts)
+            if (poll_start_ts > DateTime.MinValue && Utc(meas_ts) > Utc(poll_start_ts))
                 return false;
             SensorValue value = new SensorValue();
             value.MeasureTime = meas_ts;
@@ -67,6 +67,11 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
                 return false;
             SensorValuesFromDevice.Add(value);
             return true;
+        }
+
+        private static DateTime Utc(DateTime time)
+        {
+            return time.Kind == DateTimeKind.Utc ? time : time.ToUniversalTime();
         }
 
         private void ApplySensorType()

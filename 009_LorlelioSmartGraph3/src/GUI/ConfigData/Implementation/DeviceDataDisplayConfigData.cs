@@ -80,9 +80,9 @@ namespace Lorlelio.SmartGraph3.GUI.ConfigData.Implementation
                     MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}",
                     e.ToString());
                 this.m_protocol_manager.AddEvent(this.m_app_settings.Client, true,
-                    Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation.ElementTypeEnum.GUI, System.Guid.Empty,
-                    Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation.EventTypeEnum.FILE_ACCESS_ERROR,
-                    Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation.SG3ErrorCodeEnum.XML_ERROR,
+                    Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation.ElementTypeEnum.UserView, System.Guid.Empty,
+                    Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation.EventTypeEnum.ConfigFileError,
+                    Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation.SG3ErrorCodeEnum.ErrorWritingFile,
                     "ViewConfiguration.xml",
                     e.Message, true, true);
             }

@@ -1,7 +1,4 @@
-using Lorlelio.SmartGraph3.GUI.Tools.Ext;
-using Lorlelio.SmartGraph3.GUI.VisualTreeDB;
 using Lorlelio.SmartGraph3.GUI.Model;
-using Lorlelio.SmartGraph3.AppConfig.Constants;
 using Lorlelio.SmartGraph3.GUI.ConfigData.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Model;
 

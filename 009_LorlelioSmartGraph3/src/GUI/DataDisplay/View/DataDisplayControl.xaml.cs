@@ -8,11 +8,8 @@ using System.Windows.Media;
 using Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation;
 using System.Reflection;
 using Lorlelio.Tools.Logging;
-using Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation.DiagramItems;
 using System.Globalization;
 using System.ComponentModel;
-using Lorlelio.SmartGraph3.BusinessLayer.Generation;
-using Lorlelio.SmartGraph3.BusinessLayer.Generation.ModelMeasuringValue;
 
 namespace Lorlelio.SmartGraph3.GUI.DataDisplay.View
 {

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+using Lorlelio.SmartGraph3.AppConfig.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Services.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
+using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
+using Lorlelio.SmartGraph3.GUI;
+using Lorlelio.SmartGraph3.Helper;
+using Lorlelio.Tools.Logging;
+using Lorlelio.Tools.Translator;
+
+namespace Lorlelio.SmartGraph3.Dialogs
+{
+	/// <summary>
+	/// The program settings dialog: data folders, sensor type colours and the automatic update
+	/// check. Saving writes them; a changed user data folder is moved to the new place first.
+	/// </summary>
+	class DlgProgramSettingsViewModel : System.ComponentModel.INotifyPropertyChanged
+	{
+		private ISensorType m_selected_sensor_type;
+
+		private readonly DlgProgramSettings m_dlg;
+		private readonly IAppSettings m_app_settings;
+		private readonly IBackgroundServices m_background_services;
+		private bool m_colors_changed;
+
+		public DlgProgramSettingsViewModel(Window parent_window, DlgProgramSettings dlg, ISensorTypeInfo sensor_type_info, IAppSettings app_settings,
+		                                   IDialogManager dialog_manager, IBackgroundServices background_services)
+		{
+			m_dlg = dlg;
+			m_app_settings = app_settings;
+			m_background_services = background_services;
+			AppDataPath = app_settings.ProgramSettings.AppDataPath;
+			UserSpecificDataPath = app_settings.ProgramSettings.UserSpecificDataPath;
+			AutoCheckForUpdates = app_settings.AutoUpdateSettings.AutoCheckActive;
+			AutoUpdateCheckInterval = app_settings.AutoUpdateSettings.CheckIntervalDays;
+			SensorTypes = app_settings.SensorTypeList != null ? app_settings.SensorTypeList.ToList() : new List<ISensorType>();
+			SelectedSensorType = sensor_type_info != null ? SensorTypes.FirstOrDefault(type => type.STypeEnum == sensor_type_info.STypeEnum) : SensorTypes.FirstOrDefault();
+			SaveCommand = new RelayCommand(p => Save());
+		}
+
+		public string AppDataPath { get; set; }
+
+		public string UserSpecificDataPath { get; set; }
+
+		public bool AutoCheckForUpdates { get; set; }
+
+		public int AutoUpdateCheckInterval { get; set; }
+
+		public List<ISensorType> SensorTypes { get; private set; }
+
+		public ISensorType SelectedSensorType
+		{
+			get { return m_selected_sensor_type; }
+			set
+			{
+				m_selected_sensor_type = value;
+				if (PropertyChanged != null)
+					PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("SelectedColor"));
+			}
+		}
+
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// The default colour of the selected sensor type.
+		/// </summary>
+		public Color SelectedColor
+		{
+			get { return SelectedSensorType != null ? SelectedSensorType.DefaultColor : Colors.Black; }
+			set
+			{
+				if (SelectedSensorType == null || SelectedSensorType.DefaultColor == value)
+					return;
+				SelectedSensorType.DefaultColor = value;
+				m_colors_changed = true;
+			}
+		}
+
+		public ICommand SaveCommand { get; private set; }
+
+		private void Save()
+		{
+			try
+			{
+				string old_user_path = m_app_settings.ProgramSettings.UserSpecificDataPath;
+				if (!String.IsNullOrEmpty(UserSpecificDataPath) && !String.Equals(old_user_path, UserSpecificDataPath, StringComparison.OrdinalIgnoreCase))
+				{
+					if (new FileAndDirMover(m_background_services.ProtocolManager, m_app_settings).MoveDirectory(old_user_path, UserSpecificDataPath, true, true))
+						m_app_settings.ProgramSettings.UserSpecificDataPath = UserSpecificDataPath;
+					else
+						MessageBox.Show(m_dlg, TransLator.TransLate("MSG_MOVE_DATA_FOLDER_FAILED", "<the data folder could not be moved, see the protocol>"));
+				}
+				m_app_settings.ProgramSettings.AppDataPath = AppDataPath;
+				m_app_settings.ProgramSettings.WriteProgramSettings();
+				m_app_settings.AutoUpdateSettings.AutoCheckActive = AutoCheckForUpdates;
+				m_app_settings.AutoUpdateSettings.CheckIntervalDays = AutoUpdateCheckInterval;
+				m_app_settings.AutoUpdateSettings.WriteIni();
+				if (m_colors_changed)
+					m_app_settings.WriteSensorTypeConfig();
+				m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.ProgramOptionChanged,
+				                                               SG3ErrorCodeEnum.NoError, TransLator.TransLate("DLG_PROGRAM_SETTINGS", "<program settings>"), "", false, true);
+			}
+			catch (Exception ex)
+			{
+				ErrorLog.WriteLog("{0}.{1}(): exception {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, ex.ToString());
+			}
+		}
+	}
+}
