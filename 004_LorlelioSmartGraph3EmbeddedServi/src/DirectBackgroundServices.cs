@@ -32,6 +32,7 @@ namespace Lorlelio.SmartGraph3.EmbeddedServices.Implementation
             // Instance is a process-wide singleton; creating a second adapter starts the same
             // services again instead of a separate set.
             m_sg3_background_services = SG3BackgroundServices.Instance;
+            m_sg3_background_services.BackgroundSettings = background_setgs;
             // StartServices is passed null here; any service that depends on that argument has to
             // accept null.
             m_sg3_background_services.StartServices(null);

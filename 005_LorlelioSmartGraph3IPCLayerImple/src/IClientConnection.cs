@@ -1,6 +1,3 @@
-using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Interfaces;
-using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Interfaces;
-
 namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
 {
     internal interface IClientConnection

@@ -46,11 +46,11 @@ namespace Lorlelio.SmartGraph3.Service
               mode=""Singleton""/>
       </service>
       <channels>
-        <channel ref=""tcp"" port=""{0}""/>
+        <channel ref=""tcp"" port=""{0}"" bindTo=""{1}""/>
       </channels>
       <lifetime 
          leaseTime=""3650D""
-         remewOnCallTime=""3650D""
+         renewOnCallTime=""3650D""
          leaseManagerPollTime=""1S""
       />
     </application>
@@ -80,7 +80,7 @@ namespace Lorlelio.SmartGraph3.Service
 			m_service_base = service_base;
 		}
 
-		private ushort GetIPCListenPort()
+		private IIPCSettings GetIPCListenSettings()
 		{
 			IProgramSettings appset = new ProgSettings();
 			appset.ReadProgramSettings();
@@ -88,7 +88,7 @@ namespace Lorlelio.SmartGraph3.Service
 			IIPCSettings ipcset = new IPCSettings(appset);
 			ipcset.ReadSettings();
 
-			return ipcset.ServicePort;
+			return ipcset;
 		}
 
 		public void StartProcessing()
@@ -109,7 +109,9 @@ namespace Lorlelio.SmartGraph3.Service
 				//write config file
 				using (StreamWriter sw = new StreamWriter(remoting_configfile))
 				{
-					sw.Write(SERVER_CONFIG_SINGLETON, GetIPCListenPort());
+					IIPCSettings ipc_settings = GetIPCListenSettings();
+					// the server listens at the configured service host only
+					sw.Write(SERVER_CONFIG_SINGLETON, ipc_settings.ServicePort, ipc_settings.ServiceHost);
 				}
 				
 				//configure remoting service

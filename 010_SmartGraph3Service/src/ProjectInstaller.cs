@@ -40,6 +40,7 @@ namespace SmartGraph3Service
             SG3ServiceProcessInstaller = new ServiceProcessInstaller();
             SG3ServiceInstaller = new ServiceInstaller();
             // SG3ServiceProcessInstaller
+            SG3ServiceProcessInstaller.Account = ServiceAccount.LocalSystem;
             SG3ServiceProcessInstaller.Password = null;
             SG3ServiceProcessInstaller.Username = null;
             SG3ServiceProcessInstaller.AfterInstall += SG3ServiceProcessInstaller_AfterInstall;

@@ -109,7 +109,7 @@ namespace SmartGraph3Service
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "SmartGraph3Service";
         }
 
         #endregion

@@ -462,12 +462,13 @@ namespace StandInDevice
 				byte cmd; ushort to, from; byte[] payload; bool long_frame;
 				if (!Frame.Parse(data, data.Length, out cmd, out to, out from, out payload, out long_frame)) continue;
 				if (cmd != 30 && cmd != 31) continue;
-				byte[] answer;
-				lock (s_dev.Lock) answer = Handle(cmd, payload);
+				byte[] answer; ushort pc_port;
+				lock (s_dev.Lock) { pc_port = s_dev.UdpPcPort; answer = Handle(cmd, payload); }
 				if (answer == null) continue;
 				byte[] f = Frame.Build(cmd, from, s_dev.BusAddress, answer, false);
-				// answered to the sender (the PC's UDP socket), never broadcast
-				try { udp.Send(f, f.Length, remote); } catch { }
+				// answered to the sender's address on the PC UDP port of its settings (the PC's server
+				// listens there; it sends from another, short-lived socket), never broadcast
+				try { udp.Send(f, f.Length, new IPEndPoint(remote.Address, pc_port)); } catch { }
 			}
 		}
 

@@ -20,9 +20,10 @@ namespace SmartGraph3.Tests.Setup
 		public InstallerActionTests()
 		{
 			Directory.CreateDirectory(m_temp_dir);
-			// only takes effect before the first registry access of the process
+			// only takes effect before the first registry access of the process; Mono writes the
+			// registry files until the process ends, so the folder stays (one for all runs)
 			if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(m_temp_dir, "registry"));
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "sg3setup_registry"));
 		}
 
 		public void Dispose()

@@ -5,13 +5,10 @@ using System.Reflection;
 using System.ServiceModel;
 
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Configuration.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Configuration.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Accounting.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
@@ -58,7 +55,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
           if ((sensor_val.MeasureDateTimeOffset <= last_mdto) &&
               (sensor_file.IsOpen()))
           {
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_MEASURE_VALUES))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
             {
               ErrorLog.WriteLog("{0}.{1}()wrote {2} values to file {3} after {4}",
                                 MethodBase.GetCurrentMethod().DeclaringType,
@@ -73,7 +70,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             count = 0;
             stop_watch.Start();
             sensor_file.CloseFile();
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_MEASURE_VALUES))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
             {
               ErrorLog.WriteLog("{0}.{1}()closed file {2} after {3} (time change !)",
                                 MethodBase.GetCurrentMethod().DeclaringType,
@@ -92,7 +89,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             return false;
           }
         }
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_MEASURE_VALUES))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
         {
           ErrorLog.WriteLog("{0}.{1}()wrote {2} values to file {3} after {4}",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -101,7 +98,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                             sensor_file_name,
                             stop_watch.Elapsed);
         }
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_MEASURE_VALUES))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
         {
           ErrorLog.WriteLog("{0}.{1}()closed file {2} after {3}",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -256,7 +253,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       {
         return false;
       }
-      if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+      if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
       {
         ErrorLog.WriteLog("{0}.{1}(): called",
                               MethodBase.GetCurrentMethod().DeclaringType,
@@ -301,7 +298,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         // The channel lock is released on every path after LockSection succeeded. That includes
         // the returns inside try and the exception path that ends in return false.
         m_critical_section_channel.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): done",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -333,7 +330,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       }
       try
       {
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): called",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -382,7 +379,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       finally
       {
         m_critical_section_channel.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): done",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -431,7 +428,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       }
       try
       {
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): called",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -467,7 +464,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
           // remove values from sensor channel value list
           sc.SensorValuesFromDevice.Clear();
         }
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_MEASURE_VALUES))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
         {
           ErrorLog.WriteLog("{0}.{1}() wrote {2} measure values after {3}",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -479,9 +476,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         // The status is set to DS_VALUE_SENT only for the time of the data-change event and is
         // then restored. A status of DS_NONE is restored as DS_NORMAL. If the event throws, the
         // catch returns false and the status stays at DS_VALUE_SENT.
-        DeviceStatusEnum last_st = dev.Status.StatusEnum != DeviceStatusEnum.DS_NONE ? dev.Status.StatusEnum : DeviceStatusEnum.DS_NORMAL;
-        dev.SetStatus(client, StatusSender, DeviceStatusEnum.DS_VALUE_SENT, 0.0);
-        InvokeDeviceDataChangeEvent(client, dev.SG3DeviceId, DeviceEventTypeEnum.DEVENT_DEVICE_VALUES_RECEIVED, null, 0, 0, null);
+        DeviceStatusEnum last_st = dev.Status.StatusEnum != DeviceStatusEnum.StatusUnknown ? dev.Status.StatusEnum : DeviceStatusEnum.StatusIdle;
+        dev.SetStatus(client, StatusSender, DeviceStatusEnum.StatusProcessingNewData, 0.0);
+        InvokeDeviceDataChangeEvent(client, dev.SG3DeviceId, DeviceEventTypeEnum.EventTypeNewDataForDevice, null, 0, 0, null);
         dev.SetStatus(client, StatusSender, last_st, 0.0);
         return true;
       }
@@ -496,7 +493,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       finally
       {
         m_critical_section_measure_values.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): done",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -553,7 +550,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
       try
       {
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): called",
                             MethodBase.GetCurrentMethod().DeclaringType,
@@ -573,7 +570,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       finally
       {
         m_critical_section_measure_values.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.DB_DATA_STORE))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): done",
                             MethodBase.GetCurrentMethod().DeclaringType,

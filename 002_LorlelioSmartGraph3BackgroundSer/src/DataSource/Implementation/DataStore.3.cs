@@ -1,17 +1,11 @@
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.DoseMonitorDevice.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.DoseMonitorDevice.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.L390.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.L390.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.SCM2Device.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.SCM2Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementation;
 using System;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
@@ -20,14 +14,7 @@ using System.Reflection;
 using Lorlelio.Tools.Locking;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Protocol.LogessIDLC.Implementation;
 using Lorlelio.Tools.Logging;
-using Lorlelio.SmartGraph3.BusinessLayer.BaseFunctionality.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.CircutorCVC4Device.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.CircutorCVC4Device.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.BaseFunctionality.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Protocol.MobCAM.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Protocol.MobCAM.Implementation;
 
 namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
     public partial class DataStore : ISG3DataSource {
@@ -43,7 +30,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 ErrorLog.WriteLog("{0}.{1}(): store not initialized !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 throw new SmartGraphException(String.Format("{0}.{1}():  store not initialized !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name));
             }
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                 ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
             }
             try {
@@ -113,7 +100,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                         foreach (ISensorChannel origch in dev.SensorList) {
                             // .. look for orig channels not longer in config 
                             if (connected_device.SensorList.GetSensorByDeviceSpecificAttributes(origch) == null) {
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DEVICE_CONFIG)) {
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                                     ErrorLog.WriteLog("{0}.{1}():  sensor channel {2} is no longer in active configuration !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, origch);
                                 }
                                 // .. logger channels will be deleted on device read !
@@ -155,7 +142,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                     // is and only logged.
                     if (connected_device.SG3DeviceId.Equals(System.Guid.Empty)) {
                         connected_device.SG3DeviceId = System.Guid.NewGuid();
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DEVICE_CONFIG)) {
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                             ErrorLog.WriteLog("{0}.{1}():  assigned new DeviceId to new device {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, connected_device);
                         }
                     } else {
@@ -165,7 +152,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                         // ... remember sg3_id assigned to channel instance
                         if (newch.SG3SensorId.Equals(System.Guid.Empty)) {
                             newch.SG3SensorId = System.Guid.NewGuid();
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DEVICE_CONFIG)) {
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                                 ErrorLog.WriteLog("{0}.{1}():  assigned new SensorId to sensor channel of new device {2} sensor {3}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, connected_device.SG3DeviceId, newch);
                             }
                         }
@@ -199,7 +186,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
             } catch (Exception x) {
                 ErrorLog.WriteLog("{0}.{1}(): exception {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, x.ToString());
             } finally {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
             }
@@ -236,15 +223,15 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
             // Locks are always taken in this order: the add/delete section first, then the
             // device-list section. Any other path taking both should use the same order.
             if (!m_critical_section_device_add_del.LockSection(MethodBase.GetCurrentMethod().Name)) {
-                ProtocolManager.AddEvent(client, true, ElementTypeEnum.VERSION_INFO, Guid.Empty, EventTypeEnum.ERROR_EVENT, SG3ErrorCodeEnum.SG3_ERR_UNKNOWN, "", "error locking device list", true, true);
+                ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
                 return false;
             }
             try {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
                 if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name)) {
-                    ProtocolManager.AddEvent(client, true, ElementTypeEnum.VERSION_INFO, Guid.Empty, EventTypeEnum.ERROR_EVENT, SG3ErrorCodeEnum.SG3_ERR_UNKNOWN, "", "error locking device list", true, true);
+                    ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
                     return false;
                 }
                 try {
@@ -271,15 +258,15 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 // add/delete lock is still held.
                 RebuildDeviceList(client);
                 if (invoke_change) {
-                    InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.DEVICE_CREATED, null, 0, 0, null);
+                    InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.EventTypeDeviceConfigChanged, null, 0, 0, null);
                 }
                 // STATUS_NONE is raised to STATUS_OK. Any other status is kept.
-                device.SetStatus(client, StatusSender, device.Status.StatusEnum == DeviceStatusEnum.STATUS_NONE ? DeviceStatusEnum.STATUS_OK : device.Status.StatusEnum, 0.0);
+                device.SetStatus(client, StatusSender, device.Status.StatusEnum == DeviceStatusEnum.StatusUnknown ? DeviceStatusEnum.StatusIdle : device.Status.StatusEnum, 0.0);
                 if (device.IsLoggerNGDeviceFamily) {
                     // A failure while raising the LoggerNG event is logged and does not change the
                     // true result.
                     try {
-                        InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.LOGGERNG_DEVICE_CREATED, null, 0, 0, null);
+                        InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.EventTypeDeviceConfigChanged, null, 0, 0, null);
                     } catch (Exception x) {
                         ErrorLog.WriteLog("{0}.{1}(): exception {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, x.ToString());
                     }
@@ -291,7 +278,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 return false;
             } finally {
                 m_critical_section_device_add_del.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
             }
@@ -365,9 +352,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
 
             }
             if (invoke_change) {
-                InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.DEVICE_CONFIG_CHANGED, null, 0, 0, null);
+                InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.EventTypeDevicePollConfigChanged, null, 0, 0, null);
             }
-            device.SetStatus(client, StatusSender, device.Status.StatusEnum == DeviceStatusEnum.STATUS_NONE ? DeviceStatusEnum.STATUS_OK : device.Status.StatusEnum, 0.0);
+            device.SetStatus(client, StatusSender, device.Status.StatusEnum == DeviceStatusEnum.StatusUnknown ? DeviceStatusEnum.StatusIdle : device.Status.StatusEnum, 0.0);
         }
 
 
@@ -377,11 +364,11 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
         /// </summary>
         public IDevice GetDeviceBySG3Id(ISG3GuiClient client, Guid device_id) {
             if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name)) {
-                ProtocolManager.AddEvent(client, true, ElementTypeEnum.VERSION_INFO, Guid.Empty, EventTypeEnum.ERROR_EVENT, SG3ErrorCodeEnum.SG3_ERR_UNKNOWN, "", "error locking device list", true, true);
+                ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
                 return null;
             }
             try {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
                 if ((m_device_list == null) || (m_device_list.Count == 0)) {
@@ -402,7 +389,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 return null;
             } finally {
                 m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
             }
@@ -414,7 +401,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
         /// </summary>
         public IDevice GetDeviceBySG3IdNoLock(Guid device_id) {
             try {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
                 if ((m_device_list == null) || (m_device_list.Count == 0)) {
@@ -434,7 +421,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 ErrorLog.WriteLog("{0}.{1}(): exception {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, x.ToString());
                 return null;
             } finally {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
             }
@@ -447,11 +434,11 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
         /// </summary>
         public ISensorChannel GetChannelBySG3ChannelId(ISG3GuiClient client, Guid sensor_id) {
             if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name)) {
-                ProtocolManager.AddEvent(client, true, ElementTypeEnum.VERSION_INFO, Guid.Empty, EventTypeEnum.ERROR_EVENT, SG3ErrorCodeEnum.SG3_ERR_UNKNOWN, "", "error locking device list", true, true);
+                ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
                 return null;
             }
             try {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
                 if ((m_device_list == null) || (m_device_list.Count == 0)) {
@@ -467,7 +454,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 return null;
             } finally {
                 m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.CONFIG_UPLOAD)) {
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore)) {
                     ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 }
             }

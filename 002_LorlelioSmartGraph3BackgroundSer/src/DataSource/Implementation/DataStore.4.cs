@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Reflection;
 
-using Lorlelio.Communication.CellularGateway.Model;
 using Lorlelio.Tools.Locking;
 using Lorlelio.Tools.Logging;
 
@@ -40,10 +39,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				this.ProtocolManager.AddEvent(
 					client,
 					true,
-					ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.EVENT_TYPE_BACKGROUND,
-					SG3ErrorCodeEnum.SG3_ERROR_CODE_CRITICAL_SECTION_ERROR,
+					EventTypeEnum.CriticalSectionLockTimeout,
+					SG3ErrorCodeEnum.ErrorLockingCriticalSection,
 					"",
 					"error locking device list",
 					true,
@@ -54,7 +53,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -87,7 +86,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				// leaves the device list locked.
 				m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -105,7 +104,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -124,7 +123,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			}
 			finally
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -143,10 +142,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				this.ProtocolManager.AddEvent(
 					client,
 					true,
-					ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.EVENT_TYPE_BACKGROUND,
-					SG3ErrorCodeEnum.SG3_ERROR_CODE_CRITICAL_SECTION_ERROR,
+					EventTypeEnum.CriticalSectionLockTimeout,
+					SG3ErrorCodeEnum.ErrorLockingCriticalSection,
 					"",
 					"error locking device list",
 					true,
@@ -157,7 +156,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -178,7 +177,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			{
 				m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -197,10 +196,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				this.ProtocolManager.AddEvent(
 					client,
 					true,
-					ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.EVENT_TYPE_BACKGROUND,
-					SG3ErrorCodeEnum.SG3_ERROR_CODE_CRITICAL_SECTION_ERROR,
+					EventTypeEnum.CriticalSectionLockTimeout,
+					SG3ErrorCodeEnum.ErrorLockingCriticalSection,
 					"",
 					"error locking device list",
 					true,
@@ -211,7 +210,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -232,7 +231,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			{
 				m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -251,10 +250,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				this.ProtocolManager.AddEvent(
 					client,
 					true,
-					ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.EVENT_TYPE_BACKGROUND,
-					SG3ErrorCodeEnum.SG3_ERROR_CODE_CRITICAL_SECTION_ERROR,
+					EventTypeEnum.CriticalSectionLockTimeout,
+					SG3ErrorCodeEnum.ErrorLockingCriticalSection,
 					"",
 					"error locking device list",
 					true,
@@ -265,7 +264,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -292,7 +291,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			{
 				m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -311,10 +310,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				this.ProtocolManager.AddEvent(
 					client,
 					true,
-					ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+					ElementTypeEnum.System,
 					Guid.Empty,
-					EventTypeEnum.EVENT_TYPE_BACKGROUND,
-					SG3ErrorCodeEnum.SG3_ERROR_CODE_CRITICAL_SECTION_ERROR,
+					EventTypeEnum.CriticalSectionLockTimeout,
+					SG3ErrorCodeEnum.ErrorLockingCriticalSection,
 					"",
 					"error locking device list",
 					true,
@@ -325,7 +324,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			try
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 				}
@@ -346,7 +345,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			{
 				m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_DATASOURCE))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 				}
@@ -364,7 +363,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			DirectoryInfo root_di = di.Parent;
 			int num_backup_dirs = 0;
 			max_file_nr = 0;
-			int backup_start = 0;
+			int backup_start = -1;
 			int i = 0;
 
 			if (root_di != null)
@@ -372,6 +371,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				// enough room for backup directory ? If not, delete
 				// the oldest here
 				DirectoryInfo[] dirs = root_di.GetDirectories();
+				// Sorted by name, as NTFS returns them: the backups of a device then lie next to
+				// each other, oldest first (other file systems return them in any order).
+				Array.Sort(dirs, delegate (DirectoryInfo d1, DirectoryInfo d2) { return String.CompareOrdinal(d1.Name, d2.Name); });
 
 				foreach (DirectoryInfo file_dir in dirs)
 				{
@@ -383,7 +385,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 					{
 						// file is in data directory
 						num_backup_dirs++;
-						if (backup_start == 0)
+						if (backup_start == -1)
 						{
 							// The index of the first matching entry in dirs. The deletion loop
 							// below starts there and assumes the matches lie next to each other in
@@ -402,15 +404,14 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 								// parses to 5. A suffix of 4 characters or fewer is skipped and
 								// leaves max_file_nr unchanged.
 								file_num = file_num.Remove(file_num.Length - 4);
-								// Each parse overwrites the previous one, so the result is the
-								// number of the last match in enumeration order, not necessarily
-								// the largest.
+								// Each parse overwrites the previous one; in name order the last
+								// match has the largest number.
 								max_file_nr = UInt32.Parse(file_num);
 							}
 						}
 						catch (Exception exc)
 						{
-							if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_TEMP_TRACE))
+							if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 							{
 								ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", exc.ToString());
 							}
@@ -450,14 +451,14 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 							{
 								Directory.Delete(old_dir_name, true);
 
-								if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_TEMP_TRACE))
+								if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 								{
 									ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): deleted directory {0}", old_dir_name);
 								}
 							}
 							else
 							{
-								if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_TEMP_TRACE))
+								if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 								{
 									ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): directory name {0} does not match ", old_dir_name);
 								}
@@ -465,7 +466,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 						}
 						catch (Exception exc)
 						{
-							if (ErrorLog.IsDebugLevelActive(DebugFlags.DEBUG_FLAGS_TEMP_TRACE))
+							if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
 							{
 								ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", exc.ToString());
 							}
@@ -500,10 +501,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			this.ProtocolManager.AddEvent(
 				client,
 				true,
-				ElementTypeEnum.ELEMENT_TYPE_DEVICE,
+				ElementTypeEnum.Device,
 				device.SG3DeviceId,
-				EventTypeEnum.EVENT_TYPE_DATA_STORE,
-				SG3ErrorCodeEnum.SG3_ERROR_CODE_DELETE_DIRECTORY_FAILED,
+				EventTypeEnum.FileError,
+				SG3ErrorCodeEnum.ErrorMovingDirectory,
 				device_dir_name,
 				"",
 				true,
@@ -619,10 +620,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 					this.ProtocolManager.AddEvent(
 						client,
 						true,
-						ElementTypeEnum.ELEMENT_TYPE_APPLICATION,
+						ElementTypeEnum.System,
 						Guid.Empty,
-						EventTypeEnum.EVENT_TYPE_DATA_ACCESS,
-						SG3ErrorCodeEnum.SG3_ERROR_CODE_CREATE_DIRECTORY_FAILED,
+						EventTypeEnum.FileError,
+						SG3ErrorCodeEnum.ErrorCreatingDirectory,
 						data_dir,
 						exc.Message,
 						true,
@@ -706,7 +707,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				InvokeDeviceDataChangeEvent(
 					client,
 					device.SG3DeviceId,
-					DeviceEventTypeEnum.DEVICE_EVENT_TYPE_FILE_UPDATE,
+					DeviceEventTypeEnum.EventTypeNewDataForDevice,
 					channel_list,
 					first_measure_time,
 					last_measure_time,

@@ -1,26 +1,15 @@
 using System;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Utilities;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.Utilities;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Model;
-using Lorlelio.Tools.ObjectUtils;
 using Lorlelio.Tools.StringUtils;
 using System.ServiceModel;
 using Lorlelio.SmartGraph3.BusinessLayer.Device;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.Utilities.DeviceArchive;
-using Lorlelio.Communication.DataExchangeInfo;
-using Lorlelio.Communication.DataExchangeInfo.DeviceInfoHierarchy;
-using Lorlelio.Tools.BlobUtils;
-using Lorlelio.Tools.ZipUtils;
-using Lorlelio.Communication.WebService.Compression;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.DataSource.DataAccess;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.DataAccess;
 
 namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 {
@@ -94,7 +83,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // sonst Variabel => MCVariablePrePoint
             newSensor.ValueType = new ValueTypeInfo
             {
-                ValTypeEnum = ValueTypeEnum.MCFixedSplineNoPoint
+                ValTypeEnum = ValueTypeEnum.Act
             };
             // messgröße = SI (siehe setSensorTypeAndUnit im L2P)
             newSensor.DeviceInternalSensorTypeName = "temperature";
@@ -133,7 +122,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // Same curve value type as the temperature channel.
             newSensor.ValueType = new ValueTypeInfo
             {
-                ValTypeEnum = ValueTypeEnum.MCFixedSplineNoPoint
+                ValTypeEnum = ValueTypeEnum.Act
             };
             // messgröße = SI (siehe setSensorTypeAndUnit im L2P)
             newSensor.DeviceInternalSensorTypeName = "Humidity";
@@ -273,7 +262,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // The DateTime from IntervalStartsAt is cast to DateTimeOffset only so its Year, Month
             // and Day can be read on the next line. The offset it picks up here is discarded
             // there.
-            DateTimeOffset measDateTime = (DateTimeOffset) TimeIntervalInfo.IntervalStartsAt(DateTime.Now, TimeIVEnum.Day);
+            DateTimeOffset measDateTime = (DateTimeOffset) TimeIntervalInfo.IntervalStartsAt(DateTime.Now, TimeIVEnum.Int24Hours);
             // The date comes from the start of the current day, and the time is fixed to
             // 11:00:00.000 with a zero offset. So the result is 11:00 with offset +00:00 whatever
             // the local time zone is. Running the method on another day moves the whole series to

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Common.Exceptions;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
@@ -16,11 +15,7 @@ using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.SystemControl.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.SystemControl.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.WebSmartGraph.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.WebSmartGraph.Model;
 using Lorlelio.Tools.Locking;
 using Lorlelio.Tools.Logging;
 using Lorlelio.Tools.StopWatch;
@@ -44,22 +39,22 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         /// listener never holds this lock.
         /// </summary>
         private readonly CriticalSection m_critical_section_datachange = new CriticalSection("DataChange", 10000,
-            DebugFlags.SG3_DEBUGFLAGS_IPC);
+            DebugFlags.DebugDataStoreLocking);
 
         /// <summary>
         /// Held while GetAllDevices reads the device folders and replaces m_device_list.
         /// </summary>
         private readonly CriticalSection m_critical_section_device_list = new CriticalSection("DeviceList", 30000,
-            DebugFlags.SG3_DEBUGFLAGS_IPC);
+            DebugFlags.DebugDataStoreLocking);
 
         private readonly CriticalSection m_critical_section_channel = new CriticalSection("Channel", 10000,
-            DebugFlags.SG3_DEBUGFLAGS_IPC);
+            DebugFlags.DebugDataStoreLocking);
 
         private readonly CriticalSection m_critical_section_measure_values = new CriticalSection("MeasureValues", 300000
-            , DebugFlags.SG3_DEBUGFLAGS_IPC);
+            , DebugFlags.DebugDataStoreLocking);
 
         private readonly CriticalSection m_critical_section_device_add_del = new CriticalSection("DeviceAddDel", 30000,
-            DebugFlags.SG3_DEBUGFLAGS_IPC);
+            DebugFlags.DebugDataStoreLocking);
 
         private string m_last_data_dir;
 
@@ -158,7 +153,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             {
                 return;
             }
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3_DEBUGFLAGS_IPC))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStoreLocking))
             {
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." +
                                   MethodBase.GetCurrentMethod().Name +
@@ -260,7 +255,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                         m_measure_file_manager.UpdateFilesForSensor(ProtocolManager, sens.SG3SensorId, sens_dir);
                     }
                 }
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3_DEBUGFLAGS_SYSEVENTS))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
                 {
                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." +
                                       MethodBase.GetCurrentMethod().Name +
@@ -289,7 +284,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // Every call rereads all device folders from disk and also replaces the cached
             // m_device_list.
             IDeviceList device_list = GetAllDevices(client);
-            if (user == null || user.UserRole.Equals(SG3UserRoleTypeEnum.SG3_USER_ADMIN))
+            if (user == null || user.UserRole.Equals(SG3UserRoleTypeEnum.Administrator))
             {
                 return device_list;
             }
@@ -320,7 +315,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                               MethodBase.GetCurrentMethod().Name + "():  store not initialized !");
             }
 
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3_DEBUGFLAGS_SYSTEM))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
             {
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." +
                                   MethodBase.GetCurrentMethod().Name +
@@ -331,9 +326,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name))
             {
                 ProtocolManager.AddEvent(client, true,
-                    ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                    Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_ACCESS_FAILED,
-                    SG3ErrorCodeEnum.SYSTEM_PROGRAM_ERROR,
+                    ElementTypeEnum.System,
+                    Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout,
+                    SG3ErrorCodeEnum.ErrorLockingCriticalSection,
                     "", "error locking device list",
                     true, true);
                 return device_list;
@@ -347,7 +342,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                 {
                     foreach (var dev_dir in device_root_dir.GetDirectories())
                     {
-                        DeviceFactory.ReadDeviceList(this, dev_dir, device_list);
+                        m_sg3_background_services.DeviceFactory.ReadDeviceList(this, dev_dir, device_list);
                     }
                 }
                 else
@@ -383,7 +378,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                 // of the latest scan that obtained the lock.
                 m_device_list = device_list;
                 m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3_DEBUGFLAGS_SYSTEM))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
                 {
                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." +
                                       MethodBase.GetCurrentMethod().Name +
@@ -453,9 +448,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "()exception {0} creating directory {1}", exc.ToString(), device_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             device_dir, exc.Message,
                             true, true);
                     }
@@ -479,9 +474,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "()exception {0} creating directory {1}", exc.ToString(), device_data_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             device_data_dir, exc.Message,
                             true, true);
                     }
@@ -552,9 +547,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "()exception {0} creating directory {1}", exc.ToString(), device_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             device_dir, exc.Message,
                             true, true);
                     }
@@ -576,9 +571,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "()exception {0} creating directory {1}", exc.ToString(), poll_config_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             poll_config_dir, exc.Message,
                             true, true);
                     }
@@ -633,9 +628,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "(): exception {0} creating directory {1}", exc.ToString(), sensor_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             sensor_dir, exc.Message,
                             true, true);
                     }
@@ -687,9 +682,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                           MethodBase.GetCurrentMethod().Name +
                                           "()exception {0} creating directory {1}", exc.ToString(), data_dir);
                         ProtocolManager.AddEvent(client, true,
-                            ElementTypeEnum.SG3_PROTOCOL_ELEMENT_SYSTEM,
-                            Guid.Empty, EventTypeEnum.SG3_PROTOCOL_EVENT_DATA_DEVICE_PATH_ERROR,
-                            SG3ErrorCodeEnum.SYSTEM_IO_ERROR,
+                            ElementTypeEnum.System,
+                            Guid.Empty, EventTypeEnum.FileError,
+                            SG3ErrorCodeEnum.ErrorCreatingDirectory,
                             data_dir, exc.Message,
                             true, true);
                     }

@@ -4,14 +4,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
   using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
   using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
   using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-  using Lorlelio.SmartGraph3.BusinessLayer.DEZ.Implementation;
-  using Lorlelio.SmartGraph3.BusinessLayer.DEZ.Model;
   using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Model;
-  using Lorlelio.SmartGraph3.BusinessLayer.Job.Implementation;
-  using Lorlelio.SmartGraph3.BusinessLayer.Job.Model;
   using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
   using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
-  using Lorlelio.Tools.ErrorWarning;
   using Lorlelio.Tools.Logging;
 
   partial class DataStore
@@ -34,7 +29,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       {
         if (DeviceManager.GetDeviceIsBusy(client, device))
         {
-          ProtocolManager.AddEvent(client, true, ElementTypeEnum.device, device.SG3DeviceId, EventTypeEnum.M_download, SG3ErrorCodeEnum.SensorIsBusy, "", "", true, true);
+          ProtocolManager.AddEvent(client, true, ElementTypeEnum.Device, device.SG3DeviceId, EventTypeEnum.DeviceIsBusy, SG3ErrorCodeEnum.ErrorDeviceIsBusy, "", "", true, true);
           return false;
         }
       }
@@ -47,11 +42,11 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       // the device list section.
       if (!m_critical_section_device_add_del.LockSection(MethodBase.GetCurrentMethod().Name))
       {
-        ProtocolManager.AddEvent(client, true, ElementTypeEnum.b_undefined, System.Guid.Empty, EventTypeEnum.B_error, SG3ErrorCodeEnum.ErrorUpdateSensorList, "", "error locking device list", true, true);
+        ProtocolManager.AddEvent(client, true, ElementTypeEnum.Unknown, System.Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
         return false;
       }
       
-      if (ErrorLog.IsDebugLevelActive(DebugFlags.Function))
+      if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
       {
         ErrorLog.WriteLog("{0}.{1}(): called", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
       }
@@ -86,8 +81,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
         if(success)
         {
-          InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.Updateinfo, null, 0, 0, null);
-          ProtocolManager.AddEvent(client, false, ElementTypeEnum.device, device.SG3DeviceId, EventTypeEnum.S_deletedevice, SG3ErrorCodeEnum.Null, device.ConfigData.DeviceName, device.ConfigData.DeviceDescription, true, true);
+          InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.EventTypeDeviceDeleted, null, 0, 0, null);
+          ProtocolManager.AddEvent(client, false, ElementTypeEnum.Device, device.SG3DeviceId, EventTypeEnum.DeviceRemoved, SG3ErrorCodeEnum.NoError, device.ConfigData.DeviceName, device.ConfigData.DeviceDescription, true, true);
         }
       }
       catch (System.Exception exp)
@@ -100,7 +95,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         // Released in finally so that an exception can never leave the device list locked.
         m_critical_section_device_add_del.ReleaseSection(MethodBase.GetCurrentMethod().Name);
 
-        if (ErrorLog.IsDebugLevelActive(DebugFlags.Function))
+        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStore))
         {
           ErrorLog.WriteLog("{0}.{1}(): done", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
         }

@@ -74,7 +74,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             {
                 // Folders ending in ".bak" or ".error" are skipped. A folder renamed below to
                 // ".error" is therefore never loaded again on later scans.
-                if (device_info.Name.StartsWith(Device.Implementation.Device.DeviceDirPrefix) == true &&
+                if (device_info.Name.StartsWith(Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation.Device.DeviceDirPrefix) == true &&
                    device_info.Name.EndsWith(".bak") == false &&
                    device_info.Name.EndsWith(".error") == false)
                 {
@@ -110,7 +110,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                                  device_info.FullName);
 
                                 ((IIPCProtocolManager)ProtocolManager).AddEvent((ISG3GuiClient)null, true,
-                                                ElementTypeEnum.Datasource, Guid.Empty, EventTypeEnum.NoDeviceSpecificId, SG3ErrorCodeEnum.NoDeviceSpecificId,
+                                                ElementTypeEnum.System, Guid.Empty, EventTypeEnum.ConfigFileError, SG3ErrorCodeEnum.ErrorFileCorrupt,
                                                 device_info.FullName, "invalid device id", true, true);
 
                                 // ... move it ...
@@ -201,7 +201,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         {
             IDevice device = null;
 
-			if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3BackgroundServicesFlag))
+			if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDeviceManager))
 			{
 				ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
 			}
@@ -277,22 +277,22 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
                         switch (device_type)
                         {
-                            case DeviceTypeEnum.LoggerNG:
+                            case DeviceTypeEnum.LoggerNGDevice:
                             {
                                 device = new LoggerNGDevice(DeviceSettings);
                             } break;
 
-                            case DeviceTypeEnum.HandheldNG:
+                            case DeviceTypeEnum.HandheldNGDevice:
                             {
                                 device = new HandheldNGDevice(DeviceSettings);
                             } break;
 
-                            case DeviceTypeEnum.HandheldXC2X:
+                            case DeviceTypeEnum.HandheldNGDeviceXc:
                             {
                                 device = new HandheldNGDeviceXC2X(DeviceSettings);
                             } break;
 
-                            case DeviceTypeEnum.HandheldXP100:
+                            case DeviceTypeEnum.HandheldNGDeviceXp:
                             {
                                 device = new HandheldNGDevice_XP100(DeviceSettings);
                             } break;
@@ -375,7 +375,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", ex.ToString());
             }
 
-			if (ErrorLog.IsDebugLevelActive(DebugFlags.SG3BackgroundServicesFlag))
+			if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDeviceManager))
 			{
 				ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): done");
 			}

@@ -123,7 +123,7 @@ internal class MeasureFileManager
                         }
                         else
                         {
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_GET_FILES))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                                 ErrorLog.WriteLog("data start {0} data end {1} file start {2} file end {3} not adding....", dobStartTime, dobEndTime, one_file_info.StartDateTime, one_file_info.EndDateTime);
                         }
                     }
@@ -137,7 +137,7 @@ internal class MeasureFileManager
                         }
                         else
                         {
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_GET_FILES))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                                 ErrorLog.WriteLog("data start {0} data end {1} file start {2} file end {3} not adding....", dobStartTime, dobEndTime, one_file_info.StartDateTime, one_file_info.EndDateTime);
                         }
                     }
@@ -145,7 +145,7 @@ internal class MeasureFileManager
             }
             else
             {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                 {
                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." +
                                       MethodBase.GetCurrentMethod().Name + "() :no entry for sensor id {0} ?", sensor_id);
@@ -153,7 +153,7 @@ internal class MeasureFileManager
 
             }
 
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
             {
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name +
                                   "() :found {0} files for sensor id {1} start_time {2} end time {3}",
@@ -181,7 +181,7 @@ internal class MeasureFileManager
 
             if (!m_sensor_data_files_dict.ContainsKey(sensor_id))
             {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                 {
                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "() :adding new info entry for sensor id {0}", sensor_id);
                 }
@@ -204,14 +204,14 @@ internal class MeasureFileManager
             var dataDirInfo = new DirectoryInfo(dataDir);
             if (!dataDirInfo.Exists)
             {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                 {
                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "() :no data for sensor id {0} folder {1}", sensor_id, dataDir);
                 }
                 return;
             }
 
-            if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
             {
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "() :parsing data files for sensor id {0} folder {1}", sensor_id, dataDir);
             }
@@ -237,7 +237,7 @@ internal class MeasureFileManager
                     }
                     catch (Exception ex)
                     {
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                         {
                             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting year from directory name {0} - {1} - skipping", year_dir.FullName, ex.Message);
                         }
@@ -269,7 +269,7 @@ internal class MeasureFileManager
                             }
                             catch (Exception ex)
                             {
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                                 {
                                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting month from directory name {0} - {1} - skipping", month_dir.FullName, ex.Message);
                                 }
@@ -319,7 +319,7 @@ internal class MeasureFileManager
                                     }
                                     catch (Exception ex)
                                     {
-                                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                                         {
                                             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting day from file name {0} - {1} - skipping", data_file.FullName, ex.Message);
                                         }
@@ -337,7 +337,7 @@ internal class MeasureFileManager
 
 									infolist.Add(one_measure_file);
 
-                                    if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+                                    if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
                                     {
 										ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "() :adding data file for sensor id {0} file {1} StartDateTime {2} EndDateTime {3}", sensor_id, data_file.FullName, one_measure_file.StartDateTime, one_measure_file.EndDateTime);
                                     }
@@ -363,7 +363,7 @@ internal class MeasureFileManager
 					if (f.ReadFirstValue(protocol_manager, one_info.FullName, ref tempValue))
 					{
 						infolist.FirstValue.SetFromSensorValue(tempValue);
-						if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+						if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
 						{
 							ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name +
 											  "() :first value for sensor id {0} file {1} is {2} ", sensor_id, one_info.FullName,
@@ -373,7 +373,7 @@ internal class MeasureFileManager
 					else
 					{
 						infolist.FirstValue.Clear();
-						if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+						if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
 						{
 							ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name +
 											  "() :NO first value for sensor id {0}", sensor_id);
@@ -386,7 +386,7 @@ internal class MeasureFileManager
 					tempValue.Clear();
 					if (f.ReadLastValue(protocol_manager, one_info.FullName, ref tempValue))
 					{
-						if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+						if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
 						{
 							ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name +
 											  "() :last value for sensor id {0} file {1} is {2} ", sensor_id, one_info.FullName,
@@ -397,7 +397,7 @@ internal class MeasureFileManager
 					else
 					{
 						infolist.LastValue.Clear();
-						if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+						if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
 						{
 							ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name +
 											  "() :NO last value for sensor id {0}", sensor_id);
@@ -428,7 +428,7 @@ internal class MeasureFileManager
 			}
 			else
 			{
-				if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+				if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
 				{
 					ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "() :NO value files for sensor id {0} - no first/last value", sensor_id);
 				}
@@ -438,7 +438,7 @@ internal class MeasureFileManager
 				infolist.LastValue.Clear();
 			}
 
-			if (ErrorLog.IsDebugLevelActive(DebugFlags.DATASOURCE_ADD_FILE_INFO))
+			if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDataStorePerf))
             {
 				ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): updated measure file data for sensor after {0} sec", stopwatch.Elapsed);
 			}

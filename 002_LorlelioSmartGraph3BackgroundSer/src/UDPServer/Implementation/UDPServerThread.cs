@@ -49,7 +49,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     /// All access to m_device_list from GUI calls and from the server thread goes through this
     /// section.
     /// </summary>
-    private readonly CriticalSection                   m_critical_section      = new CriticalSection("UDPServerThread", 5000, (DebugFlags)DebugFlags.CriticalSection);
+    private readonly CriticalSection                   m_critical_section      = new CriticalSection("UDPServerThread", 5000, (DebugFlags)DebugFlags.DebugUDPServerLocking);
     private readonly UDPNetworkDeviceList              m_device_list           = new UDPNetworkDeviceList();
     /// <summary>
     /// Only the server thread reads and writes this buffer, through ReadUDP and BytesAvailable.
@@ -83,7 +83,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     public IUDPNetworkDeviceList GetUDPDeviceList ( ISG3GuiClient client )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -131,7 +131,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     public String GetAddressForDevice ( ISG3GuiClient client, ulong device_mac )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -218,14 +218,14 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     {
       if ( m_thread_started == true )
       {
-        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.ErrorCall ) )
+        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): thread already started !?");
         }
         return;
       }
 
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -258,7 +258,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     {
       try
       {
-        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
         }
@@ -289,7 +289,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         }
         // The caller must size buffer so that offset + to_read fits. ReceiveFrame sizes its
         // buffers for exactly this.
-        if ( buffer.Length + offset < to_read )                     // buffer too small for requested data !!
+        if ( buffer.Length < offset + to_read )                     // buffer too small for requested data !!
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  buffer too small ! - requested {0} buffer size {1} offset {2}", 
                             to_read, buffer.Length, offset);     
@@ -328,7 +328,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     private Boolean ReceiveFrame  (   out BinaryFrame request )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -357,7 +357,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
           return false;
         }
 
-        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+        if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received {0} byte {1} - offset is {2}", header_len, dump.HexDump(buffer_1,(uint)header_len), len_read);
         }
@@ -432,7 +432,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     private void ProcessReadIPConfigResponse ( ISG3GuiClient client, BinaryFrame   request, ref Boolean device_list_changed)
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -483,13 +483,13 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
           if ( add_device )
           {
-            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
             {
               ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received UDP <ip config> from new device with ip {0}", addr);
             }
 
             //check-if-is-really-new-device: mac-address known in system:
-            IDevice find_device = m_data_source.GetDeviceByDeviceSpecificId(client, mac, DeviceTypeEnum.UDPNetworkDevice);
+            IDevice find_device = m_data_source.GetDeviceByDeviceSpecificId(client, mac, DeviceTypeEnum.LoggerNGDevice);
             if ( find_device == null)
             {
               device.IsNewDevice = true;   //show it to user in udp interface device-list
@@ -507,7 +507,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
             //if it is a new device and mac-address has been added to system in the meantime (gui) - remove from list in store
             if ( device.IsNewDevice == true )
             {
-              IDevice find_device = m_data_source.GetDeviceByDeviceSpecificId(client, mac, DeviceTypeEnum.UDPNetworkDevice);
+              IDevice find_device = m_data_source.GetDeviceByDeviceSpecificId(client, mac, DeviceTypeEnum.LoggerNGDevice);
               if ( find_device != null ) 
               {
                 device.IsNewDevice = false;  //do not show it to the user in udp interface device-list
@@ -515,7 +515,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
               }
             }
 
-            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
             {
               ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received UDP <ip config> from known device with ip {0}", addr);
             }
@@ -546,7 +546,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     private void ProcessSetIpConfigResponse ( ISG3GuiClient client, BinaryFrame request, ref Boolean device_config_changed)
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -569,14 +569,14 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
           // from changing the current settings.
           device.CurrentNetworkConfig            = device.EditedNetworkConfig.DeepClone();     //make new network config out of the one edited ...
 
-          if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+          if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
           {
             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received UDP <SET ip config response> from known device with ip {0}", 
                               device.CurrentNetworkConfig.IpAddress.ToString());
           }
 
           //protocol new set device config success - create special event
-          m_protocol_manager.AddEvent(client, false, ElementTypeEnum.UDPNetworkDevice, Guid.Empty, EventTypeEnum.UDPNewDeviceSettingsResult, SG3ErrorCodeEnum.Success, device.MacAddrString, "", true, true);
+          m_protocol_manager.AddEvent(client, false, ElementTypeEnum.Device, Guid.Empty, EventTypeEnum.DeviceNetworkConfigChangeOk, SG3ErrorCodeEnum.NoError, device.MacAddrString, "", true, true);
 
           // The caller reacts to this flag with a new scan that clears the list, so the device is
           // listed again with the settings it now reports.
@@ -585,7 +585,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         }
         else
         {
-          if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+          if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
           {
             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received response from unknown device/mac address {0}", mac.ToString ( "X8" ));
           }
@@ -609,13 +609,13 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
             device.EditedNetworkConfig             = device.CurrentNetworkConfig.DeepClone();     //get old config back ...
 
             //protocol new set device config failure - create special event
-            m_protocol_manager.AddEvent(client, true, ElementTypeEnum.UDPNetworkDevice, Guid.Empty, EventTypeEnum.UDPNewDeviceSettingsError, SG3ErrorCodeEnum.Success, device.MacAddrString, "", true, true);
+            m_protocol_manager.AddEvent(client, true, ElementTypeEnum.Device, Guid.Empty, EventTypeEnum.DeviceConfigWriteError, SG3ErrorCodeEnum.NoError, device.MacAddrString, "", true, true);
 
             return;
           }
           else
           {
-            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+            if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
             {
               ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received response from unknown device/mac address {0}",
                                 mac.ToString ("X8"));
@@ -637,7 +637,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     public void SendEditedNetworkConfig   ( ISG3GuiClient client, IUDPNetworkDevice udp_dev )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -669,7 +669,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     private Boolean  ProcessMessage   ( ISG3GuiClient client, BinaryFrame request, 
                                         ref Boolean device_list_changed, ref Boolean device_config_changed )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -714,7 +714,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     public void SendBroadCastScan(ISG3GuiClient client, Boolean clear_list)
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -745,7 +745,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
     private void InvokeUDPDeviceListChanged ( ISG3GuiClient client )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -764,12 +764,12 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     //throws other problems
     private void SendBroadCastData ( byte[] data, Int32 port )
     {
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
 
-      IPAddress addr = IPAddress.Broadcast;
+      IPAddress addr = IPAddress.Parse(m_device_settings.UDPBroadcastAddress);
 
       try
       {
@@ -860,7 +860,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
       m_udp_server_socket.SendTimeout    = 1000;            //in millisecond
       m_udp_server_socket.ReceiveTimeout = 1000;            //in millisecond
 
-      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPLayerCalls ) )
+      if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
       {
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): called");
       }
@@ -904,7 +904,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
                 {
                   if ( ProcessMessage( null, request, ref ret_device_list_changed, ref ret_device_config_changed ) )
                   {
-                    if ( ErrorLog.IsDebugLevelActive ( DebugFlags.UDPFrame ) )
+                    if ( ErrorLog.IsDebugLevelActive ( DebugFlags.DebugUDPServer ) )
                     {
                       ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): received message via UDP OK !");
                     }
@@ -957,7 +957,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}",
                           e.ToString ());
 
-        m_protocol_manager.AddEvent(null, true, ElementTypeEnum.LogicItem, Guid.Empty, EventTypeEnum.ProcessInternalEvent, SG3ErrorCodeEnum.NetworkError, "", e.ToString(), true, true);
+        m_protocol_manager.AddEvent(null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CommunicationError, SG3ErrorCodeEnum.ErrorSocketBind, "", e.ToString(), true, true);
 
         m_udp_server_socket.Close();
         m_thread_started  = false;  //we're down ...

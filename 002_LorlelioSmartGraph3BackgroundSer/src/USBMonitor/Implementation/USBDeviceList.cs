@@ -165,7 +165,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         /// <summary>
         /// One named lock per list instance, used by every public method above.
         /// </summary>
-        private readonly CriticalSection m_critical_section = new CriticalSection(@"USBDeviceList", 5000, DebugFlags.LockSection);
+        private readonly CriticalSection m_critical_section = new CriticalSection(@"USBDeviceList", 5000, DebugFlags.DebugUSBDeviceListLocking);
         #endregion
 
     }

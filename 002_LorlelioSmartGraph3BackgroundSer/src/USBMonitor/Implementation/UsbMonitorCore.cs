@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Lorlelio.Communication.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Model;
@@ -110,7 +109,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 }
 
 
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                 {
                     ErrorLog.WriteLog(@"{0}.{1}(): {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, Win32DeviceManagement.MessageTypeToString(m.WParam.ToInt32()));
                 }
@@ -126,7 +125,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                     {
                         //Device has been connected
                         //Check whether the device is in the list of known devices
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                         {
                             ErrorLog.WriteLog(@"{0}.{1}(): Device {2} has been attached", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, device_name);
                         }
@@ -135,7 +134,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                         if (device_list.GetDeviceByUSBPathName(device_name) != null)
                         {
                             //Device found in list
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                             {
                                 ErrorLog.WriteLog(@"{0}.{1}(): attached device found in list !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                             }
@@ -146,7 +145,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                         {
                             //Connected device is not in the list of configured devices !
                             //Add the device to the list
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                             {
                                 ErrorLog.WriteLog(@"{0}.{1}(): attached device NOT found in list !?", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                             }
@@ -170,7 +169,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                     {
                         //Device with unknown name has been connected
                         //Need to rescan all devices
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                         {
                             ErrorLog.WriteLog(@"{0}.{1}(): an unnamed device has been attached - scanning for devices!", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                         }
@@ -186,7 +185,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                     //Check whether the device is in the list of known devices
                     if (device_has_name)
                     {
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                         {
                             ErrorLog.WriteLog(@"{0}.{1}(): Device {2} has been removed", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, device_name);
                         }
@@ -203,7 +202,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                         if (usb_device != null)
                         {
                             //Device found in the list
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                             {
                                 ErrorLog.WriteLog(@"{0}.{1}(): detached device found in list! Removing !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                             }
@@ -215,7 +214,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                         if(!device_found)
                         {
                             //Device not found in the list
-                            if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                            if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                             {
                                 ErrorLog.WriteLog(@"{0}.{1}(): device {2} not found in list !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, device_name);
                             }
@@ -224,7 +223,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                     else
                     {
                         //Device has been disconnected
-                        if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                        if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                         {
                             ErrorLog.WriteLog(@"{0}.{1}(): An unnamed/unknown device has been removed.", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                         }
@@ -260,13 +259,13 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 //Get the GUID for the device-type 
                 Win32Hid.HidD_GetHidGuid(ref hidGuid);
 
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.USBConnectionscan))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                 {
                     ErrorLog.WriteLog(@"USBConnectionList.ScanDevices(): GetHIDGuid: {0}", SystemError.LastError2String());
                 }
 
 
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.USBConnectionscan))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                 {
                     ErrorLog.WriteLog(@"USBConnectionList.ScanDevices(): GUID for system HIDs: " + hidGuid.ToString());
                 }
@@ -297,7 +296,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                             if (device_list.GetDeviceByUSBPathName(device_name) != null)
                             {
                                 //Device found in the list of configured devices
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                                 {
                                     ErrorLog.WriteLog(@"USBConnectionList.ScanDevices(): attached device already found in list !");
                                 }
@@ -310,17 +309,19 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                                 //This is a new device, add it to the list
                                 AddDeviceToList(client, usb_connection, device_list, configured_devices);
 
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                                 {
                                     ErrorLog.WriteLog(@"USBConnectionList.ScanDevices(): new device {0} added to list", device_name);
                                 }
                            }
                             else
                             {
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.USBConnectionscan))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                                 {
                                     ErrorLog.WriteLog(@"USBConnectionList.ScanDevices(): device {0}  already in list", device_name);
                                 }
+                                // the listed device keeps its own connection
+                                usb_connection.Close();
                             }
 
                         }
@@ -361,6 +362,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 {
                     //Device already exists, simply add it
                     device_list.Add(usb_device);
+                    // it keeps its own connection: the one just opened for the scan is closed
+                    usb_connection.Close();
                     // That device is added with List.Add, so this path takes no lock and attaches
                     // no ConnectionClosed handler.
                     return;
@@ -379,6 +382,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             else
             {
                 ErrorLog.WriteLog(@"{0}.{1}(): error identifying new device !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
+                usb_connection.Close();
             }
         }
         #endregion
@@ -443,7 +447,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                             if (sg3_device != null)
                             {
                                 //SG3 database knows this device 
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                                 {
                                     ErrorLog.WriteLog(@"{0}.{1}(): connected device is ""known""", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                                 }
@@ -452,7 +456,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                             else
                             {
                                 //Device not registered in SG3
-                                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                                 {
                                     ErrorLog.WriteLog(@"{0}.{1}(): connected device is new device !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                                 }
@@ -501,7 +505,12 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
 
             request = null;
 
-            bytes_available = usb_connection.RxAvail();
+            // The answer comes in input reports that the connection collects: wait up to its
+            // timeout for a header.
+            for (uint waited = 0; (bytes_available = usb_connection.RxAvail()) < 12 && waited < usb_connection.GetCommTimeout(); waited += 10)
+            {
+                System.Threading.Thread.Sleep(10);
+            }
 
             //Check that at least a header is avalaible
             if (bytes_available < 12)
@@ -519,7 +528,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 }
 
                 //Everything seems fine
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitorCore))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                 {
                     ErrorLog.WriteLog(@"{0}.{1}(): received {2} byte {3} - offset is {4}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, bytes_available, su.HexDump(rx_array, bytes_available), bytes_read);
                 }

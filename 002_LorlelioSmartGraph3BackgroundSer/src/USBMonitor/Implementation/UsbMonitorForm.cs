@@ -32,7 +32,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
 		/// </summary>
 		private readonly ArrayList m_new_device_needs_firmware_delegates = new ArrayList();
 
-		private readonly CriticalSection m_critical_section = new CriticalSection("USBDeviceList", 2000, DebugFlags.MoreDeviceInfo);
+		private readonly CriticalSection m_critical_section = new CriticalSection("USBDeviceList", 2000, DebugFlags.DebugUSBDeviceListLocking);
 		private readonly USBDeviceList m_device_list = new USBDeviceList();
 
 		public UsbMonitorForm(ISG3BackgroundServices sg3_background_services, Dispatcher dispatcher)

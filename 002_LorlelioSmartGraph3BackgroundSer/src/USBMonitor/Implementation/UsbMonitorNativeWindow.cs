@@ -37,7 +37,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         /// 2000 passed here is the lock wait used by LockSection, and a failed lock makes callers
         /// give up rather than block.
         /// </summary>
-        private readonly CriticalSection m_critical_section = new CriticalSection("USBDeviceList", 2000, DebugFlags.UsbDeviceList);
+        private readonly CriticalSection m_critical_section = new CriticalSection("USBDeviceList", 2000, DebugFlags.DebugUSBDeviceListLocking);
 
         /// <summary>
         /// Mirrors every handler added through NewDeviceNeedsFirmware so the finalizer can detach
@@ -57,7 +57,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             m_sg3_background_services = sg3_background_services;
 
             m_service_base = service_base;
-            Handle = service_base.SG3ServiceHandle;
+            // without a service base (started with none) no handle receives device notices
+            Handle = (service_base != null) ? service_base.SG3ServiceHandle : IntPtr.Zero;
 
             // The firmware handler is attached before the first scan, so a device found by that
             // scan can already raise the event.
@@ -111,7 +112,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 // stays plugged in is added once.
                 if (m_device_list.GetDeviceByUSBPathName(usb_device.USBConn.DestinationAddress) == null)
                 {
-                    if (Lorlelio.Tools.Logging.ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitor))
+                    if (Lorlelio.Tools.Logging.ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                     {
                         Lorlelio.Tools.Logging.ErrorLog.WriteLog("{0}.{1}(): adding new device to device list", MethodInfo.GetCurrentMethod().DeclaringType, MethodInfo.GetCurrentMethod().Name);
                     }
@@ -132,7 +133,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 {
                     if (old_device_list.GetDeviceByUSBPathName(usb_device.USBConn.DestinationAddress) == null)
                     {
-                        if (Lorlelio.Tools.Logging.ErrorLog.IsDebugLevelActive(DebugFlags.UsbMonitor))
+                        if (Lorlelio.Tools.Logging.ErrorLog.IsDebugLevelActive(DebugFlags.DebugUSB))
                         {
                             Lorlelio.Tools.Logging.ErrorLog.WriteLog("{0}.{1}(): cosing a device connection to remove it from device list", MethodInfo.GetCurrentMethod().DeclaringType, MethodInfo.GetCurrentMethod().Name);
                         }

@@ -39,7 +39,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         /// Serialises EndUSBMonitorThread and GetConnectionForDevice. Callers wait up to the 5000
         /// given here and then get no result.
         /// </summary>
-        private readonly CriticalSection m_critical_section = new CriticalSection("USBMonitorThread", 5000, DebugFlags.ThreadSync);
+        private readonly CriticalSection m_critical_section = new CriticalSection("USBMonitorThread", 5000, DebugFlags.DebugUSBServerLocking);
         private readonly ArrayList m_new_device_needs_firmware_delegates = new ArrayList();
 
         private ISG3ServiceBase m_service_base = null;
@@ -104,7 +104,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
 
             if (m_thread_started)
             {
-                if (ErrorLog.IsDebugLevelActive(DebugFlags.General))
+                if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugMsg))
                 {
                     ErrorLog.WriteLog("{0}.{1}(): already started !?", MethodInfo.GetCurrentMethod().DeclaringType, MethodInfo.GetCurrentMethod().Name);
                 }
@@ -215,8 +215,18 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         {
             // The device is kept here instead of passed on, because subscribers receive null as
             // device; they fetch the connection through GetConnectionForDevice with id 0. A newer
-            // report replaces an unclaimed one.
+            // report replaces an unclaimed one, whose connection is closed.
+            bool locked = m_critical_section.LockSection(MethodInfo.GetCurrentMethod().Name);
+            IUSBDevice unclaimed = m_blank_device;
             m_blank_device = device;
+            if (locked)
+            {
+                m_critical_section.ReleaseSection(MethodInfo.GetCurrentMethod().Name);
+            }
+            if (unclaimed != null && unclaimed != device)
+            {
+                unclaimed.Conn.Close();
+            }
             RaiseNewDeviceNeedsFirmwareEvent(ea);
         }
 
@@ -324,6 +334,12 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                     // Cleared before the next pass creates a new monitor; EndUSBMonitorThread
                     // called in this gap has no monitor to stop.
                     m_usb_monitor = null;
+
+                    // a monitor that cannot start is retried after a pause, not at once
+                    if (AppControl.KeepRunning)
+                    {
+                        Thread.Sleep(1000);
+                    }
                 } // while
 
                 // Reached once AppControl.KeepRunning turns false. From then on

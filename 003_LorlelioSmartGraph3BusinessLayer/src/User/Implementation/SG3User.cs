@@ -77,7 +77,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.User.Implementation
         /// </summary>
         public bool DeviceIsAssigned(Guid device_id)
         {
-            return m_assigned_devices.Contains(device_id);
+            // Without an active assignment the user is not limited to some devices.
+            return !DeviceAssignmentActive || m_assigned_devices.Contains(device_id);
         }
 
         public void AddDevice(Guid device_id)

@@ -18,6 +18,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 		private const ushort DEFAULT_DEVICE_TCP_PORT = 5000;
 		private const uint DEFAULT_LOGGERNG_TIMEOUT = 5000;
 		private const int DEFAULT_MAX_DEVICE_BACKUP_DIRS = 5;
+		private const string DEFAULT_UDP_BROADCAST_ADDRESS = "255.255.255.255";
 
 		public DeviceSetgs()
 		{
@@ -26,6 +27,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 			DefaultDeviceTCPPort = DEFAULT_DEVICE_TCP_PORT;
 			LoggerNGTimeout = DEFAULT_LOGGERNG_TIMEOUT;
 			MaxDeviceBackupDirs = DEFAULT_MAX_DEVICE_BACKUP_DIRS;
+			UDPBroadcastAddress = DEFAULT_UDP_BROADCAST_ADDRESS;
 		}
 
 		public ushort DefaultDeviceUDPPort { get; private set; }
@@ -34,6 +36,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 		public bool AllowTallafenDevices { get; private set; }
 		public uint LoggerNGTimeout { get; private set; }
 		public int MaxDeviceBackupDirs { get; private set; }
+		public string UDPBroadcastAddress { get; private set; }
 
 		internal void Read(IniFile ini_file)
 		{
@@ -43,6 +46,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 			AllowTallafenDevices = ini_file.IniReadBool(SECTION, "AllowTallafenDevices", false);
 			LoggerNGTimeout = ini_file.IniReadUInt32(SECTION, "LoggerNGTimeout", DEFAULT_LOGGERNG_TIMEOUT);
 			MaxDeviceBackupDirs = ini_file.IniReadInt32(SECTION, "MaxDeviceBackupDirs", DEFAULT_MAX_DEVICE_BACKUP_DIRS);
+			UDPBroadcastAddress = ini_file.IniReadUniString(SECTION, "UDPBroadcastAddress", DEFAULT_UDP_BROADCAST_ADDRESS);
 		}
 
 		internal bool Write(IniFile ini_file)
@@ -52,7 +56,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 				&& ini_file.IniWriteUInt16(SECTION, "DefaultDeviceTCPPort", DefaultDeviceTCPPort)
 				&& ini_file.IniWriteBool(SECTION, "AllowTallafenDevices", AllowTallafenDevices)
 				&& ini_file.IniWriteUInt32(SECTION, "LoggerNGTimeout", LoggerNGTimeout)
-				&& ini_file.IniWriteInt32(SECTION, "MaxDeviceBackupDirs", MaxDeviceBackupDirs);
+				&& ini_file.IniWriteInt32(SECTION, "MaxDeviceBackupDirs", MaxDeviceBackupDirs)
+				&& ini_file.IniWriteUniString(SECTION, "UDPBroadcastAddress", UDPBroadcastAddress);
 		}
 	}
 }

@@ -17,5 +17,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model
 		/// How many backup folders of deleted devices are kept.
 		/// </summary>
 		int MaxDeviceBackupDirs { get; }
+		/// <summary>
+		/// Where the UDP server sends its scans: the limited broadcast address unless a run points it elsewhere.
+		/// </summary>
+		string UDPBroadcastAddress { get; }
 	}
 }

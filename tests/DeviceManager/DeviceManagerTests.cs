@@ -1,0 +1,293 @@
+namespace SmartGraph3.Tests.DeviceManager
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Diagnostics;
+	using System.IO;
+	using System.Linq;
+	using System.Threading;
+	using Lorlelio.Communication.Implementation;
+	using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
+	using Lorlelio.SmartGraph3.BackgroundServices.DeviceManager.Implementation;
+	using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.UserSpecificConfigData.Model;
+	using SmartGraph3.Tests.Devices;
+	using Xunit;
+	using Xunit.Abstractions;
+
+	/// <summary>
+	/// The engine's device manager with the data store, device factory and protocol manager on a
+	/// temporary data folder, against the stand-in device over TCP and a serial pty. No USB monitor
+	/// and no UDP server (no broadcast leaves a test).
+	/// </summary>
+	public class DeviceManagerTests : IDisposable
+	{
+		private readonly ITestOutputHelper m_out;
+		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3dm_" + Guid.NewGuid().ToString("N"));
+		private readonly Engine m_engine;
+		private readonly List<IDeviceStatusEventArgs> m_statuses = new List<IDeviceStatusEventArgs>();
+		private readonly List<IProtocolEvent> m_events = new List<IProtocolEvent>();
+
+		private class Engine : ISG3BackgroundServices
+		{
+			public Engine(string data_dir)
+			{
+				BackgroundSettings = new BackgroundSetgs(new ProgSettings { IniFileName = Path.Combine(data_dir, "SmartGraph3.ini"), AppDataPath = data_dir });
+				ProtocolManager = new SG3ProtocolManager(this);
+				DeviceFactory = new DeviceFactory(this);
+				DataSource = new DataStore(this);
+				Manager = new SG3DeviceManager(this);
+			}
+
+			public SG3DeviceManager Manager { get; private set; }
+			public IBackgroundSettings BackgroundSettings { get; set; }
+			public ISG3ProtocolManager ProtocolManager { get; private set; }
+			public IDeviceFactory DeviceFactory { get; private set; }
+			public ISG3DataSource DataSource { get; private set; }
+			public ISG3DeviceManager DeviceManager { get { return Manager; } }
+			public ISG3USBMonitor USBMonitor { get { return null; } }
+			public ISG3UDPServer UDPServer { get { return null; } }
+			public ISmartGraph3APIServer SmartGraph3API { get { return null; } }
+			public ISG3UserManager UserManager { get { return null; } }
+			public IUserSpecificConfigFileStore UserSpecificConfigFileStore { get { return null; } }
+			public bool StartSG3API() { return false; }
+			public bool StopSG3API() { return false; }
+			public void StartServices(ISG3ServiceBase service_base) { }
+			public void StopServices() { }
+		}
+
+		public DeviceManagerTests(ITestOutputHelper output)
+		{
+			m_out = output;
+			m_engine = new Engine(m_temp_dir);
+			m_engine.Manager.DeviceStatusChangedEvent += (s, e) => { lock (m_statuses) m_statuses.Add(e); };
+			m_engine.ProtocolManager.ProtocolEventAdded += (s, e) => { lock (m_events) m_events.Add(e); };
+		}
+
+		public void Dispose()
+		{
+			m_engine.Manager.StopDeviceManagerThread();
+			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+		}
+
+		private SG3DeviceManager Manager
+		{
+			get { return m_engine.Manager; }
+		}
+
+		private ISG3DataSource Store
+		{
+			get { return m_engine.DataSource; }
+		}
+
+		private IDevice IdentifyStandIn(StandInDevice stand_in)
+		{
+			Assert.True(Manager.IdentifyDevice(null, "127.0.0.1", (ushort)stand_in.TcpPort, true));
+			IDevice device = Assert.Single(Store.GetAllDevices(null));
+			Assert.Equal(stand_in.DeviceId, device.ConfigData.DeviceSpecificId);
+			return device;
+		}
+
+		private void WaitIdle(IDevice device)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (Manager.GetDeviceIsBusy(null, device))
+			{
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "device action does not end");
+				Thread.Sleep(50);
+			}
+		}
+
+		private IProtocolEvent LastEvent(IDevice device)
+		{
+			lock (m_events)
+				return m_events.Last(e => e.EventObject.ElementId == device.SG3DeviceId);
+		}
+
+		private List<DeviceStatusEnum> Statuses(IDevice device)
+		{
+			lock (m_statuses)
+				return m_statuses.Where(s => s.DeviceId == device.SG3DeviceId).Select(s => s.Status.StatusEnum).ToList();
+		}
+
+		private ISensorValueList StoredValues(ISensorChannel channel)
+		{
+			ISensorValueList values;
+			Store.ReadSensorValues(null, channel.SG3SensorId, out values, DateTime.Today.AddDays(-1), DateTime.Now.AddDays(1));
+			return values;
+		}
+
+		[Fact]
+		public void NetworkDeviceIsIdentifiedAndItsStoredValuesSaved()
+		{
+			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --sample 1 --store 1 --history 12"))
+			{
+				IDevice device = IdentifyStandIn(stand_in);
+				Assert.Equal(EventTypeEnum.DeviceAdded, LastEvent(device).EventType.EventType);
+
+				Assert.True(device.ConfigData.ManualPollReadStore);
+				Assert.True(Manager.GetData(null, device, true));
+				// one action per device: a second one is refused while the first runs
+				Assert.True(Manager.GetDeviceIsBusy(null, device));
+				Assert.False(Manager.Reset(null, device, true));
+				Assert.Equal(EventTypeEnum.DeviceIsBusy, LastEvent(device).EventType.EventType);
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
+
+				var logged = stand_in.Reported("LOG");
+				foreach (ISensorChannel channel in Store.GetDeviceBySG3Id(null, device.SG3DeviceId).SensorList)
+				{
+					ISensorValueList values = StoredValues(channel);
+					Assert.True(values.Count >= 12, channel + ": " + values.Count);
+					foreach (ISensorValue value in values)
+					{
+						uint t = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
+						Assert.Equal(logged.Single(l => l.Item1 == t && l.Item2 == channel.ChannelNr).Item3, value.Value, 4);
+					}
+				}
+				List<DeviceStatusEnum> statuses = Statuses(device);
+				Assert.Contains(DeviceStatusEnum.StatusConnecting, statuses);
+				Assert.Contains(DeviceStatusEnum.StatusReadingData, statuses);
+				Assert.Equal(DeviceStatusEnum.StatusIdle, statuses.Last());
+			}
+		}
+
+		[Fact]
+		public void ClockConfigurationAndResetAreDoneOnTheDevice()
+		{
+			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --clock-offset -7200"))
+			{
+				IDevice device = IdentifyStandIn(stand_in);
+
+				Assert.True(Manager.SyncClock(null, device, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceClockSynced, LastEvent(device).EventType.EventType);
+				Assert.True(stand_in.Printed("CLOCK "));
+				Assert.InRange((DateTimeOffset.Now - Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.LastClockSync).TotalSeconds, 0, 60);
+
+				Assert.True(Manager.ReadConfig(null, device, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceConfigRead, LastEvent(device).EventType.EventType);
+
+				// an edit made on the caller's copy is written to the device and stored
+				IDevice edited = Store.GetDeviceBySG3Id(null, device.SG3DeviceId);
+				edited.ConfigData.EditedValues.DeviceName = "Hall 7";
+				Assert.True(Manager.WriteConfigChanges(null, edited, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceConfigWritten, LastEvent(device).EventType.EventType);
+				Assert.Equal("Hall 7", Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.DeviceName);
+				TcpIpConnection connection = new TcpIpConnection("127.0.0.1", (ushort)stand_in.TcpPort, 3000);
+				Assert.True(connection.Open());
+				LoggerNGDevice reread = new LoggerNGDevice(null);
+				Assert.True(reread.ReadDeviceConfig(null, null, null, null, connection));
+				connection.Close();
+				Assert.Equal("Hall 7", reread.ConfigData.DeviceName);
+				Assert.Equal(reread.ConfigData.ConfigCRC, Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.ConfigCRC);
+
+				Assert.True(Manager.Reset(null, device, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceReset, LastEvent(device).EventType.EventType);
+
+				List<DeviceStatusEnum> statuses = Statuses(device);
+				Assert.Contains(DeviceStatusEnum.StatusSettingClock, statuses);
+				Assert.Contains(DeviceStatusEnum.StatusReadingConfig, statuses);
+				Assert.Contains(DeviceStatusEnum.StatusWritingConfig, statuses);
+				Assert.Contains(DeviceStatusEnum.StatusReset, statuses);
+			}
+		}
+
+		[Fact]
+		public void ThreadPollsTheDeviceAsItsPollParametersSayUntilStopped()
+		{
+			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --sample 1 --store 1 --history 0"))
+			{
+				IDevice device = IdentifyStandIn(stand_in);
+				IChangeableDeviceAttributes poll = device.ConfigData.CurrentValues;
+				poll.AutoPollActive = true;
+				poll.AutoPollInterval = TimeIVEnum.Int1Sec;
+				poll.AutoPollStart = DateTime.Today;
+				poll.AutoPollReadStore = false;
+				Store.UpdateDevicePollParams(null, device, true);
+
+				Manager.StartDeviceManagerThread();
+				ISensorChannel channel = device.SensorList[0];
+				Stopwatch watch = Stopwatch.StartNew();
+				while (StoredValues(channel).Count < 3)
+				{
+					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no automatic poll");
+					Thread.Sleep(200);
+				}
+				Manager.StopDeviceManagerThread();
+				WaitIdle(device);
+
+				ISensorValueList values = StoredValues(channel);
+				var reported = stand_in.Reported("CUR").Where(c => c.Item2 == channel.ChannelNr).ToList();
+				foreach (ISensorValue value in values)
+					Assert.Contains(reported, c => Math.Abs(c.Item3 - value.Value) < 1e-4);
+				lock (m_statuses)
+					Assert.Contains(m_statuses, s => s.DeviceId == device.SG3DeviceId && s.AutoPollActive && s.Status.NextAutopollTime > DateTime.Now.AddSeconds(-5));
+
+				Thread.Sleep(2500);
+				Assert.Equal(values.Count, StoredValues(channel).Count);
+			}
+		}
+
+		[Fact]
+		public void SerialLoggerIsIdentifiedOnItsPortAndItsValuesSaved()
+		{
+			if (!File.Exists("/usr/bin/socat"))
+			{
+				m_out.WriteLine("socat is missing: serial pty test skipped");
+				return;
+			}
+			Assert.True((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libtiocmshim.so"),
+						"run the tests with LD_PRELOAD=stubs/ptyshim/libtiocmshim.so (see README): Mono's SerialPort needs it on a pty");
+			string pty = Path.Combine(Path.GetTempPath(), "sg3dm_logger_" + Guid.NewGuid().ToString("N"));
+			using (StandInDevice stand_in = new StandInDevice("--kind logger2c --sample 1 --store 1 --history 5"))
+			using (Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + pty + " tcp:127.0.0.1:" + stand_in.TcpPort) { UseShellExecute = false }))
+			{
+				try
+				{
+					for (int i = 0; i < 50 && !File.Exists(pty); i++)
+						Thread.Sleep(100);
+					SerialPortInfo port = new SerialPortInfo(pty) { IsConfigured = true, IsActive = true };
+					m_engine.BackgroundSettings.SerialPortConfig.ConfiguredSerialPorts.Add(port);
+
+					Assert.True(Manager.GetSerialDeviceData(null, port, true));
+					IDevice device = Assert.Single(Store.GetAllDevices(null));
+					Assert.Equal(stand_in.DeviceId, device.ConfigData.DeviceSpecificId);
+					WaitIdle(device);
+					Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
+					ISensorValueList values = StoredValues(device.SensorList.GetSensorByChannelNr(1));
+					Assert.True(values.Count >= 5, values.Count.ToString());
+					var logged = stand_in.Reported("LOG");
+					foreach (ISensorValue value in values)
+					{
+						uint t = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
+						// the logger logs raw 16-bit readings; the channel spreads them over -30..70 °C
+						Assert.Equal(-30 + logged.Single(l => l.Item1 == t && l.Item2 == 1).Item3 * 100 / 65535, value.Value, 4);
+					}
+				}
+				finally
+				{
+					socat.Kill();
+				}
+			}
+		}
+	}
+}
