@@ -16,13 +16,15 @@ namespace Lorlelio.SmartGraph3.GUI
 	{
 		private readonly Window m_owner;
 		private readonly IBackgroundServices m_background_services;
+		private readonly IAppSettings m_app_settings;
 		private DeviceStatusWindow m_device_status_window;
 		private ProtocolWindow m_protocol_window;
 
-		public DialogManager(Window owner, IBackgroundServices background_services)
+		public DialogManager(Window owner, IBackgroundServices background_services, IAppSettings app_settings)
 		{
 			m_owner = owner;
 			m_background_services = background_services;
+			m_app_settings = app_settings;
 		}
 
 		public void ShowDeviceStatusDlg(ISG3GuiClient client, bool activate)
@@ -53,7 +55,7 @@ namespace Lorlelio.SmartGraph3.GUI
 			}
 			if (m_protocol_window == null)
 			{
-				ProtocolViewModel view_model = new ProtocolViewModel(m_background_services, ((App)Application.Current).AppSettings.Client, m_owner.Dispatcher);
+				ProtocolViewModel view_model = new ProtocolViewModel(m_background_services, m_app_settings.Client, m_owner.Dispatcher);
 				m_protocol_window = new ProtocolWindow(m_owner) { DataContext = view_model };
 				m_protocol_window.Closed += (sender, e) => { view_model.Dispose(); m_protocol_window = null; };
 			}

@@ -40,7 +40,7 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
         {
             get
             {
-                if (ProgramSettings.MachineSpecificDataPath.EndsWith("\\"))
+                if (ProgramSettings.AppDataPath.EndsWith("\\"))
                     return ProgramSettings.AppDataPath + CONFIG_FILENAME;
 
                 return ProgramSettings.AppDataPath + "\\SensorTypeColors.xml";

@@ -182,6 +182,7 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 		{
 			PageConfigDataList[page_view_model.PageId] = page_view_model.ConfigData;
 			Pages.Add(page_view_model);
+			page_view_model.ShowSlider = ShowSlider;
 			page_view_model.Selected += page => SelectPage(page.PageId);
 			foreach (IDiagramViewModel diagram in page_view_model.Diagrams)
 				diagram.LDViewModel.ShowTimeSelectionCommand = new RelayCommand(SelectInterval);

@@ -78,11 +78,8 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 					Headers = null;
 				}
 
-				if (m_sensor_channels != null)
-				{
-					m_sensor_channels.Clear();
-					m_sensor_channels = null;
-				}
+				// The list belongs to the caller (the page's channels): only the reference is dropped.
+				m_sensor_channels = null;
 
 				if (StatisticsTable != null)
 				{
@@ -320,8 +317,7 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 
 				List<IStatisticsCalculator> stat_values = new List<IStatisticsCalculator>();
 
-				// The list is kept by reference, so the Clear in Dispose also empties the caller's
-				// list.
+				// The list is kept by reference; Dispose drops the reference and leaves the list as it is.
 				m_sensor_channels = sensor_channels;
 
 				XMinValue = min_value;
