@@ -17,7 +17,8 @@
  * a ReadFile that is waiting on the handle return FALSE.
  * Notifications: RegisterDeviceNotification keeps the registration and hands out its handle;
  * nothing here sends WM_DEVICECHANGE messages (the service's monitor polls).
- * Errors are reported through errno (Mono's SetLastError reads it on Linux).
+ * Errors are Win32 error codes, handed over in errno (Mono's SetLastError=true reads errno on
+ * Linux, and Win32Exception names the codes as Windows does).
  *
  * Build: gcc -shared -fPIC -O2 -o libsg3hid.so sg3hid.c -lpthread
  */
@@ -39,6 +40,18 @@
 #define MAX_LISTED 512
 #define PATH_LEN 260
 #define INVALID_HANDLE ((intptr_t)-1)
+
+/* Win32 error codes */
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_TOO_MANY_OPEN_FILES 4
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_ENOUGH_MEMORY 8
+#define ERROR_GEN_FAILURE 31
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_NO_MORE_ITEMS 259
+#define ERROR_OPERATION_ABORTED 995
+#define ERROR_DEVICE_NOT_CONNECTED 1167
 
 typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 static const GUID hid_guid = { 0x4D1E55B2, 0xF16F, 0x11CF, { 0x88, 0xCB, 0x00, 0x11, 0x11, 0x00, 0x00, 0x30 } };
@@ -102,7 +115,7 @@ intptr_t SetupDiGetClassDevs(const GUID *class_guid, void *enumerator, void *hwn
 	device_set *set = calloc(1, sizeof *set);
 	(void)enumerator; (void)hwnd_parent; (void)flags;
 	if (!set) {
-		errno = ENOMEM;
+		errno = ERROR_NOT_ENOUGH_MEMORY;
 		return INVALID_HANDLE;
 	}
 	if (class_guid && memcmp(class_guid, &hid_guid, sizeof hid_guid) == 0)
@@ -115,11 +128,11 @@ int SetupDiEnumDeviceInterfaces(intptr_t info_set, void *info_data, const GUID *
 	device_set *set = (device_set *)info_set;
 	(void)info_data;
 	if (!set || info_set == INVALID_HANDLE || !data || !class_guid) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_PARAMETER;
 		return 0;
 	}
 	if (index < 0 || index >= set->count || memcmp(class_guid, &hid_guid, sizeof hid_guid) != 0) {
-		errno = ENOENT;		/* ERROR_NO_MORE_ITEMS */
+		errno = ERROR_NO_MORE_ITEMS;
 		return 0;
 	}
 	data->InterfaceClassGuid = hid_guid;
@@ -135,14 +148,14 @@ int SetupDiGetDeviceInterfaceDetail(intptr_t info_set, SP_DEVICE_INTERFACE_DATA 
 	int32_t need;
 	(void)info_data;
 	if (!set || info_set == INVALID_HANDLE || !data || data->Reserved < 1 || data->Reserved > set->count) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_PARAMETER;
 		return 0;
 	}
 	need = 4 + (int32_t)strlen(set->dev[data->Reserved - 1].path) + 1;
 	if (required_size)
 		*required_size = need;
 	if (!detail || detail_size < need) {
-		errno = ENOBUFS;	/* ERROR_INSUFFICIENT_BUFFER */
+		errno = ERROR_INSUFFICIENT_BUFFER;
 		return 0;
 	}
 	strcpy(detail + 4, set->dev[data->Reserved - 1].path);
@@ -152,7 +165,7 @@ int SetupDiGetDeviceInterfaceDetail(intptr_t info_set, SP_DEVICE_INTERFACE_DATA 
 int32_t SetupDiDestroyDeviceInfoList(intptr_t info_set)
 {
 	if (!info_set || info_set == INVALID_HANDLE) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_HANDLE;
 		return 0;
 	}
 	free((device_set *)info_set);
@@ -186,7 +199,7 @@ static hid_handle *get_handle(intptr_t value)
 	}
 	pthread_mutex_unlock(&handle_lock);
 	if (!h)
-		errno = EBADF;
+		errno = ERROR_INVALID_HANDLE;
 	return h;
 }
 
@@ -206,20 +219,21 @@ intptr_t CreateFile(const char *file_name, uint32_t access, uint32_t share, void
 	(void)access; (void)share; (void)security; (void)disposition; (void)flags; (void)template_file;
 
 	if (!file_name || !find_listed(file_name, &dev)) {
-		errno = ENOENT;
+		errno = ERROR_FILE_NOT_FOUND;
 		return INVALID_HANDLE;
 	}
 	fd = socket(AF_INET, SOCK_STREAM | SOCK_CLOEXEC, 0);
-	if (fd < 0)
+	if (fd < 0) {
+		errno = ERROR_GEN_FAILURE;
 		return INVALID_HANDLE;
+	}
 	memset(&addr, 0, sizeof addr);
 	addr.sin_family = AF_INET;
 	addr.sin_port = htons((uint16_t)dev.port);
 	addr.sin_addr.s_addr = htonl(INADDR_LOOPBACK);
 	if (connect(fd, (struct sockaddr *)&addr, sizeof addr) != 0) {
-		int e = errno;
 		close(fd);
-		errno = e;
+		errno = ERROR_DEVICE_NOT_CONNECTED;	/* the stand-in device does not run */
 		return INVALID_HANDLE;
 	}
 	pthread_mutex_lock(&handle_lock);
@@ -228,7 +242,7 @@ intptr_t CreateFile(const char *file_name, uint32_t access, uint32_t share, void
 	if (i == MAX_HANDLES) {
 		pthread_mutex_unlock(&handle_lock);
 		close(fd);
-		errno = EMFILE;
+		errno = ERROR_TOO_MANY_OPEN_FILES;
 		return INVALID_HANDLE;
 	}
 	handles[i].used = 1;
@@ -253,21 +267,20 @@ int ReadFile(intptr_t file, uint8_t *buffer, uint32_t to_read, uint32_t *bytes_r
 	if (!h)
 		return 0;
 	if (to_read < 3) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_PARAMETER;
 	} else {
 		struct pollfd p = { h->fd, POLLIN, 0 };
 		for (;;) {
 			int r = poll(&p, 1, 500);
 			if (h->closing) {
-				errno = EBADF;
+				errno = ERROR_OPERATION_ABORTED;
 				break;
 			}
 			if (r > 0) {
 				size_t max = to_read - 2 > 255 ? 255 : to_read - 2;
 				ssize_t n = recv(h->fd, buffer + 2, max, 0);
 				if (n <= 0) {
-					if (n == 0)
-						errno = ENODEV;
+					errno = ERROR_DEVICE_NOT_CONNECTED;
 					break;
 				}
 				buffer[0] = 0;
@@ -278,10 +291,12 @@ int ReadFile(intptr_t file, uint8_t *buffer, uint32_t to_read, uint32_t *bytes_r
 				result = 1;
 				break;
 			}
-			if (r < 0 && errno != EINTR)
+			if (r < 0 && errno != EINTR) {
+				errno = ERROR_GEN_FAILURE;
 				break;
+			}
 			if (!find_listed(h->dev.path, NULL)) {
-				errno = ENODEV;
+				errno = ERROR_DEVICE_NOT_CONNECTED;
 				break;
 			}
 		}
@@ -300,9 +315,9 @@ int WriteFile(intptr_t file, const uint8_t *buffer, uint32_t to_write, uint32_t 
 	if (!h)
 		return 0;
 	if (to_write < 2 || buffer[1] > to_write - 2) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_PARAMETER;
 	} else if (!find_listed(h->dev.path, NULL)) {
-		errno = ENODEV;
+		errno = ERROR_DEVICE_NOT_CONNECTED;
 	} else {
 		size_t sent = 0;
 		while (sent < buffer[1]) {
@@ -311,7 +326,9 @@ int WriteFile(intptr_t file, const uint8_t *buffer, uint32_t to_write, uint32_t 
 				break;
 			sent += (size_t)n;
 		}
-		if (sent == buffer[1]) {
+		if (sent < buffer[1]) {
+			errno = ERROR_DEVICE_NOT_CONNECTED;
+		} else {
 			if (bytes_written)
 				*bytes_written = to_write;
 			result = 1;
@@ -372,7 +389,7 @@ unsigned char HidD_GetPreparsedData(intptr_t device, preparsed **data)
 		return 0;
 	put_handle(h);
 	if (!data || !(p = malloc(sizeof *p))) {
-		errno = ENOMEM;
+		errno = ERROR_NOT_ENOUGH_MEMORY;
 		return 0;
 	}
 	p->magic = PREPARSED_MAGIC;
@@ -413,7 +430,7 @@ intptr_t RegisterDeviceNotification(intptr_t recipient, const int32_t *filter, i
 	intptr_t result = 0;
 	int i;
 	if (!recipient || !filter || filter[0] < 12) {
-		errno = EINVAL;
+		errno = ERROR_INVALID_HANDLE;
 		return 0;
 	}
 	pthread_mutex_lock(&handle_lock);
@@ -428,7 +445,7 @@ intptr_t RegisterDeviceNotification(intptr_t recipient, const int32_t *filter, i
 		}
 	pthread_mutex_unlock(&handle_lock);
 	if (!result)
-		errno = ENOSPC;
+		errno = ERROR_NOT_ENOUGH_MEMORY;
 	return result;
 }
 
@@ -442,6 +459,6 @@ int UnregisterDeviceNotification(intptr_t handle)
 	}
 	pthread_mutex_unlock(&handle_lock);
 	if (!ok)
-		errno = EINVAL;
+		errno = ERROR_INVALID_HANDLE;
 	return ok;
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
+using Lorlelio.SmartGraph3.BackgroundServices.DeviceManager.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation;
@@ -41,6 +42,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
 
         private SG3ProtocolManager m_protocol_manager;
         private DataStore m_data_store;
+        private SG3DeviceManager m_device_manager;
         private UsbMonitorThread m_usb_monitor;
         private UDPServerThread m_udp_server;
 
@@ -71,10 +73,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
             get { return m_usb_monitor; }
         }
 
-        /// <summary>
-        /// The device manager (issue 8) is created in StartServices once it exists.
-        /// </summary>
-        public ISG3DeviceManager DeviceManager { get; private set; }
+        public ISG3DeviceManager DeviceManager
+        {
+            get { return m_device_manager; }
+        }
 
         public ISG3ProtocolManager ProtocolManager
         {
@@ -174,8 +176,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
                 UserSpecificConfigFileStore = new UserSpecificConfigFileStore(this);
 
                 // issue 12: SmartGraph3API = new SmartGraph3APIServer(m_data_store, <API port setting>);
-                // issue 8: DeviceManager = <device manager>(this); it uses data store, factory and
-                // protocol manager, later the USB monitor and the UDP server.
+
+                // uses data store, factory and protocol manager, later the USB monitor and the UDP
+                // server
+                m_device_manager = new SG3DeviceManager(this);
 
                 // their first scans use the data store and the device manager
                 m_usb_monitor = new UsbMonitorThread(this, ipc_settings);
@@ -183,7 +187,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
 
                 // issue 11: m_usb_monitor.StartUSBMonitorThread(service_base);
                 // issue 10: m_udp_server.StartUDPServerThread(); (its first scan broadcasts)
-                // issue 8: DeviceManager.StartDeviceManagerThread();
+                m_device_manager.StartDeviceManagerThread();
 
                 ErrorLog.WriteLog("{0}.{1}(): started", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
             }
@@ -207,7 +211,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
 
                 StopSG3API();
 
-                // issue 8: stop the device manager's polls here, before the flag is cleared
+                if (m_device_manager != null)
+                {
+                    m_device_manager.StopDeviceManagerThread();
+                }
 
                 AppCntl.Instance.ShutDown();
 

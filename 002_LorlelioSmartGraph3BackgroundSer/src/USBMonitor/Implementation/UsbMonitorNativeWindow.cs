@@ -85,9 +85,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         /// </summary>
         public void RunMonitorLoop()
         {
-            // One scan per second; the loop exits only after EndMonitor clears the flag or
+            // One scan per second; the loop exits after EndMonitor clears the flag, when the
+            // process shuts down (also if EndMonitor came before this monitor existed) or when
             // CheckDevices throws.
-            while (m_keep_running)
+            while (m_keep_running && AppCntl.Instance.KeepRunning)
             {
                 CheckDevices();
                 Thread.Sleep(1000);
