@@ -8,8 +8,9 @@
 # The service reads <common application data>/SmartGraph3/SmartGraph3.ini, which Mono puts at
 # /usr/share/SmartGraph3/SmartGraph3.ini. The service runs in a mount namespace of its own in
 # which DIR is mounted there, so nothing outside DIR is written. DIR/SmartGraph3.ini is made
-# on the first start (AppDataPath=DIR; [IPC] ServiceHost/ServicePort/UseService) and may be
-# edited. Run as root (unshare, mount). SG3_SERVICE_EXE names another SmartGraph3Service.exe.
+# on the first start (AppDataPath=DIR, the API off; [DeviceSettings] UDPBroadcastAddress=127.0.0.1;
+# [IPC] ServiceHost/ServicePort/UseService) and may be edited. Run as root (unshare, mount).
+# SG3_SERVICE_EXE names another SmartGraph3Service.exe.
 set -e
 cmd=$1
 dir=$(realpath -m "${2:?usage: $0 start|stop DIR [PORT]}")
@@ -19,7 +20,8 @@ exe=${SG3_SERVICE_EXE:-$(cd "$(dirname "$0")" && pwd)/bin/Debug/net48/SmartGraph
 case $cmd in
 start)
 	mkdir -p "$dir" /usr/share/SmartGraph3
-	[ -f "$dir/SmartGraph3.ini" ] || printf '[SmartGraph3]\nAppDataPath=%s\n[IPC]\nServiceHost=127.0.0.1\nServicePort=%s\nUseService=true\n' \
+	# the UDP server's device scans go to this machine only
+	[ -f "$dir/SmartGraph3.ini" ] || printf '[SmartGraph3]\nAppDataPath=%s\nSG3APIActive=false\nSG3APIPort=8090\n[DeviceSettings]\nUDPBroadcastAddress=127.0.0.1\n[IPC]\nServiceHost=127.0.0.1\nServicePort=%s\nUseService=true\n' \
 		"$dir" "$port" > "$dir/SmartGraph3.ini"
 	rm -f "$dir/service.lock"
 	# mono-service sends itself to the background and writes its pid to the lock file

@@ -85,7 +85,8 @@ namespace SmartGraph3.Tests.Api
 			engine.DataSource = store;
 			store.InstallDemoData(null);
 			ushort port = FreePort();
-			SmartGraph3APIServer server = new SmartGraph3APIServer(store, port);
+			engine.BackgroundSettings.ProgramSettings.SG3APIPort = port;
+			SmartGraph3APIServer server = new SmartGraph3APIServer(engine);
 			server.StartAPI();
 			try
 			{

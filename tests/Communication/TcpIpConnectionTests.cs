@@ -51,14 +51,16 @@ namespace SmartGraph3.Tests.Communication
 			Assert.Equal(new byte[] { 1, 2, 3 }, received);
 
 			m_peer.Send(new byte[] { 10, 11 });
-			Timer late_part = new Timer(_ => m_peer.Send(new byte[] { 12, 13 }), null, 200, Timeout.Infinite);
+			// a thread of its own: a busy thread pool (other tests) must not delay the late part
+			Thread late_part = new Thread(() => { Thread.Sleep(200); m_peer.Send(new byte[] { 12, 13 }); });
+			late_part.Start();
 			byte[] buffer = new byte[6];
 			uint offset = 1;
 			Assert.True(connection.Read(buffer, 4, ref offset));
 			Assert.Equal(5u, offset);
 			Assert.Equal(new byte[] { 0, 10, 11, 12, 13, 0 }, buffer);
 			Assert.Equal(CommErrorCodeEnum.NoError, connection.LastErrorCode);
-			late_part.Dispose();
+			late_part.Join();
 			connection.Close();
 		}
 

@@ -177,7 +177,7 @@ namespace SmartGraph3.Tests.DeviceManager
 				Assert.True(Manager.SyncClock(null, device, true));
 				WaitIdle(device);
 				Assert.Equal(EventTypeEnum.DeviceClockSynced, LastEvent(device).EventType.EventType);
-				Assert.True(stand_in.Printed("CLOCK "));
+				Assert.True(stand_in.WaitPrinted("CLOCK "));
 				Assert.InRange((DateTimeOffset.Now - Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.LastClockSync).TotalSeconds, 0, 60);
 
 				Assert.True(Manager.ReadConfig(null, device, true));

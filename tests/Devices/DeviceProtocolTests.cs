@@ -124,7 +124,7 @@ namespace SmartGraph3.Tests.Devices
 				DateTime after;
 				Assert.True(device.GetClock(null, connection, out after));
 				Assert.InRange((after - DateTime.UtcNow).TotalSeconds, -3, 3);
-				Assert.True(stand_in.Printed("CLOCK "));
+				Assert.True(stand_in.WaitPrinted("CLOCK "));
 				connection.Close();
 			}
 		}

@@ -44,24 +44,37 @@ namespace SmartGraph3.Tests.Devices
 				RedirectStandardError = true,
 			};
 			m_process = Process.Start(psi);
-			m_process.OutputDataReceived += (s, e) =>
-			{
-				if (e.Data == null)
-					return;
-				lock (m_lines)
-					m_lines.Add(e.Data);
-				Match m = Regex.Match(e.Data, @"^READY tcp=(\d+) .* id=(\d+)");
-				if (m.Success)
-				{
-					TcpPort = int.Parse(m.Groups[1].Value);
-					DeviceId = ulong.Parse(m.Groups[2].Value);
-					m_ready.Set();
-				}
-			};
-			m_process.BeginOutputReadLine();
+			// a thread of its own: the thread pool's async reads lag behind under load
+			new Thread(ReadOutput) { IsBackground = true }.Start();
 			m_process.BeginErrorReadLine();
 			if (!m_ready.Wait(TimeSpan.FromSeconds(30)))
 				throw new InvalidOperationException("stand-in device did not start: " + exe);
+		}
+
+		private void ReadOutput()
+		{
+			try
+			{
+				string line;
+				while ((line = m_process.StandardOutput.ReadLine()) != null)
+				{
+					lock (m_lines)
+					{
+						m_lines.Add(line);
+						Monitor.PulseAll(m_lines);
+					}
+					Match m = Regex.Match(line, @"^READY tcp=(\d+) .* id=(\d+)");
+					if (m.Success)
+					{
+						TcpPort = int.Parse(m.Groups[1].Value);
+						DeviceId = ulong.Parse(m.Groups[2].Value);
+						m_ready.Set();
+					}
+				}
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		/// <summary>Sends a control line ("fault crc", "fault short").</summary>
@@ -84,6 +97,22 @@ namespace SmartGraph3.Tests.Devices
 		{
 			lock (m_lines)
 				return m_lines.Any(l => l.StartsWith(prefix));
+		}
+
+		/// <summary>Waits until a line starting with prefix is read (it may come after the device's answer).</summary>
+		public bool WaitPrinted(string prefix, int timeout_ms = 10000)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			lock (m_lines)
+			{
+				while (!m_lines.Any(l => l.StartsWith(prefix)))
+				{
+					int left = timeout_ms - (int)watch.ElapsedMilliseconds;
+					if (left <= 0 || !Monitor.Wait(m_lines, left))
+						return m_lines.Any(l => l.StartsWith(prefix));
+				}
+				return true;
+			}
 		}
 
 		public void Dispose()

@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.DeviceManager.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
+using Lorlelio.SmartGraph3.BackgroundServices.SmartGraph3API.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation;
 using Lorlelio.SmartGraph3.BackgroundServices.UserManager.Implementation;
@@ -36,6 +39,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
     {
         private static readonly SG3BackgroundServices m_instance = new SG3BackgroundServices();
 
+        private const int THREAD_END_TIMEOUT_MS = 10000;
+
         private readonly object m_lock = new object();
         private bool m_started;
         private bool m_stopped;
@@ -45,6 +50,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
         private SG3DeviceManager m_device_manager;
         private UsbMonitorThread m_usb_monitor;
         private UDPServerThread m_udp_server;
+        private SmartGraph3APIServer m_api_server;
 
         private SG3BackgroundServices()
         {
@@ -89,25 +95,31 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
         }
 
         /// <summary>
-        /// The API server (issue 12) is created in StartServices once its port setting exists.
+        /// Runs on the port of the program settings in force when it is started.
         /// </summary>
-        public ISmartGraph3APIServer SmartGraph3API { get; private set; }
+        public ISmartGraph3APIServer SmartGraph3API
+        {
+            get { return m_api_server; }
+        }
 
         public ISG3UserManager UserManager { get; private set; }
 
         public IUserSpecificConfigFileStore UserSpecificConfigFileStore { get; private set; }
 
+        /// <summary>
+        /// Returns whether the API runs (a port in use leaves it stopped).
+        /// </summary>
         public bool StartSG3API()
         {
-            if (SmartGraph3API == null)
+            if (m_api_server == null)
             {
                 ErrorLog.WriteLog("{0}.{1}(): no API server", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                 return false;
             }
             try
             {
-                SmartGraph3API.StartAPI();
-                return true;
+                m_api_server.StartAPI();
+                return m_api_server.IsStarted;
             }
             catch (Exception ex)
             {
@@ -118,13 +130,13 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
 
         public bool StopSG3API()
         {
-            if (SmartGraph3API == null)
+            if (m_api_server == null)
             {
                 return false;
             }
             try
             {
-                SmartGraph3API.StopAPI();
+                m_api_server.StopAPI();
                 return true;
             }
             catch (Exception ex)
@@ -175,7 +187,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
                 UserManager = new SG3UserManager(this);
                 UserSpecificConfigFileStore = new UserSpecificConfigFileStore(this);
 
-                // issue 12: SmartGraph3API = new SmartGraph3APIServer(m_data_store, <API port setting>);
+                // answers from the data store; started below when the settings say so
+                m_api_server = new SmartGraph3APIServer(this);
 
                 // uses data store, factory and protocol manager, later the USB monitor and the UDP
                 // server
@@ -185,9 +198,15 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
                 m_usb_monitor = new UsbMonitorThread(this, ipc_settings);
                 m_udp_server = new UDPServerThread(m_data_store, m_protocol_manager, BackgroundSettings.DeviceSettings);
 
-                // issue 11: m_usb_monitor.StartUSBMonitorThread(service_base);
-                // issue 10: m_udp_server.StartUDPServerThread(); (its first scan broadcasts)
+                m_usb_monitor.StartUSBMonitorThread(service_base);
+                // its first scan goes to the device settings' UDPBroadcastAddress
+                m_udp_server.StartUDPServerThread();
                 m_device_manager.StartDeviceManagerThread();
+
+                if (BackgroundSettings.ProgramSettings.SG3APIActive)
+                {
+                    StartSG3API();
+                }
 
                 ErrorLog.WriteLog("{0}.{1}(): started", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
             }
@@ -195,7 +214,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
 
         /// <summary>
         /// Stops the API, clears the keep-running flag (the UDP, USB, device manager and event
-        /// loops end on it), ends the USB monitor pass and writes "program stopped".
+        /// loops end on it), ends the USB monitor pass, waits for the UDP and USB loops to end
+        /// (the UDP loop closes its socket) and writes "program stopped".
         /// </summary>
         public void StopServices()
         {
@@ -221,6 +241,18 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.Implementation
                 if (m_usb_monitor != null && m_usb_monitor.ThreadStarted)
                 {
                     m_usb_monitor.EndUSBMonitorThread();
+                }
+
+                // both loops look at the flag at least once a second
+                Stopwatch watch = Stopwatch.StartNew();
+                while ((m_udp_server != null && m_udp_server.ThreadStarted) || (m_usb_monitor != null && m_usb_monitor.ThreadStarted))
+                {
+                    if (watch.ElapsedMilliseconds > THREAD_END_TIMEOUT_MS)
+                    {
+                        ErrorLog.WriteLog("{0}.{1}(): UDP or USB thread still running", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
+                        break;
+                    }
+                    Thread.Sleep(50);
                 }
 
                 if (m_protocol_manager != null)

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Lorlelio.SmartGraph3.AppConfig.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
@@ -20,7 +21,8 @@ namespace Lorlelio.SmartGraph3.Dialogs
 {
 	/// <summary>
 	/// The program settings dialog: data folders, sensor type colours and the automatic update
-	/// check. Saving writes them; a changed user data folder is moved to the new place first.
+	/// check. Saving writes them; a changed user data folder is moved to the new place first. A
+	/// changed SmartGraph3 API setting goes to the engine too, which then restarts or stops the API.
 	/// </summary>
 	class DlgProgramSettingsViewModel : System.ComponentModel.INotifyPropertyChanged
 	{
@@ -41,6 +43,8 @@ namespace Lorlelio.SmartGraph3.Dialogs
 			UserSpecificDataPath = app_settings.ProgramSettings.UserSpecificDataPath;
 			AutoCheckForUpdates = app_settings.AutoUpdateSettings.AutoCheckActive;
 			AutoUpdateCheckInterval = app_settings.AutoUpdateSettings.CheckIntervalDays;
+			SG3APIActive = app_settings.ProgramSettings.SG3APIActive;
+			SG3APIPort = app_settings.ProgramSettings.SG3APIPort;
 			SensorTypes = app_settings.SensorTypeList != null ? app_settings.SensorTypeList.ToList() : new List<ISensorType>();
 			SelectedSensorType = sensor_type_info != null ? SensorTypes.FirstOrDefault(type => type.STypeEnum == sensor_type_info.STypeEnum) : SensorTypes.FirstOrDefault();
 			SaveCommand = new RelayCommand(p => Save());
@@ -53,6 +57,10 @@ namespace Lorlelio.SmartGraph3.Dialogs
 		public bool AutoCheckForUpdates { get; set; }
 
 		public int AutoUpdateCheckInterval { get; set; }
+
+		public bool SG3APIActive { get; set; }
+
+		public ushort SG3APIPort { get; set; }
 
 		public List<ISensorType> SensorTypes { get; private set; }
 
@@ -99,6 +107,9 @@ namespace Lorlelio.SmartGraph3.Dialogs
 						MessageBox.Show(m_dlg, TransLator.TransLate("MSG_MOVE_DATA_FOLDER_FAILED", "<the data folder could not be moved, see the protocol>"));
 				}
 				m_app_settings.ProgramSettings.AppDataPath = AppDataPath;
+				bool api_changed = m_app_settings.ProgramSettings.SG3APIActive != SG3APIActive || m_app_settings.ProgramSettings.SG3APIPort != SG3APIPort;
+				m_app_settings.ProgramSettings.SG3APIActive = SG3APIActive;
+				m_app_settings.ProgramSettings.SG3APIPort = SG3APIPort;
 				m_app_settings.ProgramSettings.WriteProgramSettings();
 				m_app_settings.AutoUpdateSettings.AutoCheckActive = AutoCheckForUpdates;
 				m_app_settings.AutoUpdateSettings.CheckIntervalDays = AutoUpdateCheckInterval;
@@ -107,6 +118,18 @@ namespace Lorlelio.SmartGraph3.Dialogs
 					m_app_settings.WriteSensorTypeConfig();
 				m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.ProgramOptionChanged,
 				                                               SG3ErrorCodeEnum.NoError, TransLator.TransLate("DLG_PROGRAM_SETTINGS", "<program settings>"), "", false, true);
+				if (api_changed)
+				{
+					// The engine (the service's own or, in-process, these same settings) takes the
+					// port from its program settings when the API starts.
+					IBackgroundSettings background_settings = m_background_services.GetBackgroundSettings();
+					background_settings.ProgramSettings.SG3APIActive = SG3APIActive;
+					background_settings.ProgramSettings.SG3APIPort = SG3APIPort;
+					m_background_services.SetBackroundSettings(background_settings);
+					m_background_services.SmartGraph3API.StopAPI();
+					if (SG3APIActive)
+						m_background_services.SmartGraph3API.StartAPI();
+				}
 			}
 			catch (Exception ex)
 			{

@@ -9,6 +9,7 @@ using Lorlelio.SmartGraph3.AppConfig.Model;
 using Lorlelio.SmartGraph3.AutoUpdate.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Services.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.GUI;
 using Lorlelio.Tools.Logging;
@@ -124,7 +125,8 @@ namespace Lorlelio.SmartGraph3.Dialogs
 				if (!Uri.IsWellFormedUriString(location, UriKind.Absolute))
 					location = File.Exists(UpdateListLocation) ? Path.Combine(Path.GetDirectoryName(UpdateListLocation), location)
 					                                           : new Uri(new Uri(UpdateListLocation), location).ToString();
-				FirmwareUpdateFile firmware_file = new FirmwareUpdateFile(m_firmware_information);
+				FirmwareUpdateFile firmware_file = new FirmwareUpdateFile(m_firmware_information.GetProjectNumber(), m_firmware_information.GetDeviceVariety(),
+				                                                          m_firmware_information.GetSoftwareVersion(), m_firmware_information.GetSoftwareBuildTime());
 				string error_message;
 				if (!firmware_file.ParseFirmwareFile(Fetch(location, "SmartGraph3Firmware.bin"), m_device, out error_message))
 				{

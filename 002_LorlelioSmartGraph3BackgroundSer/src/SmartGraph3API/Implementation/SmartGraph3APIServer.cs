@@ -5,7 +5,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
 using Lorlelio.Tools.Logging;
 
@@ -14,19 +14,19 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.SmartGraph3API.Implementation
 	/// <summary>
 	/// Hosts the SmartGraph3 API (SOAP 1.1, BasicHttpBinding) on
 	/// http://127.0.0.1:&lt;port&gt;/SmartGraph3API/ while started. It listens on the loopback
-	/// address only (exact host name match).
+	/// address only (exact host name match). The port is the program setting SG3APIPort of the
+	/// engine's settings when StartAPI is called (the GUI may have set new settings since).
 	/// </summary>
 	public class SmartGraph3APIServer : ISmartGraph3APIServer
 	{
 		private readonly object m_lock = new object();
-		private readonly ISG3DataSource m_data_source;
-		private readonly ushort m_port;
+		private readonly ISG3BackgroundServices m_sg3_background_services;
+		private ushort m_port;
 		private ServiceHost m_service_host;
 
-		public SmartGraph3APIServer(ISG3DataSource data_source, ushort port)
+		public SmartGraph3APIServer(ISG3BackgroundServices sg3_background_services)
 		{
-			m_data_source = data_source;
-			m_port = port;
+			m_sg3_background_services = sg3_background_services;
 		}
 
 		public bool IsStarted
@@ -35,21 +35,27 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.SmartGraph3API.Implementation
 		}
 
 		/// <summary>
-		/// Does nothing when already started; a failure (port in use) is logged and leaves the API
-		/// stopped.
+		/// Does nothing when already started on the port set now; started on another port, it
+		/// moves to the new one. A failure (port in use) is logged and leaves the API stopped.
 		/// </summary>
 		public void StartAPI()
 		{
 			lock (m_lock)
 			{
+				ushort port = m_sg3_background_services.BackgroundSettings.ProgramSettings.SG3APIPort;
 				if (m_service_host != null)
 				{
-					return;
+					if (port == m_port)
+					{
+						return;
+					}
+					StopAPI();
 				}
+				m_port = port;
 				ServiceHost service_host = null;
 				try
 				{
-					service_host = new ServiceHost(new SmartGraph3APIService(m_data_source),
+					service_host = new ServiceHost(new SmartGraph3APIService(m_sg3_background_services.DataSource),
 						new Uri(String.Format("http://127.0.0.1:{0}/SmartGraph3API/", m_port)));
 					service_host.AddServiceEndpoint(typeof(ISmartGraph3API),
 						new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");

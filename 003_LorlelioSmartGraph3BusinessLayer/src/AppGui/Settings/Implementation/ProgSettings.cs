@@ -24,8 +24,11 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 		private const string P_MAX_LOG_SIZE = "MaxLogSize";
 		private const string P_ARCHIVE_LOG = "ArchiveLog";
 		private const string P_DEBUG_MODE = "DebugMode";
+		private const string P_SG3API_ACTIVE = "SG3APIActive";
+		private const string P_SG3API_PORT = "SG3APIPort";
 
 		private const ulong DEFAULT_MAX_LOG_SIZE = 10 * 1024 * 1024;
+		private const ushort DEFAULT_SG3API_PORT = 8090;
 
 		// null (or empty in the INI) means: follow AppDataPath
 		private string m_app_data_path;
@@ -51,6 +54,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 			MaxLogSize = DEFAULT_MAX_LOG_SIZE;
 			ArchiveLog = false;
 			DebugMode = false;
+			SG3APIActive = false;
+			SG3APIPort = DEFAULT_SG3API_PORT;
 		}
 
 		private static string NullIfEmpty(string value)
@@ -120,6 +125,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 		/// </summary>
 		public bool DebugMode { get; private set; }
 
+		public bool SG3APIActive { get; set; }
+		public ushort SG3APIPort { get; set; }
+
 		/// <summary>
 		/// A missing file or value leaves its default; then ErrorLog takes the log settings.
 		/// </summary>
@@ -139,6 +147,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 				MaxLogSize = ini_file.IniReadUInt64(section, P_MAX_LOG_SIZE, DEFAULT_MAX_LOG_SIZE);
 				ArchiveLog = ini_file.IniReadBool(section, P_ARCHIVE_LOG, false);
 				DebugMode = ini_file.IniReadBool(section, P_DEBUG_MODE, false);
+				SG3APIActive = ini_file.IniReadBool(section, P_SG3API_ACTIVE, false);
+				SG3APIPort = ini_file.IniReadUInt16(section, P_SG3API_PORT, DEFAULT_SG3API_PORT);
 			}
 			catch (Exception ex)
 			{
@@ -163,7 +173,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 					&& ini_file.IniWriteUniString(section, P_LOG_FILE_NAME, m_log_file_name)
 					&& ini_file.IniWriteUInt64(section, P_MAX_LOG_SIZE, MaxLogSize)
 					&& ini_file.IniWriteBool(section, P_ARCHIVE_LOG, ArchiveLog)
-					&& ini_file.IniWriteBool(section, P_DEBUG_MODE, DebugMode);
+					&& ini_file.IniWriteBool(section, P_DEBUG_MODE, DebugMode)
+					&& ini_file.IniWriteBool(section, P_SG3API_ACTIVE, SG3APIActive)
+					&& ini_file.IniWriteUInt16(section, P_SG3API_PORT, SG3APIPort);
 			}
 			catch (Exception ex)
 			{

@@ -20,6 +20,11 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Model
         string ProtocolPath { get; }
         string IniFileName { get; set; }
         bool DebugMode { get; }
+        /// <summary>
+        /// The SmartGraph3 API (SOAP) runs on this port while it is active.
+        /// </summary>
+        bool SG3APIActive { get; set; }
+        ushort SG3APIPort { get; set; }
 
         /// <summary>
         /// The bool results report success, so callers have to check them rather than expect an

@@ -1,26 +1,26 @@
 using System;
 using System.IO;
-using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.Tools.Translator;
 
-namespace Lorlelio.SmartGraph3.AutoUpdate.Implementation
+namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
 {
 	/// <summary>
 	/// A firmware image to send to a device. The file holds the image only; project number, variety,
 	/// version and build time come from its entry in the firmware update list. The CRC is the CRC-16
-	/// the devices check (0x8408, seed 0) over the whole image.
+	/// the devices check (0x8408, seed 0) over the whole image. Serializable, so the service can take
+	/// it over IPC without the GUI's assembly.
 	/// </summary>
 	[Serializable]
 	public class FirmwareUpdateFile : IFirmwareUpdateFile
 	{
-		public FirmwareUpdateFile(FirmwareUpdateInformation information)
+		public FirmwareUpdateFile(uint project_nr, uint device_variety, byte software_version, DateTime software_build_time)
 		{
-			ProjectNr = information.GetProjectNumber();
-			DeviceVariety = information.GetDeviceVariety();
-			SoftwareVersion = information.GetSoftwareVersion();
-			SoftwareBuildTime = information.GetSoftwareBuildTime();
+			ProjectNr = project_nr;
+			DeviceVariety = device_variety;
+			SoftwareVersion = software_version;
+			SoftwareBuildTime = software_build_time;
 			FirmwareData = new byte[0];
 		}
 
