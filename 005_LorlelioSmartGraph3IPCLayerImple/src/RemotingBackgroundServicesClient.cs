@@ -141,10 +141,11 @@ namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
         }
         catch (Exception ex)
         {
-          // Unlike the proxies, polling does not reconnect; the exception is rethrown and ends the
-          // event thread, and with it all further event delivery.
+          // Unlike the proxies, polling does not reconnect. SG3ServiceException ends the process
+          // unless the cause is a timeout; after a timeout polling goes on (an exception thrown
+          // out of this thread would end the process as well).
           ErrorLog.WriteLog(MethodInfo.GetCurrentMethod().DeclaringType + "." + MethodInfo.GetCurrentMethod().Name + "(): *** exception *** " + ex);
-          throw new SG3ServiceException(MethodInfo.GetCurrentMethod().Name, ex);
+          new SG3ServiceException(MethodInfo.GetCurrentMethod().Name, ex);
         }
       }
     }

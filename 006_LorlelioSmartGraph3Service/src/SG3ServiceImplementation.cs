@@ -116,6 +116,7 @@ namespace Lorlelio.SmartGraph3.Service
 				
 				//configure remoting service
 				RemotingConfiguration.Configure(remoting_configfile, false);
+				File.Delete(remoting_configfile);
 			}
 			catch (Exception exc)
 			{

@@ -110,6 +110,7 @@ namespace SmartGraph3Service
         {
             this.components = new System.ComponentModel.Container();
             this.ServiceName = "SmartGraph3Service";
+            this.CanShutdown = true;
         }
 
         #endregion

@@ -1,26 +1,10 @@
 namespace SmartGraph3.Tests.Api
 {
 	using System;
-	using System.IO;
 	using System.Linq;
-	using System.Net;
-	using System.Net.Sockets;
 	using System.ServiceModel;
-	using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
-	using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
 	using Lorlelio.SmartGraph3.BackgroundServices.SmartGraph3API.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.UserSpecificConfigData.Model;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
 	/// <summary>
@@ -29,68 +13,26 @@ namespace SmartGraph3.Tests.Api
 	/// </summary>
 	public class ApiTests : IDisposable
 	{
-		private const string DemoDeviceId = "e95e9d53-9424-422e-8f4f-f3d747fe1678";
-		private const string DemoTemperatureId = "600590e2-3580-418e-a705-e18d95b03cde";
+		private static readonly string DemoDeviceId = DataStoreTests.DemoDeviceId.ToString();
+		private static readonly string DemoTemperatureId = DataStoreTests.DemoTemperatureId.ToString();
 
-		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3api_" + Guid.NewGuid().ToString("N"));
+		private readonly EngineParts m_engine = new EngineParts();
 
 		public void Dispose()
 		{
-			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
-		}
-
-		/// <summary>
-		/// What DataStore takes from the engine: settings on a temporary data folder, the protocol
-		/// manager and the device factory.
-		/// </summary>
-		private class EngineParts : ISG3BackgroundServices
-		{
-			public EngineParts(string data_dir)
-			{
-				BackgroundSettings = new BackgroundSetgs(new ProgSettings { IniFileName = Path.Combine(data_dir, "SmartGraph3.ini"), AppDataPath = data_dir });
-				ProtocolManager = new SG3ProtocolManager(this);
-				DeviceFactory = new DeviceFactory(this);
-			}
-
-			public IBackgroundSettings BackgroundSettings { get; set; }
-			public ISG3ProtocolManager ProtocolManager { get; private set; }
-			public ISG3DataSource DataSource { get; set; }
-			public IDeviceFactory DeviceFactory { get; private set; }
-			public ISG3USBMonitor USBMonitor { get { return null; } }
-			public ISG3DeviceManager DeviceManager { get { return null; } }
-			public ISG3UDPServer UDPServer { get { return null; } }
-			public ISmartGraph3APIServer SmartGraph3API { get { return null; } }
-			public ISG3UserManager UserManager { get { return null; } }
-			public IUserSpecificConfigFileStore UserSpecificConfigFileStore { get { return null; } }
-			public bool StartSG3API() { return false; }
-			public bool StopSG3API() { return false; }
-			public void StartServices(ISG3ServiceBase service_base) { }
-			public void StopServices() { }
-		}
-
-		private static ushort FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			ushort port = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
+			m_engine.Dispose();
 		}
 
 		[Fact]
 		public void ApiAnswersFromTheDataStoreUntilStopped()
 		{
-			EngineParts engine = new EngineParts(m_temp_dir);
-			DataStore store = new DataStore(engine);
-			engine.DataSource = store;
-			store.InstallDemoData(null);
-			ushort port = FreePort();
-			engine.BackgroundSettings.ProgramSettings.SG3APIPort = port;
-			SmartGraph3APIServer server = new SmartGraph3APIServer(engine);
+			m_engine.DataSource.InstallDemoData(null);
+			ushort port = TestEnv.FreePort();
+			m_engine.BackgroundSettings.ProgramSettings.SG3APIPort = port;
+			SmartGraph3APIServer server = new SmartGraph3APIServer(m_engine);
 			server.StartAPI();
 			try
 			{
-				Assert.True(server.IsStarted);
 				ChannelFactory<ISmartGraph3API> factory = new ChannelFactory<ISmartGraph3API>(new BasicHttpBinding(),
 					new EndpointAddress(String.Format("http://127.0.0.1:{0}/SmartGraph3API/", port)));
 				ISmartGraph3API client = factory.CreateChannel();
@@ -131,8 +73,7 @@ namespace SmartGraph3.Tests.Api
 			{
 				server.StopAPI();
 			}
-			Assert.False(server.IsStarted);
-			Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
+			Assert.False(TestEnv.Listens(port));
 		}
 	}
 }

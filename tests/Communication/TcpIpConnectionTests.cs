@@ -6,6 +6,7 @@ namespace SmartGraph3.Tests.Communication
 	using System.Threading;
 	using Lorlelio.Communication.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Communication.Implementation;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
 	/// <summary>
@@ -85,9 +86,8 @@ namespace SmartGraph3.Tests.Communication
 			m_peer.Shutdown(SocketShutdown.Both);
 			m_peer.Close();
 			m_peer = null;
-			Thread.Sleep(100);
 
-			Assert.False(connection.IsOpen());
+			Assert.True(TestEnv.WaitFor(() => !connection.IsOpen(), 5000));
 			byte[] buffer = new byte[2];
 			uint offset = 0;
 			Assert.False(connection.Read(buffer, 2, ref offset));

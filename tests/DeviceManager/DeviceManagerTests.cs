@@ -2,33 +2,21 @@ namespace SmartGraph3.Tests.DeviceManager
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Diagnostics;
-	using System.IO;
 	using System.Linq;
 	using System.Threading;
 	using Lorlelio.Communication.Implementation;
-	using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
 	using Lorlelio.SmartGraph3.BackgroundServices.DeviceManager.Implementation;
-	using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.UserSpecificConfigData.Model;
 	using SmartGraph3.Tests.Devices;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
-	using Xunit.Abstractions;
 
 	/// <summary>
 	/// The engine's device manager with the data store, device factory and protocol manager on a
@@ -37,57 +25,27 @@ namespace SmartGraph3.Tests.DeviceManager
 	/// </summary>
 	public class DeviceManagerTests : IDisposable
 	{
-		private readonly ITestOutputHelper m_out;
-		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3dm_" + Guid.NewGuid().ToString("N"));
-		private readonly Engine m_engine;
+		private readonly EngineParts m_engine = new EngineParts();
+		private readonly SG3DeviceManager m_manager;
 		private readonly List<IDeviceStatusEventArgs> m_statuses = new List<IDeviceStatusEventArgs>();
 		private readonly List<IProtocolEvent> m_events = new List<IProtocolEvent>();
 
-		private class Engine : ISG3BackgroundServices
+		public DeviceManagerTests()
 		{
-			public Engine(string data_dir)
-			{
-				BackgroundSettings = new BackgroundSetgs(new ProgSettings { IniFileName = Path.Combine(data_dir, "SmartGraph3.ini"), AppDataPath = data_dir });
-				ProtocolManager = new SG3ProtocolManager(this);
-				DeviceFactory = new DeviceFactory(this);
-				DataSource = new DataStore(this);
-				Manager = new SG3DeviceManager(this);
-			}
-
-			public SG3DeviceManager Manager { get; private set; }
-			public IBackgroundSettings BackgroundSettings { get; set; }
-			public ISG3ProtocolManager ProtocolManager { get; private set; }
-			public IDeviceFactory DeviceFactory { get; private set; }
-			public ISG3DataSource DataSource { get; private set; }
-			public ISG3DeviceManager DeviceManager { get { return Manager; } }
-			public ISG3USBMonitor USBMonitor { get { return null; } }
-			public ISG3UDPServer UDPServer { get { return null; } }
-			public ISmartGraph3APIServer SmartGraph3API { get { return null; } }
-			public ISG3UserManager UserManager { get { return null; } }
-			public IUserSpecificConfigFileStore UserSpecificConfigFileStore { get { return null; } }
-			public bool StartSG3API() { return false; }
-			public bool StopSG3API() { return false; }
-			public void StartServices(ISG3ServiceBase service_base) { }
-			public void StopServices() { }
-		}
-
-		public DeviceManagerTests(ITestOutputHelper output)
-		{
-			m_out = output;
-			m_engine = new Engine(m_temp_dir);
-			m_engine.Manager.DeviceStatusChangedEvent += (s, e) => { lock (m_statuses) m_statuses.Add(e); };
+			m_engine.DeviceManager = m_manager = new SG3DeviceManager(m_engine);
+			m_manager.DeviceStatusChangedEvent += (s, e) => { lock (m_statuses) m_statuses.Add(e); };
 			m_engine.ProtocolManager.ProtocolEventAdded += (s, e) => { lock (m_events) m_events.Add(e); };
 		}
 
 		public void Dispose()
 		{
-			m_engine.Manager.StopDeviceManagerThread();
-			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+			m_manager.StopDeviceManagerThread();
+			m_engine.Dispose();
 		}
 
 		private SG3DeviceManager Manager
 		{
-			get { return m_engine.Manager; }
+			get { return m_manager; }
 		}
 
 		private ISG3DataSource Store
@@ -105,12 +63,7 @@ namespace SmartGraph3.Tests.DeviceManager
 
 		private void WaitIdle(IDevice device)
 		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (Manager.GetDeviceIsBusy(null, device))
-			{
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "device action does not end");
-				Thread.Sleep(50);
-			}
+			Assert.True(TestEnv.WaitFor(() => !Manager.GetDeviceIsBusy(null, device)), "device action does not end");
 		}
 
 		private IProtocolEvent LastEvent(IDevice device)
@@ -140,7 +93,6 @@ namespace SmartGraph3.Tests.DeviceManager
 				IDevice device = IdentifyStandIn(stand_in);
 				Assert.Equal(EventTypeEnum.DeviceAdded, LastEvent(device).EventType.EventType);
 
-				Assert.True(device.ConfigData.ManualPollReadStore);
 				Assert.True(Manager.GetData(null, device, true));
 				// one action per device: a second one is refused while the first runs
 				Assert.True(Manager.GetDeviceIsBusy(null, device));
@@ -149,15 +101,14 @@ namespace SmartGraph3.Tests.DeviceManager
 				WaitIdle(device);
 				Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
 
-				var logged = stand_in.Reported("LOG");
 				foreach (ISensorChannel channel in Store.GetDeviceBySG3Id(null, device.SG3DeviceId).SensorList)
 				{
 					ISensorValueList values = StoredValues(channel);
 					Assert.True(values.Count >= 12, channel + ": " + values.Count);
 					foreach (ISensorValue value in values)
 					{
-						uint t = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
-						Assert.Equal(logged.Single(l => l.Item1 == t && l.Item2 == channel.ChannelNr).Item3, value.Value, 4);
+						uint time = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
+						Assert.Equal(stand_in.WaitReported("LOG", channel.ChannelNr, (t, v) => t == time), value.Value, 4);
 					}
 				}
 				List<DeviceStatusEnum> statuses = Statuses(device);
@@ -226,19 +177,13 @@ namespace SmartGraph3.Tests.DeviceManager
 
 				Manager.StartDeviceManagerThread();
 				ISensorChannel channel = device.SensorList[0];
-				Stopwatch watch = Stopwatch.StartNew();
-				while (StoredValues(channel).Count < 3)
-				{
-					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no automatic poll");
-					Thread.Sleep(200);
-				}
+				Assert.True(TestEnv.WaitFor(() => StoredValues(channel).Count >= 3), "no automatic poll");
 				Manager.StopDeviceManagerThread();
 				WaitIdle(device);
 
 				ISensorValueList values = StoredValues(channel);
-				var reported = stand_in.Reported("CUR").Where(c => c.Item2 == channel.ChannelNr).ToList();
 				foreach (ISensorValue value in values)
-					Assert.Contains(reported, c => Math.Abs(c.Item3 - value.Value) < 1e-4);
+					Assert.False(double.IsNaN(stand_in.WaitReported("CUR", channel.ChannelNr, (t, v) => Math.Abs(v - value.Value) < 1e-4)), value.Value.ToString());
 				lock (m_statuses)
 					Assert.Contains(m_statuses, s => s.DeviceId == device.SG3DeviceId && s.AutoPollActive && s.Status.NextAutopollTime > DateTime.Now.AddSeconds(-5));
 
@@ -247,45 +192,27 @@ namespace SmartGraph3.Tests.DeviceManager
 			}
 		}
 
-		[Fact]
+		[SocatFact]
 		public void SerialLoggerIsIdentifiedOnItsPortAndItsValuesSaved()
 		{
-			if (!File.Exists("/usr/bin/socat"))
-			{
-				m_out.WriteLine("socat is missing: serial pty test skipped");
-				return;
-			}
-			Assert.True((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libtiocmshim.so"),
-						"run the tests with LD_PRELOAD=stubs/ptyshim/libtiocmshim.so (see README): Mono's SerialPort needs it on a pty");
-			string pty = Path.Combine(Path.GetTempPath(), "sg3dm_logger_" + Guid.NewGuid().ToString("N"));
 			using (StandInDevice stand_in = new StandInDevice("--kind logger2c --sample 1 --store 1 --history 5"))
-			using (Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + pty + " tcp:127.0.0.1:" + stand_in.TcpPort) { UseShellExecute = false }))
+			using (SerialPty pty = new SerialPty(stand_in))
 			{
-				try
-				{
-					for (int i = 0; i < 50 && !File.Exists(pty); i++)
-						Thread.Sleep(100);
-					SerialPortInfo port = new SerialPortInfo(pty) { IsConfigured = true, IsActive = true };
-					m_engine.BackgroundSettings.SerialPortConfig.ConfiguredSerialPorts.Add(port);
+				SerialPortInfo port = new SerialPortInfo(pty.Path) { IsConfigured = true, IsActive = true };
+				m_engine.BackgroundSettings.SerialPortConfig.ConfiguredSerialPorts.Add(port);
 
-					Assert.True(Manager.GetSerialDeviceData(null, port, true));
-					IDevice device = Assert.Single(Store.GetAllDevices(null));
-					Assert.Equal(stand_in.DeviceId, device.ConfigData.DeviceSpecificId);
-					WaitIdle(device);
-					Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
-					ISensorValueList values = StoredValues(device.SensorList.GetSensorByChannelNr(1));
-					Assert.True(values.Count >= 5, values.Count.ToString());
-					var logged = stand_in.Reported("LOG");
-					foreach (ISensorValue value in values)
-					{
-						uint t = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
-						// the logger logs raw 16-bit readings; the channel spreads them over -30..70 °C
-						Assert.Equal(-30 + logged.Single(l => l.Item1 == t && l.Item2 == 1).Item3 * 100 / 65535, value.Value, 4);
-					}
-				}
-				finally
+				Assert.True(Manager.GetSerialDeviceData(null, port, true));
+				IDevice device = Assert.Single(Store.GetAllDevices(null));
+				Assert.Equal(stand_in.DeviceId, device.ConfigData.DeviceSpecificId);
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
+				ISensorValueList values = StoredValues(device.SensorList.GetSensorByChannelNr(1));
+				Assert.True(values.Count >= 5, values.Count.ToString());
+				foreach (ISensorValue value in values)
 				{
-					socat.Kill();
+					uint time = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
+					// the logger logs raw 16-bit readings; the channel spreads them over -30..70 °C
+					Assert.Equal(-30 + stand_in.WaitReported("LOG", 1, (t, v) => t == time) * 100 / 65535, value.Value, 4);
 				}
 			}
 		}

@@ -35,7 +35,9 @@ namespace SmartGraph3.Tests.Devices
 
 		public StandInDevice(string args)
 		{
-			string exe = Path.Combine(RepoDir, "stubs", "StandInDevice", "bin", "Debug", "net48", "StandInDevice.exe");
+			// built with the tests, in their configuration (bin/<config>/net48)
+			string config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
+			string exe = Path.Combine(RepoDir, "stubs", "StandInDevice", "bin", config, "net48", "StandInDevice.exe");
 			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" --tcp 0 " + args)
 			{
 				UseShellExecute = false,
@@ -77,41 +79,46 @@ namespace SmartGraph3.Tests.Devices
 			}
 		}
 
-		/// <summary>Sends a control line ("fault crc", "fault short").</summary>
+		/// <summary>Sends a control line ("fault crc", "fault short"); the stand-in takes it up a little later.</summary>
 		public void Command(string line)
 		{
 			m_process.StandardInput.WriteLine(line);
 			m_process.StandardInput.Flush();
-			Thread.Sleep(100);
 		}
 
-		/// <summary>The (time, channel, value) triples of the stdout lines starting with kind ("LOG", "CUR").</summary>
-		public List<Tuple<uint, ushort, double>> Reported(string kind)
+		/// <summary>
+		/// The value of the first stdout line "kind t channel value" (kind "LOG" or "CUR") whose time
+		/// and value fit; waits for it, as the stand-in may print it after its answer. NaN if none comes.
+		/// </summary>
+		public double WaitReported(string kind, ushort channel, Func<uint, double, bool> fits)
 		{
-			lock (m_lines)
-				return m_lines.Where(l => l.StartsWith(kind + " ")).Select(l => l.Split(' '))
-					.Select(p => Tuple.Create(uint.Parse(p[1]), ushort.Parse(p[2]), double.Parse(p[3], CultureInfo.InvariantCulture))).ToList();
-		}
-
-		public bool Printed(string prefix)
-		{
-			lock (m_lines)
-				return m_lines.Any(l => l.StartsWith(prefix));
+			string line = WaitLine(l =>
+			{
+				string[] p = l.Split(' ');
+				return p[0] == kind && ushort.Parse(p[2]) == channel && fits(uint.Parse(p[1]), double.Parse(p[3], CultureInfo.InvariantCulture));
+			}, 10000);
+			return line == null ? double.NaN : double.Parse(line.Split(' ')[3], CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>Waits until a line starting with prefix is read (it may come after the device's answer).</summary>
 		public bool WaitPrinted(string prefix, int timeout_ms = 10000)
 		{
+			return WaitLine(l => l.StartsWith(prefix), timeout_ms) != null;
+		}
+
+		private string WaitLine(Func<string, bool> fits, int timeout_ms)
+		{
 			Stopwatch watch = Stopwatch.StartNew();
 			lock (m_lines)
 			{
-				while (!m_lines.Any(l => l.StartsWith(prefix)))
+				string line;
+				while ((line = m_lines.FirstOrDefault(fits)) == null)
 				{
 					int left = timeout_ms - (int)watch.ElapsedMilliseconds;
 					if (left <= 0 || !Monitor.Wait(m_lines, left))
-						return m_lines.Any(l => l.StartsWith(prefix));
+						return m_lines.FirstOrDefault(fits);
 				}
-				return true;
+				return line;
 			}
 		}
 
@@ -130,6 +137,44 @@ namespace SmartGraph3.Tests.Devices
 			{
 			}
 			m_process.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// A serial port for a stand-in serial logger: socat links a pty (at Path) to the stand-in's TCP
+	/// port. Mono's SerialPort opens a pty only with stubs/ptyshim preloaded (README).
+	/// </summary>
+	public sealed class SerialPty : IDisposable
+	{
+		public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sg3_logger_" + Guid.NewGuid().ToString("N"));
+		private readonly Process m_socat;
+
+		public SerialPty(StandInDevice stand_in)
+		{
+			if (!(Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libtiocmshim.so"))
+				throw new InvalidOperationException("run the tests with LD_PRELOAD=stubs/ptyshim/libtiocmshim.so (see README): Mono's SerialPort needs it on a pty");
+			m_socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Path + " tcp:127.0.0.1:" + stand_in.TcpPort) { UseShellExecute = false });
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!File.Exists(Path) && watch.ElapsedMilliseconds < 10000)
+				Thread.Sleep(50);
+		}
+
+		/// <summary>socat killed leaves its link behind: it goes too.</summary>
+		public void Dispose()
+		{
+			try { m_socat.Kill(); m_socat.WaitForExit(3000); } catch (Exception) { }
+			m_socat.Dispose();
+			File.Delete(Path);
+		}
+	}
+
+	/// <summary>A fact that is skipped where socat (the serial link to the stand-in) is missing.</summary>
+	public sealed class SocatFactAttribute : Xunit.FactAttribute
+	{
+		public SocatFactAttribute()
+		{
+			if (!File.Exists("/usr/bin/socat"))
+				Skip = "needs socat: the stand-in serial logger is reached through a pty";
 		}
 	}
 }

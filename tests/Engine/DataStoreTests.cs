@@ -4,7 +4,6 @@ namespace SmartGraph3.Tests.Engine
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
-	using System.Threading;
 	using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Implementation;
@@ -46,16 +45,8 @@ namespace SmartGraph3.Tests.Engine
 
 		private static void WaitFor(List<IDeviceDataChangeEventArgs> events, DeviceEventTypeEnum event_type)
 		{
-			for (int i = 0; i < 100; i++)
-			{
-				lock (events)
-				{
-					if (events.Any(e => e.EventType == event_type && e.DeviceId == DemoDeviceId))
-						return;
-				}
-				Thread.Sleep(50);
-			}
-			Assert.Fail("no data change event " + event_type);
+			Assert.True(TestEnv.WaitFor(() => { lock (events) return events.Any(e => e.EventType == event_type && e.DeviceId == DemoDeviceId); }),
+				"no data change event " + event_type);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ namespace SmartGraph3.Tests.Engine
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
-	using System.Linq;
 	using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.GuiClient.Implementation;

@@ -3,6 +3,7 @@ namespace SmartGraph3.Tests.Models
 	using System;
 	using System.Globalization;
 	using System.IO;
+	using System.Text;
 	using System.Threading;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
@@ -11,15 +12,16 @@ namespace SmartGraph3.Tests.Models
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.User.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
 	public class ModelTests : IDisposable
 	{
-		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3models_" + Guid.NewGuid().ToString("N"));
+		private readonly TempDir m_temp = new TempDir();
 
 		public void Dispose()
 		{
-			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+			m_temp.Dispose();
 		}
 
 		private static SensorValue Value(DateTimeOffset time, double value)
@@ -37,7 +39,7 @@ namespace SmartGraph3.Tests.Models
 		[Fact]
 		public void SensorValuesWrittenAndReadBackByRange()
 		{
-			string file_name = Path.Combine(m_temp_dir, "Data", "2024", "03", "05.dat");
+			string file_name = Path.Combine(m_temp.Path, "Data", "2024", "03", "05.dat");
 			DateTimeOffset t0 = new DateTimeOffset(2024, 3, 5, 11, 0, 0, TimeSpan.Zero);
 			SensorValueFile file = new SensorValueFile();
 			// the missing folders are made on the first write
@@ -87,6 +89,22 @@ namespace SmartGraph3.Tests.Models
 			Assert.False(new SensorValue().FromByteArray(record));
 		}
 
+		/// <summary>The image's CRC is the devices' CRC-16 (0x8408, seed 0: "123456789" gives 0x2189).</summary>
+		[Fact]
+		public void FirmwareFileParsedWithTheDevicesCrc()
+		{
+			string file_name = Path.Combine(m_temp.Path, "firmware.bin");
+			File.WriteAllBytes(file_name, Encoding.ASCII.GetBytes("123456789"));
+			FirmwareUpdateFile file = new FirmwareUpdateFile(17, 2, 0x23, new DateTime(2024, 3, 5, 12, 0, 0));
+			string error_message;
+			Assert.True(file.ParseFirmwareFileAnyDevice(file_name, out error_message));
+			Assert.Equal((ushort)0x2189, file.FirmwareCRC);
+			Assert.Equal(9u, file.FirmwareSize);
+
+			File.WriteAllBytes(file_name, new byte[0]);
+			Assert.False(file.ParseFirmwareFileAnyDevice(file_name, out error_message));
+		}
+
 		[Fact]
 		public void PasswordHashAcceptsOnlyTheRightPassword()
 		{
@@ -125,6 +143,7 @@ namespace SmartGraph3.Tests.Models
 			Assert.Equal(Math.Sqrt(variance * 9 / 8), stat.StddevN1, 10);
 			Assert.Equal((49.0 / 9).ToString("F1"), stat.GetAvg());
 		}
+
 		[Fact]
 		public void L2PChannelNumberGivesSensorTypeAndUnit()
 		{

@@ -6,6 +6,7 @@ namespace SmartGraph3.Tests.Setup
 	using System.IO;
 	using Microsoft.Win32;
 	using SetupExtentsion;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
 	/// <summary>
@@ -15,11 +16,10 @@ namespace SmartGraph3.Tests.Setup
 	public class InstallerActionTests : IDisposable
 	{
 		private const string REG_KEY = @"SOFTWARE\Obderia\SmartGraph3";
-		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3setup_" + Guid.NewGuid().ToString("N"));
+		private readonly TempDir m_temp = new TempDir();
 
 		public InstallerActionTests()
 		{
-			Directory.CreateDirectory(m_temp_dir);
 			// only takes effect before the first registry access of the process; Mono writes the
 			// registry files until the process ends, so the folder stays (one for all runs)
 			if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
@@ -28,7 +28,7 @@ namespace SmartGraph3.Tests.Setup
 
 		public void Dispose()
 		{
-			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+			m_temp.Dispose();
 		}
 
 		private static object ReadFlag(string name)
@@ -40,7 +40,7 @@ namespace SmartGraph3.Tests.Setup
 		[Fact]
 		public void CommitCreatesDataDirAndRecordsDutch_UninstallRemovesIt()
 		{
-			string data_dir = Path.Combine(m_temp_dir, "Data");
+			string data_dir = Path.Combine(m_temp.Path, "Data");
 			Installer1 installer = new Installer1();
 			installer.Context = new InstallContext();
 			installer.Context.Parameters["ActionParam"] = "DataDir=" + data_dir + ";EnableDutch=true;EnableFrench=false";

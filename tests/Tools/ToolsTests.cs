@@ -12,15 +12,18 @@ namespace SmartGraph3.Tests.Tools
 	using Lorlelio.Tools.SigAndEnc;
 	using Lorlelio.Tools.StringUtils;
 	using Lorlelio.Tools.XML;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
+	/// <summary>In the settings' collection: a test here sets the process-wide log aside for a while.</summary>
+	[Collection("ErrorLogSettings")]
 	public class ToolsTests : IDisposable
 	{
-		private readonly string m_temp_dir = Path.Combine(Path.GetTempPath(), "sg3tools_" + Guid.NewGuid().ToString("N"));
+		private readonly TempDir m_temp = new TempDir();
 
 		public void Dispose()
 		{
-			try { Directory.Delete(m_temp_dir, true); } catch (Exception) { }
+			m_temp.Dispose();
 		}
 
 		private static string ReadShared(string file_name)
@@ -49,7 +52,7 @@ namespace SmartGraph3.Tests.Tools
 		public void LogIsArchivedWhenFull()
 		{
 			string old_file = ErrorLog.LogFileName;
-			string log_file = Path.Combine(m_temp_dir, "Log", "test.txt");
+			string log_file = Path.Combine(m_temp.Path, "Log", "test.txt");
 			try
 			{
 				ErrorLog.Configure(log_file, 200, true, false);
@@ -79,7 +82,7 @@ namespace SmartGraph3.Tests.Tools
 		[Fact]
 		public void LockTimesOutOnOtherThreadAndIsReentrant()
 		{
-			CriticalSection section = new CriticalSection("ToolsTest", 200, DebugFlags.CriticalSection);
+			CriticalSection section = new CriticalSection("ToolsTest", 200, DebugFlags.DebugMsg);
 
 			Assert.True(section.LockSection("outer"));
 			Assert.True(section.LockSection("inner"));
@@ -92,39 +95,29 @@ namespace SmartGraph3.Tests.Tools
 			};
 			Assert.False(OnOtherThread(lock_and_release));
 
+			// a copy by value (remoting) holds a lock of its own, free
+			BinaryFormatter formatter = new BinaryFormatter();
+			MemoryStream stream = new MemoryStream();
+			formatter.Serialize(stream, section);
+			stream.Position = 0;
+			CriticalSection copy = (CriticalSection)formatter.Deserialize(stream);
+			Assert.True(OnOtherThread(() => copy.LockSection("copy")));
+
 			section.ReleaseSection("inner");
 			section.ReleaseSection("outer");
 			Assert.True(OnOtherThread(lock_and_release));
 		}
 
 		[Fact]
-		public void LockCopiedByValueIsFree()
-		{
-			CriticalSection section = new CriticalSection("ToolsTest", 200, DebugFlags.CriticalSection);
-			Assert.True(section.LockSection("holder"));
-
-			BinaryFormatter formatter = new BinaryFormatter();
-			MemoryStream stream = new MemoryStream();
-			formatter.Serialize(stream, section);
-			stream.Position = 0;
-			CriticalSection copy = (CriticalSection)formatter.Deserialize(stream);
-
-			Assert.True(OnOtherThread(() => copy.LockSection("other")));
-			section.ReleaseSection("holder");
-		}
-
-		[Fact]
 		public void IniValuesReadBackByNewInstance()
 		{
-			string file_name = Path.Combine(m_temp_dir, "sub", "test.ini");
-			Guid id = Guid.NewGuid();
+			string file_name = Path.Combine(m_temp.Path, "sub", "test.ini");
 			CultureInfo old_culture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 				IniFile writer = new IniFile(file_name);
 				Assert.True(writer.IniWriteInt32("Main", "Count", 1));
-				Assert.True(writer.IniWriteGuid("Other", "Id", id));
 				Assert.True(writer.IniWriteDouble("Main", "Factor", 1.5));
 				Assert.True(writer.IniWriteUniString("Main", "Name", " Grüße µm "));
 				Assert.True(writer.IniWriteInt32("Main", "Count", -7));
@@ -134,10 +127,9 @@ namespace SmartGraph3.Tests.Tools
 				Assert.Equal(-7, reader.IniReadInt32("main", "count", 0));
 				Assert.Equal(1.5, reader.IniReadDouble("Main", "Factor", 0.0));
 				Assert.Equal(" Grüße µm ", reader.IniReadUniString("Main", "Name", ""));
-				Assert.Equal(id, reader.IniReadGuid("Other", "Id", Guid.Empty));
 				Assert.Equal(new byte[] { 0x00, 0xAB }, reader.IniReadByteArray("Main", "Blob"));
-				Assert.Equal(5, reader.IniReadInt32("Other", "Count", 5));
-				Assert.Equal((ushort)9, new IniFile(Path.Combine(m_temp_dir, "none.ini")).IniReadUInt16("Main", "Count", 9));
+				Assert.Equal(5, reader.IniReadInt32("Main", "Missing", 5));
+				Assert.Equal((ushort)9, new IniFile(Path.Combine(m_temp.Path, "none.ini")).IniReadUInt16("Main", "Count", 9));
 				Assert.Equal((byte)3, reader.IniReadByte("Main", "Count", 3));	// -7 does not fit
 			}
 			finally

@@ -5,7 +5,6 @@ namespace SmartGraph3.Tests.Udp
 	using System.Linq;
 	using System.Net;
 	using System.Net.Sockets;
-	using System.Threading;
 	using Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementation;
@@ -82,7 +81,7 @@ namespace SmartGraph3.Tests.Udp
 		public bool Stop()
 		{
 			AppCntl.Instance.ShutDown();
-			bool stopped = UdpServerTests.WaitFor(() => !m_server.ThreadStarted);
+			bool stopped = TestEnv.WaitFor(() => !m_server.ThreadStarted, 10000);
 			m_parts.Dispose();
 			return stopped;
 		}
@@ -109,12 +108,7 @@ namespace SmartGraph3.Tests.Udp
 				string device2 = Net.AddDevice(12);
 				NetNamespaces.Run(Device1, () => Stand1 = new StandInDevice(StandInArgs(11, Mac1)));
 				NetNamespaces.Run(device2, () => Stand2 = new StandInDevice(StandInArgs(12, Mac2)));
-				m_domain = AppDomain.CreateDomain("UdpServer", null, new AppDomainSetup
-				{
-					ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-					ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile,
-				});
-				Host = (UdpServerHost)m_domain.CreateInstanceAndUnwrap(typeof(UdpServerHost).Assembly.FullName, typeof(UdpServerHost).FullName);
+				Host = TestEnv.CreateInDomain<UdpServerHost>("UdpServer", out m_domain);
 				NetNamespaces.Run(Net.Server, Host.Start);
 			}
 			catch (Exception)
@@ -156,17 +150,6 @@ namespace SmartGraph3.Tests.Udp
 			m_net = net;
 		}
 
-		internal static bool WaitFor(Func<bool> condition, int timeout_ms = 10000)
-		{
-			for (int waited = 0; !condition(); waited += 100)
-			{
-				if (waited >= timeout_ms)
-					return false;
-				Thread.Sleep(100);
-			}
-			return true;
-		}
-
 		private static string Line(ulong mac, string ip, string mask, int tcp)
 		{
 			return string.Format("{0:X12} {1} {2} udp=5001 pc=5002 tcp={3} new=True", mac, ip, mask, tcp);
@@ -180,18 +163,18 @@ namespace SmartGraph3.Tests.Udp
 			NetNamespaces.Run(net.Net.Server, () => net.Host.Scan(true));
 			string device1 = Line(UdpNetwork.Mac1, "10.231.0.11", "255.0.0.0", net.Stand1.TcpPort);
 			string device2 = Line(UdpNetwork.Mac2, "10.231.0.12", "255.0.0.0", net.Stand2.TcpPort);
-			Assert.True(WaitFor(() => net.Host.Devices().Contains(device1) && net.Host.Devices().Contains(device2)), string.Join("\n", net.Host.Devices()));
+			Assert.True(TestEnv.WaitFor(() => net.Host.Devices().Contains(device1) && net.Host.Devices().Contains(device2)), string.Join("\n", net.Host.Devices()));
 
 			int changes_before = net.Host.Changes().Length;
 			NetNamespaces.Run(net.Net.Server, () => net.Host.ChangeAddress(UdpNetwork.Mac1, "10.231.0.21", "255.255.0.0"));
-			Assert.True(WaitFor(() => net.Stand1.Printed("NET ip=10.231.0.21 mask=255.255.0.0")));
-			Assert.False(net.Stand2.Printed("NET "));
+			Assert.True(net.Stand1.WaitPrinted("NET ip=10.231.0.21 mask=255.255.0.0"));
+			Assert.False(net.Stand2.WaitPrinted("NET ", 0));
 
 			// the answer is logged, the list is scanned afresh, and the stand-in's new answer is listed
 			string changed = Line(UdpNetwork.Mac1, "10.231.0.21", "255.255.0.0", net.Stand1.TcpPort);
-			Assert.True(WaitFor(() => net.Host.Devices().Contains(changed) && net.Host.Devices().Contains(device2)), string.Join("\n", net.Host.Devices()));
+			Assert.True(TestEnv.WaitFor(() => net.Host.Devices().Contains(changed) && net.Host.Devices().Contains(device2)), string.Join("\n", net.Host.Devices()));
 			Assert.DoesNotContain(device1, net.Host.Devices());
-			Assert.True(WaitFor(() => net.Host.Changes().Skip(changes_before).Any(c => c.Contains(changed))));
+			Assert.True(TestEnv.WaitFor(() => net.Host.Changes().Skip(changes_before).Any(c => c.Contains(changed))));
 			Assert.Contains("DeviceNetworkConfigChangeOk 00-50-C2-A1-B2-11", net.Host.Protocol());
 		}
 
@@ -228,7 +211,7 @@ namespace SmartGraph3.Tests.Udp
 			});
 
 			// the answer after it is read whole and listed; the garbled one left no device and no stray bytes
-			Assert.True(WaitFor(() => net.Host.Devices().Any(d => d.StartsWith("0050C2A1B2EE 10.231.0.30 "))), string.Join("\n", net.Host.Devices()));
+			Assert.True(TestEnv.WaitFor(() => net.Host.Devices().Any(d => d.StartsWith("0050C2A1B2EE 10.231.0.30 "))), string.Join("\n", net.Host.Devices()));
 			Assert.DoesNotContain(net.Host.Devices(), d => d.StartsWith("0050C2A1B2AE"));
 			Assert.True(net.Host.Running);
 		}

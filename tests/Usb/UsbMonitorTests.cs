@@ -1,28 +1,16 @@
 namespace SmartGraph3.Tests.Usb
 {
 	using System;
-	using System.Diagnostics;
 	using System.IO;
 	using System.Linq;
 	using System.Threading;
-	using Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation;
 	using Lorlelio.SmartGraph3.BackgroundServices.DeviceManager.Implementation;
-	using Lorlelio.SmartGraph3.BackgroundServices.ProtocolManager.Implementation;
 	using Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.USB.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.SmartGraph3API.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.UserSpecificConfigData.Model;
 	using SmartGraph3.Tests.Devices;
+	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
 	/// <summary>
@@ -31,9 +19,9 @@ namespace SmartGraph3.Tests.Usb
 	/// manager, in an AppDomain of its own: stopping it the engine's way (AppCntl.ShutDown, then
 	/// EndUSBMonitorThread) ends only its thread.
 	/// </summary>
-	public sealed class UsbMonitorHost : MarshalByRefObject, ISG3BackgroundServices, ISG3ServiceBase, IIPCSettings
+	public sealed class UsbMonitorHost : MarshalByRefObject, ISG3ServiceBase, IIPCSettings
 	{
-		private readonly string m_data_dir = Path.Combine(Path.GetTempPath(), "sg3usb_" + Guid.NewGuid().ToString("N"));
+		private EngineParts m_engine;
 		private UsbMonitorThread m_monitor;
 		private int m_firmware_events;
 
@@ -45,12 +33,9 @@ namespace SmartGraph3.Tests.Usb
 		/// <summary>Starts the monitor thread with this as service base, or with none.</summary>
 		public void Start(bool with_service_base)
 		{
-			BackgroundSettings = new BackgroundSetgs(new ProgSettings { IniFileName = Path.Combine(m_data_dir, "SmartGraph3.ini"), AppDataPath = m_data_dir });
-			ProtocolManager = new SG3ProtocolManager(this);
-			DeviceFactory = new DeviceFactory(this);
-			DataSource = new DataStore(this);
-			DeviceManager = new SG3DeviceManager(this);
-			m_monitor = new UsbMonitorThread(this, this);
+			m_engine = new EngineParts();
+			m_engine.DeviceManager = new SG3DeviceManager(m_engine);
+			m_engine.USBMonitor = m_monitor = new UsbMonitorThread(m_engine, this);
 			m_monitor.NewDeviceNeedsFirmware += (device, ea) => Interlocked.Increment(ref m_firmware_events);
 			m_monitor.StartUSBMonitorThread(with_service_base ? this : null);
 		}
@@ -67,7 +52,7 @@ namespace SmartGraph3.Tests.Usb
 
 		public ulong[] DeviceIds()
 		{
-			return DataSource.GetAllDevices(null).Select(d => d.ConfigData.DeviceSpecificId).ToArray();
+			return m_engine.DataSource.GetAllDevices(null).Select(d => d.ConfigData.DeviceSpecificId).ToArray();
 		}
 
 		public bool IsConnected(ulong device_specific_id)
@@ -85,25 +70,10 @@ namespace SmartGraph3.Tests.Usb
 		{
 			AppCntl.Instance.ShutDown();
 			m_monitor.EndUSBMonitorThread();
-			bool stopped = UsbMonitorTests.WaitFor(() => !m_monitor.ThreadStarted);
-			try { Directory.Delete(m_data_dir, true); } catch (Exception) { }
+			bool stopped = TestEnv.WaitFor(() => !m_monitor.ThreadStarted, 20000);
+			m_engine.Dispose();
 			return stopped;
 		}
-
-		public IBackgroundSettings BackgroundSettings { get; set; }
-		public ISG3ProtocolManager ProtocolManager { get; private set; }
-		public IDeviceFactory DeviceFactory { get; private set; }
-		public ISG3DataSource DataSource { get; private set; }
-		public ISG3DeviceManager DeviceManager { get; private set; }
-		public ISG3USBMonitor USBMonitor { get { return m_monitor; } }
-		public ISG3UDPServer UDPServer { get { return null; } }
-		public ISmartGraph3APIServer SmartGraph3API { get { return null; } }
-		public ISG3UserManager UserManager { get { return null; } }
-		public IUserSpecificConfigFileStore UserSpecificConfigFileStore { get { return null; } }
-		public bool StartSG3API() { return false; }
-		public bool StopSG3API() { return false; }
-		public void StartServices(ISG3ServiceBase service_base) { }
-		public void StopServices() { }
 
 		// the service base (a Windows service status handle) and the IPC settings of the service
 		public IntPtr SG3ServiceHandle { get { return new IntPtr(0x5347); } }
@@ -120,63 +90,44 @@ namespace SmartGraph3.Tests.Usb
 	/// </summary>
 	public sealed class UsbRig : IDisposable
 	{
-		private static readonly string s_list_file = Path.Combine(Path.GetTempPath(), "sg3hid_" + Guid.NewGuid().ToString("N") + ".list");
+		private const int PidLoggerNG = 2050;
+		private readonly string m_list_file = Path.Combine(Path.GetTempPath(), "sg3hid_" + Guid.NewGuid().ToString("N") + ".list");
 		private readonly AppDomain m_domain;
 		public readonly UsbMonitorHost Host;
 
 		public UsbRig()
 		{
-			// the library is built next to the test assemblies when the build did not bring it
-			string lib = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libsg3hid.so");
-			if (!File.Exists(lib))
-			{
-				string source = Path.Combine(StandInDevice.RepoDir, "stubs", "hidstandin", "sg3hid.c");
-				using (Process gcc = Process.Start(new ProcessStartInfo("gcc", string.Format("-shared -fPIC -O2 -o \"{0}\" \"{1}\" -lpthread", lib, source)) { UseShellExecute = false }))
-					gcc.WaitForExit();
-			}
-			Environment.SetEnvironmentVariable("SG3_HID_STANDIN", s_list_file);
-			Plug();
-			m_domain = AppDomain.CreateDomain("UsbMonitor", null, new AppDomainSetup
-			{
-				ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-				ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile,
-			});
-			Host = (UsbMonitorHost)m_domain.CreateInstanceAndUnwrap(typeof(UsbMonitorHost).Assembly.FullName, typeof(UsbMonitorHost).FullName);
+			Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libsg3hid.so")), "build stubs/hidstandin/libsg3hid.so first (README)");
+			Environment.SetEnvironmentVariable("SG3_HID_STANDIN", m_list_file);
+			Plug(null);
+			Host = TestEnv.CreateInDomain<UsbMonitorHost>("UsbMonitor", out m_domain);
 		}
 
-		/// <summary>Plugs in the given stand-in devices (VID 9169 and the PID of the device class), unplugs all others.</summary>
-		public void Plug(params Tuple<StandInDevice, int>[] devices)
+		/// <summary>Plugs in the stand-in device as a LoggerNG (VID 9169), or unplugs it (null).</summary>
+		public void Plug(StandInDevice stand_in)
 		{
-			File.WriteAllLines(s_list_file, devices.Select(d => string.Format(@"\\?\hid#vid_23d1&pid_{0:x4}#standin{1} 9169 {0} {1}", d.Item2, d.Item1.TcpPort)).ToArray());
+			File.WriteAllText(m_list_file, stand_in == null ? "" : string.Format(@"\\?\hid#vid_23d1&pid_{0:x4}#standin{1} 9169 {0} {1}", PidLoggerNG, stand_in.TcpPort));
 		}
 
 		public void Dispose()
 		{
-			Plug();
+			Plug(null);
 			bool stopped = Host.Stop();
 			AppDomain.Unload(m_domain);
-			File.Delete(s_list_file);
+			File.Delete(m_list_file);
+			Environment.SetEnvironmentVariable("SG3_HID_STANDIN", null);
 			if (!stopped)
 				throw new InvalidOperationException("the USB monitor thread did not end when stopped as the engine stops it");
 		}
 	}
 
+	/// <summary>
+	/// One collection with the service tests: the stand-in HID list is named process-wide (and to the
+	/// service processes the tests start), so an engine there would find the device plugged in here.
+	/// </summary>
+	[Collection("UsbStandIn")]
 	public class UsbMonitorTests
 	{
-		private const int PidLoggerNG = 2050;
-
-		internal static bool WaitFor(Func<bool> condition, int timeout_ms = 20000)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (watch.ElapsedMilliseconds > timeout_ms)
-					return false;
-				Thread.Sleep(100);
-			}
-			return true;
-		}
-
 		/// <summary>The threads of this process whose (15-character) name starts with name_start.</summary>
 		private static string[] Threads(string name_start)
 		{
@@ -205,17 +156,17 @@ namespace SmartGraph3.Tests.Usb
 			using (StandInDevice stand_in = new StandInDevice("--kind loggerng"))
 			using (UsbRig rig = new UsbRig())
 			{
-				rig.Plug(Tuple.Create(stand_in, PidLoggerNG));
+				rig.Plug(stand_in);
 				rig.Host.Start(true);
-				Assert.True(WaitFor(() => rig.Host.IsConnected(stand_in.DeviceId)), "the stand-in USB device is not connected");
+				Assert.True(TestEnv.WaitFor(() => rig.Host.IsConnected(stand_in.DeviceId)), "the stand-in USB device is not connected");
 				Assert.Equal(new[] { stand_in.DeviceId }, rig.Host.DeviceIds());
 
 				// scanned every second, the device keeps the one connection it was listed with
 				Thread.Sleep(3500);
 				Assert.InRange(Threads("USBConnection r").Length, 1, 2);
 
-				rig.Plug();
-				Assert.True(WaitFor(() => !rig.Host.IsConnected(stand_in.DeviceId)), "the unplugged device is still connected");
+				rig.Plug(null);
+				Assert.True(TestEnv.WaitFor(() => !rig.Host.IsConnected(stand_in.DeviceId)), "the unplugged device is still connected");
 			}
 		}
 
@@ -225,9 +176,9 @@ namespace SmartGraph3.Tests.Usb
 			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --blank"))
 			using (UsbRig rig = new UsbRig())
 			{
-				rig.Plug(Tuple.Create(stand_in, PidLoggerNG));
+				rig.Plug(stand_in);
 				rig.Host.Start(true);
-				Assert.True(WaitFor(() => rig.Host.FirmwareEvents > 0), "no NewDeviceNeedsFirmware");
+				Assert.True(TestEnv.WaitFor(() => rig.Host.FirmwareEvents > 0), "no NewDeviceNeedsFirmware");
 				Assert.True(rig.Host.BlankDeviceHandedOut());
 				Assert.Empty(rig.Host.DeviceIds());
 			}

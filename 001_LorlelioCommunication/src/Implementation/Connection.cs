@@ -160,7 +160,7 @@ namespace Lorlelio.Communication.Implementation {
             ErrorLog.WriteLog(
                  MethodBase.GetCurrentMethod().DeclaringType + "." +
                  MethodBase.GetCurrentMethod().Name +
-                 "(): read {1} Byte - {2}",
+                 "(): {0} read {1} Byte - {2}",
                  caller, rx_avail, su.HexDump(junk, (ushort)rx_avail));
           }
         }

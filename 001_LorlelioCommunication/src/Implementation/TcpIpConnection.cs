@@ -159,7 +159,7 @@ namespace Lorlelio.Communication.Implementation {
             ErrorLog.WriteLog(
                   MethodBase.GetCurrentMethod().DeclaringType + "." +  
                   MethodBase.GetCurrentMethod().Name + 
-                  "(): exception {0} shutting down socket", e.ToString());
+                  "(): exception {0} polling socket", e.ToString());
           }          
         }
 

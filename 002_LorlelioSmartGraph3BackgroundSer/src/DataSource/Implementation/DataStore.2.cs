@@ -473,9 +473,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                             count,
                             stop_watch.Elapsed);
         }
-        // The status is set to DS_VALUE_SENT only for the time of the data-change event and is
-        // then restored. A status of DS_NONE is restored as DS_NORMAL. If the event throws, the
-        // catch returns false and the status stays at DS_VALUE_SENT.
+        // The status is set to StatusProcessingNewData only for the time of the data-change event and is
+        // then restored. A status of StatusUnknown is restored as StatusIdle. If the event throws, the
+        // catch returns false and the status stays at StatusProcessingNewData.
         DeviceStatusEnum last_st = dev.Status.StatusEnum != DeviceStatusEnum.StatusUnknown ? dev.Status.StatusEnum : DeviceStatusEnum.StatusIdle;
         dev.SetStatus(client, StatusSender, DeviceStatusEnum.StatusProcessingNewData, 0.0);
         InvokeDeviceDataChangeEvent(client, dev.SG3DeviceId, DeviceEventTypeEnum.EventTypeNewDataForDevice, null, 0, 0, null);

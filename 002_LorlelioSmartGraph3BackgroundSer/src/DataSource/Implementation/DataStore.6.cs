@@ -264,10 +264,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // there.
             DateTimeOffset measDateTime = (DateTimeOffset) TimeIntervalInfo.IntervalStartsAt(DateTime.Now, TimeIVEnum.Int24Hours);
             // The date comes from the start of the current day, and the time is fixed to
-            // 11:00:00.000 with a zero offset. So the result is 11:00 with offset +00:00 whatever
-            // the local time zone is. Running the method on another day moves the whole series to
-            // that day.
-            measDateTime = new DateTimeOffset(measDateTime.Year, measDateTime.Month, measDateTime.Day, 11, 00, 00, 00, TimeSpan.FromMinutes(00));
+            // 11:00:00.000 local time, with the local offset as every later reading gets it.
+            // Running the method on another day moves the whole series to that day.
+            measDateTime = new DateTime(measDateTime.Year, measDateTime.Month, measDateTime.Day, 11, 00, 00, 00);
 
             // Every demo reading is stored with error code 0.
             const int NO_MEAS_ERROR = 0x0;
@@ -293,9 +292,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
             // Each step rebuilds the stamp from raw ticks, so the clock time moves forward but the
             // offset is dropped. A DateTime made from ticks has Kind Unspecified, and casting it
-            // to DateTimeOffset applies the machine's local offset. Only the 11:00 reading keeps
-            // the zero offset from the line that builds it. Every later reading carries the local
-            // offset instead.
+            // to DateTimeOffset applies the machine's local offset, as for the 11:00 reading.
             measDateTime = ((DateTimeOffset)new DateTime(measDateTime.Ticks + TimeSpan.FromMinutes(5).Ticks));
             // Two 5-minute steps make the 10-minute spacing between readings. Removing one of the
             // pair halves the spacing to 5 minutes for every reading that follows.

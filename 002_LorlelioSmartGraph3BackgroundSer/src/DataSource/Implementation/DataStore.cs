@@ -24,11 +24,11 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 {
     public partial class DataStore : ISG3DataSource
     {
+        private readonly ISG3BackgroundServices m_sg3_background_services;
+        private readonly MeasureFileManager m_measure_file_manager;
         /// <summary>
         /// Initial value only; the constructor overwrites it with the configured device setting.
         /// </summary>
-        private readonly ISG3BackgroundServices m_sg3_background_services;
-        private readonly MeasureFileManager m_measure_file_manager;
         private readonly int m_max_device_backup_dirs = 3;
         private string m_data_root;
         private string m_poll_config_root;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.Tools.Translator;
 
@@ -52,11 +53,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
 				error_message = TransLator.TransLate("MSG_FIRMWARE_FILE_EMPTY", "<the firmware file is empty>");
 				return false;
 			}
-			CheckSumCalculator calculator = new CheckSumCalculator();
-			ushort crc = 0;
-			foreach (byte value in FirmwareData)
-				crc = calculator.UpdCRC16(value, crc);
-			FirmwareCRC = crc;
+			FirmwareCRC = BinaryFrame.Crc16(FirmwareData, 0, FirmwareData.Length);
 			return true;
 		}
 

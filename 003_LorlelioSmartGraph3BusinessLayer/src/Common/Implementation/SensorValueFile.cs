@@ -114,8 +114,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         #region Read/write functions ...
 
         /// <summary>
-        /// protocol_manager may be null only for this open-failure event. The other paths below
-        /// cast it without a check.
+        /// protocol_manager may be null: then no event is added, here or on the paths below.
         /// </summary>
         private bool OpenFile(IProtocolManager protocol_manager, string filename, bool write_access)
         {
@@ -307,17 +306,15 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         // offset counts records starting at 1 and is only used in the log
                         // messages. It is not a byte position.
                         offset++;
-                        // read next value
-                        m_fs.Read(b, 0, SensorValue.ByteLength);
-
-                        if (!fromfile.FromByteArray(b))
+                        // read next value; a partial trailing record counts as corrupt
+                        if (m_fs.Read(b, 0, SensorValue.ByteLength) != SensorValue.ByteLength || !fromfile.FromByteArray(b))
                         {
                             ErrorLog.WriteLog(string.Format("{0}.{1}() error converting sensor value from file {2} ! file corrupt !?",
                                 MethodBase.GetCurrentMethod().DeclaringType,
                                 MethodBase.GetCurrentMethod().Name,
                                 file_name));
                             // protocol file corrupt error
-                            ((IIPCProtocolManager)protocol_manager).AddEvent(
+                            ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                                 null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                                 SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
 
@@ -327,7 +324,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             if (!ReCreateCorruptFile(file_name, true, ref sg3_error_code, ref err_msg))
                             {
                                 // protocol error
-                                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                                     sg3_error_code, file_name, err_msg, true, true);
                                 return (false);
@@ -423,7 +420,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     file_name, ex.ToString()));
 
                 // protocol err write error
-                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorWritingFile, file_name, ex.Message, true, true);
 
@@ -473,7 +470,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().DeclaringType,
                         MethodBase.GetCurrentMethod().Name,
                         SensorValue.ByteLength, read));
-                    ((IIPCProtocolManager)protocol_manager).AddEvent(
+                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                     return (false);
@@ -485,7 +482,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().Name,
                         file_name));
                     // protocol file corrupt error
-                    ((IIPCProtocolManager)protocol_manager).AddEvent(
+                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                     return (false);
@@ -499,7 +496,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     MethodBase.GetCurrentMethod().Name,
                     ex.ToString()));
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
                 return (false);
@@ -543,7 +540,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().DeclaringType,
                         MethodBase.GetCurrentMethod().Name,
                         SensorValue.ByteLength, read));
-                    ((IIPCProtocolManager)protocol_manager).AddEvent(
+                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                     return (false);
@@ -555,7 +552,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().Name,
                         file_name));
                     // protocol file corrupt error
-                    ((IIPCProtocolManager)protocol_manager).AddEvent(
+                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                     return (false);
@@ -569,7 +566,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     MethodBase.GetCurrentMethod().Name,
                     ex.ToString()));
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
                 return (false);
@@ -605,10 +602,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
             else
                 hi = DateTimeOffset.MaxValue;
 
-            // open file
-            if (!OpenFile(protocol_manager, file_name, false))
-                return (false);
-
             if (value_list == null)
             {
                 ErrorLog.WriteLog(string.Format("{0}.{1}(): value list is null !?",
@@ -616,6 +609,10 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     MethodBase.GetCurrentMethod().Name));
                 return (false);
             }
+
+            // open file
+            if (!OpenFile(protocol_manager, file_name, false))
+                return (false);
 
             try
             {
@@ -640,7 +637,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             MethodBase.GetCurrentMethod().DeclaringType,
                             MethodBase.GetCurrentMethod().Name,
                             SensorValue.ByteLength, read));
-                        ((IIPCProtocolManager)protocol_manager).AddEvent(
+                        ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                             null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                             SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                         return (false);
@@ -652,7 +649,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             MethodBase.GetCurrentMethod().Name,
                             file_name));
                         // protocol file corrupt error
-                        ((IIPCProtocolManager)protocol_manager).AddEvent(
+                        ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                             null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                             SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                         return (false);
@@ -692,7 +689,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     file_name, ex.ToString()));
 
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
 

@@ -571,6 +571,29 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
 			return true;
 		}
 
+		/// <summary>Reads length bytes of the EEPROM from address in ReadEEPromRequest blocks of block_len.</summary>
+		protected byte[] ReadEEProm(IConnection connection, uint address, int length, int block_len)
+		{
+			byte[] data = new byte[length];
+			for (int offset = 0; offset < length; offset += block_len)
+			{
+				byte len = (byte)Math.Min(block_len, length - offset);
+				uint at = address + (uint)offset;
+				if (!ParseAnswer(Request(connection, new ReadEEPromRequest(at, len)), r =>
+					{
+						if (r.UInt32() != at || r.Byte() != len)
+						{
+							throw new SmartGraphException("EEPROM answer for another address");
+						}
+						Buffer.BlockCopy(r.Bytes(len), 0, data, offset, len);
+					}))
+				{
+					return null;
+				}
+			}
+			return data;
+		}
+
 		/// <summary>Maximal firmware bytes per data frame: long frames where the device takes them.</summary>
 		protected virtual int FirmwareChunkSize
 		{

@@ -332,7 +332,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
                 case UnitTypeEnum.Kg:
                     return TransLator.TransLate("UNIT_NAME_KG", "<kilogramm>");
                 case UnitTypeEnum.Grft3:
-                    return TransLator.TransLate("UNIT_NAME_GRFT3", "<Gramm per Cubic Feet>");
+                    return TransLator.TransLate("UNIT_NAME_GRFT3", "<grains per cubic foot>");
                 case UnitTypeEnum.Psi:
                     return TransLator.TransLate("UNIT_NAME_PSI", "<Pound-force per Square Inch>");
                 case UnitTypeEnum.Mmhg:

@@ -103,7 +103,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation
                 case EventTypeEnum.DeviceFirmwareUpdateError: return TransLator.TransLate("EVENT_TYPE_DEVICE_FIRMWARE_UPDATE_ERROR", "<error updating firmware>");
                 case EventTypeEnum.DeviceNetworkConfigChangeOk: return TransLator.TransLate("EVENT_TYPE_DEVICE_NETWORK_CONFIG_CHANGE_OK", "<device accepted network config change>");
                 case EventTypeEnum.DeviceLicenseChangedOk: return TransLator.TransLate("EVENT_TYPE_DEVICE_LICENSE_CHANGED_OK", "<license settings for device changed>");
-                case EventTypeEnum.DeviceLicenseChangedError: return TransLator.TransLate("EVENT_TYPE_DEVICE_LICENSE_CHANGED_ERROR", "<error setting device license");
+                case EventTypeEnum.DeviceLicenseChangedError: return TransLator.TransLate("EVENT_TYPE_DEVICE_LICENSE_CHANGED_ERROR", "<error setting device license>");
                 case EventTypeEnum.DeviceLicenseInvalid: return TransLator.TransLate("EVENT_TYPE_DEVICE_LICENSE_INVALID", "<license for device is invalid>");
 
                 case EventTypeEnum.DeviceIsBusy: return TransLator.TransLate("EVENT_TYPE_DEVICE_IS_BUSY", "<device is busy>");

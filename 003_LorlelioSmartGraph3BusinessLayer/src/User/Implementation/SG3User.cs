@@ -72,8 +72,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.User.Implementation
         }
 
         /// <summary>
-        /// Only the list is asked here; whether the assignment applies at all is
-        /// DeviceAssignmentActive's part.
+        /// True for a listed device, and for every device while DeviceAssignmentActive is off.
         /// </summary>
         public bool DeviceIsAssigned(Guid device_id)
         {

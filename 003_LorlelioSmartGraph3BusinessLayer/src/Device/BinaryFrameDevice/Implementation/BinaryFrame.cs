@@ -138,16 +138,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 			return m_buffer.Length >= header_len - 2 ? m_buffer[header_len - 3] : (byte)0;
 		}
 
-		public ushort GetTo()
-		{
-			return m_buffer.Length >= 4 ? BitConverter.ToUInt16(m_buffer, 2) : (ushort)0;
-		}
-
-		public ushort GetFrom()
-		{
-			return m_buffer.Length >= 6 ? BitConverter.ToUInt16(m_buffer, 4) : (ushort)0;
-		}
-
 		public int GetDataOffset()
 		{
 			return HeaderLength(IsLong);
@@ -418,11 +408,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 			m_end = end;
 		}
 
-		public int Remaining
-		{
-			get { return m_end - m_pos; }
-		}
-
 		private int Take(int n)
 		{
 			if (m_pos + n > m_end)
@@ -439,7 +424,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 		public ushort UInt16() { return BitConverter.ToUInt16(m_buf, Take(2)); }
 		public short Int16() { return BitConverter.ToInt16(m_buf, Take(2)); }
 		public uint UInt32() { return BitConverter.ToUInt32(m_buf, Take(4)); }
-		public int Int32() { return BitConverter.ToInt32(m_buf, Take(4)); }
 		public ulong UInt64() { return BitConverter.ToUInt64(m_buf, Take(8)); }
 		public double Double() { return BitConverter.ToDouble(m_buf, Take(8)); }
 

@@ -84,7 +84,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 		public bool GetDeviceId(IConnection connection, ref ulong device_specific_id, ref ushort device_type)
 		{
 			ResetError();
-			byte[] head = ReadEEProm(connection, 0, 9);
+			byte[] head = ReadEEProm(connection, 0, 9, m_tfer_blocklen);
 			if (head == null)
 			{
 				return false;
@@ -92,29 +92,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 			device_type = head[0];
 			device_specific_id = BitConverter.ToUInt64(head, 1);
 			return true;
-		}
-
-		/// <summary>Reads length bytes of the EEPROM from address in blocks of m_tfer_blocklen.</summary>
-		protected byte[] ReadEEProm(IConnection connection, uint address, int length)
-		{
-			byte[] data = new byte[length];
-			for (int offset = 0; offset < length; offset += m_tfer_blocklen)
-			{
-				byte len = (byte)Math.Min(m_tfer_blocklen, length - offset);
-				uint at = address + (uint)offset;
-				if (!ParseAnswer(Request(connection, new ReadEEPromRequest(at, len)), r =>
-					{
-						if (r.UInt32() != at || r.Byte() != len)
-						{
-							throw new SmartGraphException("EEPROM answer for another address");
-						}
-						Buffer.BlockCopy(r.Bytes(len), 0, data, offset, len);
-					}))
-				{
-					return null;
-				}
-			}
-			return data;
 		}
 
 		/// <summary>Writes image[from .. to) to the EEPROM in blocks of m_data_blocklen.</summary>
@@ -186,7 +163,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 		{
 			ResetError();
 			SetStatus(client, device_status_sender, DeviceStatusEnum.StatusReadingConfig, 0.0);
-			byte[] image = ReadEEProm(connection, 0, m_valid_ee_data_len);
+			byte[] image = ReadEEProm(connection, 0, m_valid_ee_data_len, m_tfer_blocklen);
 			bool ok = image != null && CreateFromBuffer(image);
 			if (protocol_manager != null)
 			{
@@ -247,7 +224,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 		public override bool ReadBinaryConfig(ISG3GuiClient client, IDeviceStatusSender device_status_sender, IConnection connection, IBinaryDeviceConfigFile config_file)
 		{
 			ResetError();
-			byte[] image = ReadEEProm(connection, 0, m_valid_ee_data_len);
+			byte[] image = ReadEEProm(connection, 0, m_valid_ee_data_len, m_tfer_blocklen);
 			if (image == null)
 			{
 				return false;
@@ -277,7 +254,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 			{
 				return false;
 			}
-			byte[] read_back = ReadEEProm(connection, 0, m_valid_ee_data_len);
+			byte[] read_back = ReadEEProm(connection, 0, m_valid_ee_data_len, m_tfer_blocklen);
 			return read_back != null && CreateFromBuffer(read_back);
 		}
 

@@ -16,10 +16,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Implementation
     {
         private DateTime m_last_scan_time;
         private DateTime m_last_io;
-        // DeepClone gives address objects of their own: the shared IPAddress.Any of a new
-        // configuration cannot be serialized, so it must not cross remoting.
-        private INetworkConfigAttributes m_current_network_config = new NetworkConfigAttributes().DeepClone();
-        private INetworkConfigAttributes m_edited_network_config = new NetworkConfigAttributes().DeepClone();
+        private INetworkConfigAttributes m_current_network_config = new NetworkConfigAttributes();
+        private INetworkConfigAttributes m_edited_network_config = new NetworkConfigAttributes();
         private bool m_is_new_device;
         private string m_device_name = "";
         private ulong m_mac_addr;

@@ -456,13 +456,13 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 			{
 				return false;
 			}
-			byte[] header = ReadEEProm(connection, 0, 4);
+			byte[] header = ReadEEProm(connection, 0, 4, EEPromChunk);
 			if (header == null)
 			{
 				return false;
 			}
 			int length = BitConverter.ToUInt16(header, 0);
-			byte[] image = ReadEEProm(connection, 0, 4 + length);
+			byte[] image = ReadEEProm(connection, 0, 4 + length, EEPromChunk);
 			if (image == null)
 			{
 				return false;
@@ -508,30 +508,6 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 			bool ok = Request(connection, new SetDeviceConfigActivateConfigFromEEPromRequest()) != null;
 			SetStatus(client, device_status_sender, ok ? DeviceStatusEnum.StatusIdle : DeviceStatusEnum.StatusDeviceError, 0.0);
 			return ok;
-		}
-
-		/// <summary>Reads length bytes of the EEPROM from address in ReadEEPromRequest blocks.</summary>
-		protected byte[] ReadEEProm(IConnection connection, uint address, int length)
-		{
-			byte[] data = new byte[length];
-			for (int offset = 0; offset < length; offset += EEPromChunk)
-			{
-				byte len = (byte)Math.Min(EEPromChunk, length - offset);
-				byte[] part = null;
-				if (!ParseAnswer(Request(connection, new ReadEEPromRequest(address + (uint)offset, len)), r =>
-					{
-						if (r.UInt32() != address + offset || r.Byte() != len)
-						{
-							throw new SmartGraphException("EEPROM answer for another address");
-						}
-						part = r.Bytes(len);
-					}))
-				{
-					return null;
-				}
-				Buffer.BlockCopy(part, 0, data, offset, len);
-			}
-			return data;
 		}
 		#endregion
 	}

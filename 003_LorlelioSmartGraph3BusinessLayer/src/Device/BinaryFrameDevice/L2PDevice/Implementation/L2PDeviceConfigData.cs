@@ -220,7 +220,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 		private static IPAddress ReadAddress(IniFile ini, string key)
 		{
 			IPAddress a;
-			return IPAddress.TryParse(ini.IniReadAnsiString(L2PSection, key, "0.0.0.0"), out a) ? a : IPAddress.Any;
+			return IPAddress.TryParse(ini.IniReadAnsiString(L2PSection, key, "0.0.0.0"), out a) ? a : new IPAddress(0);
 		}
 
 		public override bool WriteToIni(IniFile ini_file)

@@ -26,7 +26,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 		public NetworkConfigAttributes()
 		{
 			ConnectAddress = "";
-			IpAddress = SubnetMask = DefaultGateway = PrimaryDNS = SecondaryDNS = IPAddress.Any;
+			// 0.0.0.0 as own objects: the shared IPAddress.Any cannot be serialized (remoting)
+			IpAddress = new IPAddress(0); SubnetMask = new IPAddress(0); DefaultGateway = new IPAddress(0);
+			PrimaryDNS = new IPAddress(0); SecondaryDNS = new IPAddress(0);
 		}
 
 		public NetworkConfigAttributes Clone()
