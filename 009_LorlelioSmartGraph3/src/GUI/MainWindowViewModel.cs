@@ -41,6 +41,7 @@ namespace Lorlelio.SmartGraph3.GUI
 		private readonly DialogManager m_dialog_manager;
 		private readonly SG3Factory m_factory;
 		private IDataDisplayViewModel m_selected_data_display;
+		private IGuiDevice m_selected_device;
 		private AutoUpdateStatusWindow m_auto_update_window;
 
 		public MainWindowViewModel(Window window, IAppSettings app_settings, IBackgroundServices background_services, IGuiConfigDataProxy gui_config, AutoUpdateManager auto_update_manager)
@@ -125,7 +126,11 @@ namespace Lorlelio.SmartGraph3.GUI
 
 		public ObservableCollection<IGuiDevice> Devices { get; private set; }
 
-		public IGuiDevice SelectedDevice { get; set; }
+		public IGuiDevice SelectedDevice
+		{
+			get { return m_selected_device; }
+			set { m_selected_device = value; NotifyPropertyChanged("SelectedDevice"); }
+		}
 
 		public ObservableCollection<SensorChannelTreeviewViewModel> SensorChannels { get; private set; }
 

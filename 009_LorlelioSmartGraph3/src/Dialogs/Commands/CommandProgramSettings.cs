@@ -58,10 +58,10 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
 				m_background_services
 			);
 			dialog_window.DataContext = view_model;
-		    // With show_color set, the colors tab gets focus before the dialog opens.
+		    // With show_color set, the dialog opens on the colors tab.
 		    if ( m_show_color )
 		    {
-		        dialog_window.mx_tab_colors.Focus();
+		        dialog_window.mx_tab_colors.IsSelected = true;
 		    }
 			dialog_window.ShowDialog();
 			// DialogResult is a nullable bool. Only an explicit true counts, so closing the window

@@ -28,8 +28,6 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 
 		public string Name { get { return SensorChannel.Name; } }
 
-		public Brush LineBrush { get { return ConfigData.LineBrush; } }
-
 		public bool ShowCurve
 		{
 			get { return ConfigData.ShowCurve; }
@@ -50,7 +48,7 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 		public Color LineColor
 		{
 			get { return ConfigData.LineColor; }
-			set { CurveModel.LineColor = value; NotifyPropertyChanged("LineColor"); NotifyPropertyChanged("LineBrush"); }
+			set { CurveModel.LineColor = value; NotifyPropertyChanged("LineColor"); }
 		}
 
 		public DashStyle LineStyle
