@@ -2,6 +2,7 @@ namespace SmartGraph3.Tests.DeviceManager
 {
 	using System;
 	using System.Collections.Generic;
+	using System.IO;
 	using System.Linq;
 	using System.Threading;
 	using Lorlelio.Communication.Implementation;
@@ -190,6 +191,76 @@ namespace SmartGraph3.Tests.DeviceManager
 				Thread.Sleep(2500);
 				Assert.Equal(values.Count, StoredValues(channel).Count);
 			}
+		}
+
+		[Fact]
+		public void MaintenanceJobsRunOnTheDevice()
+		{
+			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --sample 60 --store 60 --history 5"))
+			{
+				IDevice device = IdentifyStandIn(stand_in);
+				string name = device.ConfigData.DeviceName;
+
+				// the binary configuration saved to a file, the device changed, the file loaded back
+				string cfg = Path.Combine(m_engine.DataDir, "device.cfg");
+				Assert.True(Manager.ReadBinaryDeviceConfig(null, device, new BinaryDeviceConfigFile { FileName = cfg }));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceConfigRead, LastEvent(device).EventType.EventType);
+				IDevice edited = Store.GetDeviceBySG3Id(null, device.SG3DeviceId);
+				edited.ConfigData.EditedValues.DeviceName = "Hall 7";
+				Assert.True(Manager.WriteConfigChanges(null, edited, true));
+				WaitIdle(device);
+				Assert.Equal("Hall 7", Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.DeviceName);
+				BinaryDeviceConfigFile saved = new BinaryDeviceConfigFile { FileName = cfg };
+				Assert.True(saved.ReadFromDisk(cfg));
+				Assert.True(Manager.WriteBinaryDeviceConfig(null, device, saved));
+				WaitIdle(device);
+				// written, then identified again: the data store holds what the device now reports
+				Assert.Equal(name, Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.DeviceName);
+
+				// the device's store cleared: a poll afterwards brings none of its history
+				DateTimeOffset cleared_at = DateTimeOffset.Now.AddSeconds(-5);
+				Assert.True(Manager.ClearMemory(null, device, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceMemCleared, LastEvent(device).EventType.EventType);
+				Assert.True(Manager.GetData(null, device, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
+				foreach (ISensorChannel channel in device.SensorList)
+					Assert.All(StoredValues(channel), v => Assert.True(v.MeasureDateTimeOffset >= cleared_at, v.MeasureDateTimeOffset.ToString()));
+
+				// a firmware image sent in frames and accepted by the device's CRC check
+				Assert.True(Manager.UpdateDeviceFirmware(null, device, Firmware(device, 13, 3000)));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceFirmwareUpdated, LastEvent(device).EventType.EventType);
+				Assert.True(stand_in.WaitPrinted("FIRMWARE version=13 size=3000"));
+				Assert.Equal(13, Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.SoftwareVersion);
+
+				// an update aborted half way (from its progress event, as a user watching it would): the device never takes the image
+				Manager.DeviceStatusChangedEvent += (s, e) =>
+				{
+					if (e.Status.StatusEnum == DeviceStatusEnum.StatusUpdatingFirmware && e.Status.PercentComplete >= 50)
+						Manager.AbortPoll(null, device);
+				};
+				Assert.True(Manager.UpdateDeviceFirmware(null, device, Firmware(device, 14, 64 << 10)));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceFirmwareUpdateError, LastEvent(device).EventType.EventType);
+				Assert.False(stand_in.WaitPrinted("FIRMWARE version=14", 1000));
+				Assert.Equal(13, Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.SoftwareVersion);
+			}
+		}
+
+		/// <summary>A firmware file for device (random image of size bytes), parsed as the update dialog does.</summary>
+		private FirmwareUpdateFile Firmware(IDevice device, byte version, int size)
+		{
+			byte[] image = new byte[size];
+			new Random(size).NextBytes(image);
+			string file = Path.Combine(m_engine.DataDir, "firmware" + version + ".bin");
+			File.WriteAllBytes(file, image);
+			FirmwareUpdateFile firmware = new FirmwareUpdateFile(device.ConfigData.ProjectNumber, (uint)device.ConfigData.DeviceVariety, version, DateTime.Now);
+			string error;
+			Assert.True(firmware.ParseFirmwareFile(file, device, out error), error);
+			return firmware;
 		}
 
 		[SocatFact]
