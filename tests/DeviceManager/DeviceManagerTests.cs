@@ -15,6 +15,7 @@ namespace SmartGraph3.Tests.DeviceManager
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
+	using Lorlelio.Tools.SigAndEnc;
 	using SmartGraph3.Tests.Devices;
 	using SmartGraph3.Tests.Engine;
 	using Xunit;
@@ -135,6 +136,10 @@ namespace SmartGraph3.Tests.DeviceManager
 				Assert.True(Manager.ReadConfig(null, device, true));
 				WaitIdle(device);
 				Assert.Equal(EventTypeEnum.DeviceConfigRead, LastEvent(device).EventType.EventType);
+				// the stand-in holds no valid licence key: reported, and the device shows that licence type
+				lock (m_events)
+					Assert.Contains(m_events, e => e.EventObject.ElementId == device.SG3DeviceId && e.EventType.EventType == EventTypeEnum.DeviceLicenseInvalid);
+				Assert.Equal(SG3License.GetLicenseTypeString(SG3LicenseType.InvalidLicense), Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.LicenseTypeString);
 
 				// an edit made on the caller's copy is written to the device and stored
 				IDevice edited = Store.GetDeviceBySG3Id(null, device.SG3DeviceId);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Lorlelio.Tools.Logging;
+using Lorlelio.Tools.SigAndEnc;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Communication.Model;
@@ -106,6 +107,11 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 			ResetError();
 			SetStatus(client, device_status_sender, DeviceStatusEnum.StatusReadingConfig, 0.0);
 			bool ok = ReadConfigFromDevice(connection);
+			if (ok && !CheckLicense() && protocol_manager != null)
+			{
+				protocol_manager.AddEvent(client, true, ElementTypeEnum.Device, SG3DeviceId, EventTypeEnum.DeviceLicenseInvalid,
+										  SG3ErrorCodeEnum.ErrorDeviceLicenseInvalid, DeviceDisplayName, L2PConfigData.LicenseTypeString, false, true);
+			}
 			if (protocol_manager != null)
 			{
 				protocol_manager.AddEvent(client, !ok, ElementTypeEnum.Device, SG3DeviceId, ok ? EventTypeEnum.DeviceConfigRead : EventTypeEnum.DeviceReadConfigError,
@@ -180,6 +186,20 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 			}
 			cfg.SetEditedValues();
 			return true;
+		}
+
+		/// <summary>
+		/// Checks the licence key read from the device against its id, as the upgrade-licence dialog
+		/// does, and takes the licence type's text over; false if the key does not check.
+		/// </summary>
+		private bool CheckLicense()
+		{
+			L2PDeviceConfigData cfg = L2PConfigData;
+			SG3LicenseType license_type;
+			bool valid = new SG3License().CheckLicenseData(cfg.LicenseKey, cfg.DeviceSpecificId, out license_type)
+						 && license_type != SG3LicenseType.InvalidLicense;
+			cfg.LicenseTypeString = SG3License.GetLicenseTypeString(license_type);
+			return valid;
 		}
 
 		private bool ReadChannels(IConnection connection, ISensorChannelList channels)
