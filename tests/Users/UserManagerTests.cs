@@ -82,6 +82,10 @@ namespace SmartGraph3.Tests.Users
 			Assert.Equal(SG3UserErrorEnum.UserNotFound, Logon("Bert", "anna1"));
 		}
 
+		/// <summary>
+		/// Each deleted user is protocolled once: Bert deleted as the user list dialog does it, the
+		/// others by switching the authorization off.
+		/// </summary>
 		[Fact]
 		public void DisablingAuthorizationRemovesAllUsersAndProtocolsThem()
 		{
@@ -90,12 +94,15 @@ namespace SmartGraph3.Tests.Users
 			SG3GuiClient admin = AddAdmin();
 			SG3User anna = NewUser("Anna", SG3UserRoleTypeEnum.DataViewer, "anna1");
 			m_engine.UserManager.AddUser(admin, anna);
+			SG3User bert = NewUser("Bert", SG3UserRoleTypeEnum.DataViewer, "bert1");
+			m_engine.UserManager.AddUser(admin, bert);
+			Assert.Equal(SG3UserErrorEnum.NoError, m_engine.UserManager.DeleteUser(admin, bert));
 
 			Assert.Equal(SG3UserErrorEnum.UserNotAuthorized, m_engine.UserManager.DisableUserAuthentication(new SG3GuiClient(true) { UserId = anna.UserId }));
 			Assert.Equal(SG3UserErrorEnum.NoError, m_engine.UserManager.DisableUserAuthentication(admin));
 
 			Assert.False(new SG3UserManager(m_engine).GetUserAuthorizationEnabled(m_nobody));
-			Assert.Equal(new[] { "Administrator", "Anna" }, deleted.Select(e => e.AdditionalObjectInfo).OrderBy(s => s));
+			Assert.Equal(new[] { "Administrator", "Anna", "Bert" }, deleted.Select(e => e.AdditionalObjectInfo).OrderBy(s => s));
 		}
 
 		[Fact]

@@ -20,9 +20,11 @@ using Lorlelio.Tools.Translator;
 namespace Lorlelio.SmartGraph3.Dialogs
 {
 	/// <summary>
-	/// The program settings dialog: data folders, sensor type colours and the automatic update
-	/// check. Saving writes them; a changed user data folder is moved to the new place first. A
-	/// changed SmartGraph3 API setting goes to the engine too, which then restarts or stops the API.
+	/// The program settings dialog: data folders, sensor type colours, the diagram background and
+	/// the automatic update check. Colours picked here are kept in the dialog until saving, so
+	/// Cancel leaves them as they were. Saving writes them; a changed user data folder is moved to
+	/// the new place first. A changed SmartGraph3 API setting goes to the engine too, which then
+	/// restarts or stops the API.
 	/// </summary>
 	class DlgProgramSettingsViewModel : System.ComponentModel.INotifyPropertyChanged
 	{
@@ -31,7 +33,7 @@ namespace Lorlelio.SmartGraph3.Dialogs
 		private readonly DlgProgramSettings m_dlg;
 		private readonly IAppSettings m_app_settings;
 		private readonly IBackgroundServices m_background_services;
-		private bool m_colors_changed;
+		private readonly Dictionary<ISensorType, Color> m_edited_colors = new Dictionary<ISensorType, Color>();
 
 		public DlgProgramSettingsViewModel(Window parent_window, DlgProgramSettings dlg, ISensorTypeInfo sensor_type_info, IAppSettings app_settings,
 		                                   IDialogManager dialog_manager, IBackgroundServices background_services)
@@ -45,6 +47,7 @@ namespace Lorlelio.SmartGraph3.Dialogs
 			AutoUpdateCheckInterval = app_settings.AutoUpdateSettings.CheckIntervalDays;
 			SG3APIActive = app_settings.ProgramSettings.SG3APIActive;
 			SG3APIPort = app_settings.ProgramSettings.SG3APIPort;
+			DiagramBackgroundDark = app_settings.DiagramSettings.DiagramBackgroundColor == Colors.Black;
 			SensorTypes = app_settings.SensorTypeList != null ? app_settings.SensorTypeList.ToList() : new List<ISensorType>();
 			SelectedSensorType = sensor_type_info != null ? SensorTypes.FirstOrDefault(type => type.STypeEnum == sensor_type_info.STypeEnum) : SensorTypes.FirstOrDefault();
 			SaveCommand = new RelayCommand(p => Save());
@@ -62,6 +65,13 @@ namespace Lorlelio.SmartGraph3.Dialogs
 
 		public ushort SG3APIPort { get; set; }
 
+		/// <summary>
+		/// Dark (black) or light (white) diagram background; the two radio buttons bind both sides.
+		/// </summary>
+		public bool DiagramBackgroundDark { get; set; }
+
+		public bool DiagramBackgroundLight { get { return !DiagramBackgroundDark; } set { DiagramBackgroundDark = !value; } }
+
 		public List<ISensorType> SensorTypes { get; private set; }
 
 		public ISensorType SelectedSensorType
@@ -78,17 +88,22 @@ namespace Lorlelio.SmartGraph3.Dialogs
 		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
-		/// The default colour of the selected sensor type.
+		/// The default colour of the selected sensor type, as edited in the dialog.
 		/// </summary>
 		public Color SelectedColor
 		{
-			get { return SelectedSensorType != null ? SelectedSensorType.DefaultColor : Colors.Black; }
+			get
+			{
+				Color color;
+				if (SelectedSensorType != null && m_edited_colors.TryGetValue(SelectedSensorType, out color))
+					return color;
+				return SelectedSensorType != null ? SelectedSensorType.DefaultColor : Colors.Black;
+			}
 			set
 			{
-				if (SelectedSensorType == null || SelectedSensorType.DefaultColor == value)
+				if (SelectedSensorType == null || SelectedColor == value)
 					return;
-				SelectedSensorType.DefaultColor = value;
-				m_colors_changed = true;
+				m_edited_colors[SelectedSensorType] = value;
 			}
 		}
 
@@ -114,8 +129,15 @@ namespace Lorlelio.SmartGraph3.Dialogs
 				m_app_settings.AutoUpdateSettings.AutoCheckActive = AutoCheckForUpdates;
 				m_app_settings.AutoUpdateSettings.CheckIntervalDays = AutoUpdateCheckInterval;
 				m_app_settings.AutoUpdateSettings.WriteIni();
-				if (m_colors_changed)
+				foreach (KeyValuePair<ISensorType, Color> edited_color in m_edited_colors)
+					edited_color.Key.DefaultColor = edited_color.Value;
+				if (m_edited_colors.Count > 0)
 					m_app_settings.WriteSensorTypeConfig();
+				if (DiagramBackgroundDark != (m_app_settings.DiagramSettings.DiagramBackgroundColor == Colors.Black))
+				{
+					m_app_settings.DiagramSettings.DiagramBackgroundColor = DiagramBackgroundDark ? Colors.Black : Colors.White;
+					m_app_settings.WriteDiagramBgColorSettings();
+				}
 				m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.ProgramOptionChanged,
 				                                               SG3ErrorCodeEnum.NoError, TransLator.TransLate("DLG_PROGRAM_SETTINGS", "<program settings>"), "", false, true);
 				if (api_changed)

@@ -60,8 +60,8 @@ namespace Lorlelio.SmartGraph3.GUI
 
 			LogonCommand = new CommandLogon(window, background_services, app_settings);
 			UserAdminCommand = new CommandUserAdmin(window, background_services, app_settings, Devices);
-			ProgramSettingsCommand = new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services);
-			ColorSettingsCommand = new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services, true);
+			ProgramSettingsCommand = ProgramSettingsAndRedraw(new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services));
+			ColorSettingsCommand = ProgramSettingsAndRedraw(new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services, true));
 			SelectLanguageCommand = new CommandSelectLanguage(window, app_settings.LanguageSettings);
 			ConfigureSerialPortsCommand = new CommandConfigureSerialPorts(window, background_services, app_settings);
 			PollDevicesCommand = new CommandPollDevices(window, m_dialog_manager, background_services, app_settings);
@@ -208,6 +208,20 @@ namespace Lorlelio.SmartGraph3.GUI
 			};
 			DataDisplayEntries.Add(entry);
 			SelectedDataDisplay = data_display;
+		}
+
+		/// <summary>
+		/// Confirmed program settings (ColorChanged) may have changed colours: the data displays are
+		/// built anew, so that the diagrams take them.
+		/// </summary>
+		private ICommand ProgramSettingsAndRedraw(CommandProgramSettings command)
+		{
+			return new RelayCommand(p =>
+			{
+				command.Execute(p);
+				if (command.ColorChanged)
+					Reload();
+			});
 		}
 
 		private void EditDevice(IDevice device)

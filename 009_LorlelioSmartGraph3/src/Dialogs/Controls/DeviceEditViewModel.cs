@@ -9,6 +9,7 @@ using Lorlelio.SmartGraph3.AppConfig.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 using Lorlelio.SmartGraph3.GUI;
 using Lorlelio.Tools.Logging;
@@ -47,6 +48,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
 			ChangeSensorsCommand = new CommandChangeSensors(dlg, this, device, app_settings);
 			EditActiveChannelsCommand = new CommandEditActiveSensorChannels(dlg, this, device, app_settings);
 			SaveCommand = new RelayCommand(p => CloseWindowAndSaveChanges(), p => m_app_settings.UserIsDeviceManager);
+			ShowAlarmHistoryCommand = new RelayCommand(p => ShowAlarmHistory(), p => m_selected_channel != null && m_selected_channel.ChannelGroupConfigData != null);
 		}
 
 		private IChangeableDeviceAttributes Edited { get { return m_device.ConfigData.EditedValues; } }
@@ -91,6 +93,41 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
 		}
 
 		/// <summary>
+		/// The stored value types: a type is stored while the device's channels of that type are
+		/// active, so setting one switches those channels (written like the active channels dialog's).
+		/// </summary>
+		public bool StoreAvg { get { return GetStoreValueType(ValueTypeEnum.Avg); } set { SetStoreValueType(ValueTypeEnum.Avg, value); } }
+		public bool StoreMax { get { return GetStoreValueType(ValueTypeEnum.Max); } set { SetStoreValueType(ValueTypeEnum.Max, value); } }
+		public bool StoreMin { get { return GetStoreValueType(ValueTypeEnum.Min); } set { SetStoreValueType(ValueTypeEnum.Min, value); } }
+		public bool StoreAct { get { return GetStoreValueType(ValueTypeEnum.Act); } set { SetStoreValueType(ValueTypeEnum.Act, value); } }
+
+		private bool GetStoreValueType(ValueTypeEnum value_type)
+		{
+			return Channels.Any(channel => channel.ValueType != null && channel.ValueType.ValTypeEnum == value_type && channel.EditedIsActive);
+		}
+
+		private void SetStoreValueType(ValueTypeEnum value_type, bool store)
+		{
+			foreach (ISensorChannel channel in Channels.Where(channel => channel.ValueType != null && channel.ValueType.ValTypeEnum == value_type))
+				channel.EditedIsActive = store;
+		}
+
+		/// <summary>
+		/// The edited network settings of a network device.
+		/// </summary>
+		public bool UseConnectAddress
+		{
+			get { return L2PConfig != null && L2PConfig.EditedNetworkConfig.UseConnectAddress; }
+			set { if (L2PConfig != null) L2PConfig.EditedNetworkConfig.UseConnectAddress = value; }
+		}
+
+		public bool DHCPActive
+		{
+			get { return L2PConfig != null && L2PConfig.EditedNetworkConfig.DHCPActive; }
+			set { if (L2PConfig != null) L2PConfig.EditedNetworkConfig.DHCPActive = value; }
+		}
+
+		/// <summary>
 		/// The intervals offered for polling and sampling/storing (in seconds for the latter).
 		/// </summary>
 		public IEnumerable<TimeIVEnum> Intervals { get { return Enum.GetValues(typeof(TimeIVEnum)).Cast<TimeIVEnum>().Where(iv => iv != TimeIVEnum.Unknown); } }
@@ -120,6 +157,24 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
 		public ICommand ChangeSensorsCommand { get; private set; }
 		public ICommand EditActiveChannelsCommand { get; private set; }
 		public ICommand SaveCommand { get; private set; }
+		public ICommand ShowAlarmHistoryCommand { get; private set; }
+
+		/// <summary>
+		/// Shows the alarm limits kept for the selected channel's group, as the API's
+		/// GetAlarmSettingsHistory gives them: the group's limit, then each stored change.
+		/// </summary>
+		private void ShowAlarmHistory()
+		{
+			ISensorChannelGroupConfigData group = m_selected_channel.ChannelGroupConfigData;
+			MessageBox.Show(m_dlg, AlarmHistory(TransLator.TransLate("DLG_SENSOR_EDIT_ALARM_MIN", "<alarm min>"), group.AlarmMin, group.AlarmMinValues) + "\n\n"
+			                       + AlarmHistory(TransLator.TransLate("DLG_SENSOR_EDIT_ALARM_MAX", "<alarm max>"), group.AlarmMax, group.AlarmMaxValues),
+			                TransLator.TransLate("DLG_SENSOR_EDIT_SHOW_ALARM_HISTORY", "<show alarm history>"));
+		}
+
+		private static string AlarmHistory(string label, double limit, ISensorValueList values)
+		{
+			return label + " " + limit + String.Concat(values.OrderBy(value => value.MeasureTime).Select(value => "\n" + value.MeasureTime + "   " + value.Value));
+		}
 
 		/// <summary>
 		/// Set by the sensor type and active channel dialogs when they changed the channels.
@@ -130,6 +185,10 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
 		{
 			try
 			{
+				// The connect address is the program's own and not written to the device; it is
+				// stored with the device's other edits.
+				if (L2PConfig != null && !L2PConfig.IpConfigChanged)
+					L2PConfig.CurrentNetworkConfig = L2PConfig.EditedNetworkConfig;
 				SaveChanges();
 				m_dlg.DialogResult = true;
 			}

@@ -18,8 +18,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.GuiConfigDialogs
 {
 	/// <summary>
 	/// The settings of a data display, one of its pages, diagrams, y axes and curves. The controls
-	/// edit the display's view models directly; ApplyChanges redraws the diagrams and rebuilds the
-	/// tables afterwards.
+	/// edit the display's view models directly (on Cancel the factory shows the display as it was
+	/// before); ApplyChanges redraws the diagrams and rebuilds the tables afterwards.
 	/// </summary>
 	public class DlgCompleteDataDisplaySettingsViewModel : INotifyPropertyChanged
 	{

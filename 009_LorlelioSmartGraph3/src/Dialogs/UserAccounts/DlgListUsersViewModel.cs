@@ -81,9 +81,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.UserAccounts
 				if (MessageBox.Show(m_dlg, TransLator.TransLate("DLG_CONFIRM_DELETE_USER", "<really delete user>") + " " + user.UserName + "?",
 				                    TransLator.TransLate("MSGBOX_CAPTION_INFO", "<information>"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
 					return;
-				if (m_background_services.UserManager.DeleteUser(m_app_settings.Client, user) == SG3UserErrorEnum.NoError)
-					m_background_services.ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.User, user.UserId, EventTypeEnum.UserDeleted,
-					                                               SG3ErrorCodeEnum.NoError, user.UserName, "", false, true);
+				// The user manager writes the UserDeleted protocol entry itself.
+				m_background_services.UserManager.DeleteUser(m_app_settings.Client, user);
 				ReadUsers();
 			}
 			catch (Exception ex)

@@ -193,8 +193,22 @@ namespace Lorlelio.SmartGraph3.GUI.Implementation
 				DlgCompleteDataDisplaySettings dlg = new DlgCompleteDataDisplaySettings(m_owner);
 				DlgCompleteDataDisplaySettingsViewModel vm = new DlgCompleteDataDisplaySettingsViewModel(data_display, m_app_settings);
 				dlg.DataContext = vm;
+				// The dialog edits the display itself; on Cancel a copy taken before shows it as it was.
+				data_display.UpdateConfigData();
+				SnapShotConfigData before = new SnapShotConfigData(data_display.Name, data_display.ConfigData, m_app_settings.DiagramSettings);
+				string description = data_display.Description;
+				Guid page_id = data_display.SelectedPage != null ? data_display.SelectedPage.PageId : Guid.Empty;
 				if (dlg.ShowDialog() == true)
+				{
 					vm.ApplyChanges();
+				}
+				else
+				{
+					data_display.Name = before.Name;
+					data_display.Description = description;
+					data_display.ShowSnapShot(before);
+					data_display.SelectPage(page_id);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -32,7 +32,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
 		/// </summary>
 		public event EventHandler ColorChangeEvent;
 
-		public Color DiagramBackgroundColor { get; private set; }
+		public Color DiagramBackgroundColor { get; set; }
 
 		public bool ReadDiagramConfig(string file_name)
 		{

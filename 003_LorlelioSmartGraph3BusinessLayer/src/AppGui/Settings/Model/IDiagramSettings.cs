@@ -8,7 +8,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Model
 	/// </summary>
 	public interface IDiagramSettings
 	{
-		Color DiagramBackgroundColor { get; }
+		Color DiagramBackgroundColor { get; set; }
 
 		bool ReadDiagramConfig(string file_name);
 		bool WriteDiagramConfig(string file_name);

@@ -292,13 +292,23 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.Implementation
 		}
 
 		/// <summary>
-		/// Shows the time range of the snapshot again.
+		/// Shows the snapshot again: copies of its pages and diagrams take the place of the
+		/// display's pages, then its time range is shown (unsynchronized diagrams keep their own).
 		/// </summary>
-		private void ShowSnapShot(SnapShotConfigData snapshot)
+		public void ShowSnapShot(SnapShotConfigData snapshot)
 		{
 			m_config_data.DiagramsSynchronized = snapshot.DiagramsSynchronized;
+			foreach (IPageViewModel page in Pages)
+				page.Dispose();
+			Pages.Clear();
+			PageConfigDataList.Clear();
+			foreach (IPageConfigData page_config in snapshot.PageConfigDataList.Values)
+				AddPage(new PageViewModel(new PageConfigData(page_config, m_config_data.DiagramSettings), this, TheFactory, m_app_settings));
+			SelectedPage = Pages.FirstOrDefault();
 			ShowSlider = snapshot.ShowSlider;
-			SetTimeInterval(snapshot.StartDateTime, snapshot.EndDateTime, true);
+			m_config_data.StartDateTime = snapshot.StartDateTime;
+			m_config_data.EndDateTime = snapshot.EndDateTime;
+			SetStartEndTime();
 		}
 
 		/// <summary>
