@@ -5,8 +5,10 @@ namespace SmartGraph3.Tests.Settings
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 	using Lorlelio.Tools.IniFile;
 	using Lorlelio.Tools.Logging;
+	using Lorlelio.Tools.Translator;
 	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
@@ -59,6 +61,23 @@ namespace SmartGraph3.Tests.Settings
 			Assert.Equal("localhost", ipc_settings.ServiceHost);
 			Assert.Equal(50123, ipc_settings.ServicePort);
 			Assert.True(ipc_settings.UseService);
+		}
+
+		[Fact]
+		public void ChosenLanguageTranslatesAndIsKeptForNextStart()
+		{
+			ProgSettings program_settings = new ProgSettings { IniFileName = Path.Combine(m_temp.Path, "SmartGraph3.ini") };
+			try
+			{
+				// Language\nl.lng beside the program, as the language dialog loads it
+				new LangSettings(program_settings).InitTranslator("nl");
+				Assert.Equal("gegevens lezen", new DeviceStatus { StatusEnum = DeviceStatusEnum.StatusReadingData }.ToString());
+				Assert.Equal("nl", new LangSettings(program_settings).GetLanguage());
+			}
+			finally
+			{
+				TransLator.LoadLanguageFile(null);
+			}
 		}
 
 		[Fact]

@@ -38,7 +38,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 
 		public override string TypeDescription()
 		{
-			return TransLator.TransLate("DEVICE_TYPE_LOGGER_2C", "Logger_2CDevice0");
+			return TransLator.TransLate("DEVICE_TYPE_LOGGER_2C", "<Logger 2C>");
 		}
 
 		public override string DirectoryName()

@@ -27,7 +27,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 
 		public override string TypeDescription()
 		{
-			return TransLator.TransLate("DEVICE_TYPE_LOGGER_4C", "Logger_4CDevice0");
+			return TransLator.TransLate("DEVICE_TYPE_LOGGER_4C", "<Logger 4C>");
 		}
 
 		public override string DirectoryName()
