@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using Lorlelio.Tools.Logging;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
+using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
@@ -273,11 +274,16 @@ namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
     #region common 
     /// <summary>
     /// Settings calls go straight to the connection without the reconnect-and-retry used by the
-    /// proxies.
+    /// proxies. The settings come as a copy: their serial port configuration, when written (serial
+    /// port and manual poll dialogs), goes back to the service with them.
     /// </summary>
     public IBackgroundSettings GetBackgroundSettings()
     {
-      return m_background_services.GetBackgroundSettings();
+      IBackgroundSettings settings = m_background_services.GetBackgroundSettings();
+      SerialPortConfig serial_port_config = settings.SerialPortConfig as SerialPortConfig;
+      if (serial_port_config != null)
+        serial_port_config.WriteToService = () => { SetBackroundSettings(settings); return true; };
+      return settings;
     }
 
     public void SetBackroundSettings(IBackgroundSettings settings)

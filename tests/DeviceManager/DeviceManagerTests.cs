@@ -174,7 +174,8 @@ namespace SmartGraph3.Tests.DeviceManager
 			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --sample 1 --store 1 --history 0"))
 			{
 				IDevice device = IdentifyStandIn(stand_in);
-				IChangeableDeviceAttributes poll = device.ConfigData.CurrentValues;
+				// edited as the device dialog does (DeviceEditViewModel)
+				IChangeableDeviceAttributes poll = device.ConfigData.EditedValues;
 				poll.AutoPollActive = true;
 				poll.AutoPollInterval = TimeIVEnum.Int1Sec;
 				poll.AutoPollStart = DateTime.Today;

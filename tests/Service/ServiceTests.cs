@@ -10,6 +10,7 @@ namespace SmartGraph3.Tests.Service
 	using System.Xml.Linq;
 	using Lorlelio.SmartGraph3.BackgroundServices.SmartGraph3API.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
+	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
@@ -135,8 +136,10 @@ namespace SmartGraph3.Tests.Service
 				services.Disconnect();
 
 				// the service wrote the settings to its INI file
-				program_settings.ReadProgramSettings();
+				BackgroundSetgs background_settings = new BackgroundSetgs(program_settings);
+				background_settings.ReadBackgroundSettings();
 				Assert.Equal(4321UL * 1024, program_settings.MaxLogSize);
+				Assert.NotNull(background_settings.SerialPortConfig.ConfiguredSerialPorts.GetPortByName("COM7"));
 			});
 		}
 
@@ -213,6 +216,20 @@ namespace SmartGraph3.Tests.Service
 			Assert.True(values.Count >= 12);
 			// status events come on the event thread
 			Assert.True(TestEnv.WaitFor(() => { lock (statuses) return statuses.Contains(DeviceStatusEnum.StatusReadingData); }), "no device status event");
+
+			// the device dialog switches the automatic poll on (DeviceEditViewModel.SaveChanges): stored, read back from disk
+			device = services.DataSource.GetDeviceBySG3Id(client, device.SG3DeviceId);
+			device.ConfigData.SetEditedValues();
+			device.ConfigData.EditedValues.AutoPollActive = true;
+			Assert.True(services.DataSource.SetDevice(client, device, true));
+			services.DataSource.UpdateDevicePollParams(client, device, true);
+			Assert.True(services.DataSource.GetAllDevices(client).Single(d => d.SG3DeviceId == device.SG3DeviceId).ConfigData.AutoPollActive);
+
+			// the serial ports dialog (CommandConfigureSerialPortsOk) writes a port the engine then has
+			ISerialPortConfig ports = services.GetBackgroundSettings().SerialPortConfig;
+			ports.ConfiguredSerialPorts.Add(new SerialPortInfo("COM7") { IsConfigured = true, IsActive = true });
+			Assert.True(ports.WriteSerialPortConfig());
+			Assert.NotNull(services.GetBackgroundSettings().SerialPortConfig.ConfiguredSerialPorts.GetPortByName("COM7"));
 
 			IBackgroundSettings settings = services.GetBackgroundSettings();
 			settings.ProgramSettings.MaxLogSize = 4321UL * 1024;

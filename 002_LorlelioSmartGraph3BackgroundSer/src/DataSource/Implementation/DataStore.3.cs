@@ -312,7 +312,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
         }
 
         /// <summary>
-        /// Writes the poll parameters to the device storage and applies them to the stored device instance.
+        /// Takes the edited poll parameters (device dialog) as the current ones, writes them to the
+        /// device storage and applies them to the stored device instance.
         /// </summary>
         public void UpdateDevicePollParams(ISG3GuiClient client, IDevice device, bool invoke_change) {            
             if (device == null) {
@@ -339,6 +340,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
             }
 
             // .. update pollrate data on internal structures
+            IChangeableDeviceAttributes edited = device.ConfigData.EditedValues, current = device.ConfigData.CurrentValues;
+            current.AutoPollActive = edited.AutoPollActive; current.AutoPollInterval = edited.AutoPollInterval;
+            current.AutoPollStart = edited.AutoPollStart; current.AutoPollEnd = edited.AutoPollEnd;
+            current.AutoPollReadStore = edited.AutoPollReadStore; current.SyncClock = edited.SyncClock; current.SyncClockInterval = edited.SyncClockInterval;
             string polldir = GetDevicePollConfigDirectory(client, device, true);
             if (!String.IsNullOrEmpty(polldir)) {
                 device.WritePollParams(polldir);

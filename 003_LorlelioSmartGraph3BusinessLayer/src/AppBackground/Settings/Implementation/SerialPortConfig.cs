@@ -26,6 +26,13 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 
 		public SerialPortInfoList ConfiguredSerialPorts { get; private set; }
 
+		/// <summary>
+		/// Set by the remoting client on the copy remoting hands it: WriteSerialPortConfig then
+		/// hands the settings back to the service, which writes its own INI file and uses them.
+		/// </summary>
+		[field: NonSerialized]
+		public Func<bool> WriteToService { private get; set; }
+
 		internal void Read(IniFile ini_file)
 		{
 			int count = ini_file.IniReadInt32(SECTION, "Count", 0);
@@ -60,6 +67,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Settings.Implementati
 		{
 			try
 			{
+				if (WriteToService != null)
+					return WriteToService();
 				return Write(new IniFile(m_program_settings.IniFileName));
 			}
 			catch (Exception ex)
