@@ -32,7 +32,11 @@ start)
 stop)
 	pid=$(cat "$dir/service.lock")
 	kill "$pid"
-	for i in $(seq 150); do kill -0 "$pid" 2>/dev/null || exit 0; sleep 0.2; done
+	# ended, or ended and not yet reaped by its parent (state Z)
+	for i in $(seq 150); do
+		kill -0 "$pid" 2>/dev/null && [ "$(sed 's/.*) //' "/proc/$pid/stat" 2>/dev/null | cut -c1)" != Z ] || exit 0
+		sleep 0.2
+	done
 	echo "service $pid still running" >&2
 	exit 1
 	;;

@@ -365,7 +365,7 @@ namespace StandInDevice
 					break;
 				default:
 					d.Name = Opt(opt, "name", d.Kind == "loggerng" ? "LoggerNG" : d.Kind == "xc" ? "XC200" : d.Kind == "xp" ? "XP100" : "HandheldNG");
-					d.UsbPid = (ushort)(d.Kind == "loggerng" ? 4097 : d.Kind == "xc" ? 4359 : d.Kind == "xp" ? 4626 : 2050);
+					d.UsbPid = (ushort)(d.Kind == "loggerng" ? 2050 : d.Kind == "xc" ? 4359 : d.Kind == "xp" ? 4626 : 4097);
 					d.Channels.Add(new Channel { Nr = 100, Group = 1, MeasType = 16, DataType = 22, TypeName = "temperature", Unit = "°C", Min = -20, Max = 50, Base = 21.5, Amp = 1.5 });
 					d.Channels.Add(new Channel { Nr = 200, Group = 2, MeasType = 16, DataType = 1, TypeName = "Humidity", Unit = "%", Min = 0, Max = 100, Base = 31, Amp = 2 });
 					break;

@@ -109,15 +109,20 @@ namespace SmartGraph3.Tests.Usb
 			File.WriteAllText(m_list_file, stand_in == null ? "" : string.Format(@"\\?\hid#vid_23d1&pid_{0:x4}#standin{1} 9169 {0} {1}", PidLoggerNG, stand_in.TcpPort));
 		}
 
+		/// <summary>Stops the monitor with the devices still plugged in, as the service stops.</summary>
 		public void Dispose()
 		{
-			Plug(null);
 			bool stopped = Host.Stop();
+			// the plugged-in devices' connections are closed: no reader thread is left waiting
+			bool readers_ended = TestEnv.WaitFor(() => UsbMonitorTests.Threads("USBConnection r").Length == 0, 5000);
+			Plug(null);
 			AppDomain.Unload(m_domain);
 			File.Delete(m_list_file);
 			Environment.SetEnvironmentVariable("SG3_HID_STANDIN", null);
 			if (!stopped)
 				throw new InvalidOperationException("the USB monitor thread did not end when stopped as the engine stops it");
+			if (!readers_ended)
+				throw new InvalidOperationException("a plugged-in USB device's connection stays open after the monitor stopped");
 		}
 	}
 
@@ -129,7 +134,7 @@ namespace SmartGraph3.Tests.Usb
 	public class UsbMonitorTests
 	{
 		/// <summary>The threads of this process whose (15-character) name starts with name_start.</summary>
-		private static string[] Threads(string name_start)
+		internal static string[] Threads(string name_start)
 		{
 			return Directory.GetDirectories("/proc/self/task").Where(t =>
 			{
@@ -167,6 +172,10 @@ namespace SmartGraph3.Tests.Usb
 
 				rig.Plug(null);
 				Assert.True(TestEnv.WaitFor(() => !rig.Host.IsConnected(stand_in.DeviceId)), "the unplugged device is still connected");
+
+				// plugged in again, it is connected again (and still plugged in when the rig stops the monitor)
+				rig.Plug(stand_in);
+				Assert.True(TestEnv.WaitFor(() => rig.Host.IsConnected(stand_in.DeviceId)), "the device plugged in again is not connected");
 			}
 		}
 
@@ -180,6 +189,9 @@ namespace SmartGraph3.Tests.Usb
 				rig.Host.Start(true);
 				Assert.True(TestEnv.WaitFor(() => rig.Host.FirmwareEvents > 0), "no NewDeviceNeedsFirmware");
 				Assert.True(rig.Host.BlankDeviceHandedOut());
+				// scanned every second, the device stays plugged in: one event for one plugging-in
+				Thread.Sleep(3500);
+				Assert.Equal(1, rig.Host.FirmwareEvents);
 				Assert.Empty(rig.Host.DeviceIds());
 			}
 		}

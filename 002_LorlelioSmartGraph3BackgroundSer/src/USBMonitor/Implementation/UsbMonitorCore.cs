@@ -348,7 +348,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         #region private void AddDeviceToList(ISG3GuiClient client, USBConnection usb_connection, USBDeviceList device_list, USBDeviceList configured_devices)
         /// <summary>
         /// A device found in configured_devices is reused without being identified again. Otherwise
-        /// the device is identified first and listed only if it is not blank.
+        /// the device is identified first and listed, a blank one too.
         /// </summary>
         private void AddDeviceToList(ISG3GuiClient client, USBConnection usb_connection, USBDeviceList device_list, USBDeviceList configured_devices)
         {
@@ -373,11 +373,9 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             usb_device = new USBDevice(usb_connection);
             if (IdentifyDevice(client, usb_device, ref first_identification))
             {
-                // Blank devices are reported through the firmware event instead of being listed.
-                if (!first_identification)
-                {
-                    device_list.AddDevice(usb_device);
-                }
+                // Blank devices are reported through the firmware event and listed too, so a
+                // later scan does not report a device that stays plugged in again.
+                device_list.AddDevice(usb_device);
             }
             else
             {

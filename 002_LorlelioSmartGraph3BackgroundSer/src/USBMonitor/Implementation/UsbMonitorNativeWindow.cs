@@ -64,9 +64,6 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             // scan can already raise the event.
             m_usb_core = new UsbMonitorCore(m_sg3_background_services, Handle, true);
             m_usb_core.NewDeviceNeedsFirmware += new NewDeviceNeedsFirmwareEvent(OnNewDeviceNeedsFirmware);
-
-            // read the devices before entering the device update loop
-            m_usb_core.ScanDevices(null, m_device_list, null);
         }
 
         /// <summary>
@@ -85,6 +82,11 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         /// </summary>
         public void RunMonitorLoop()
         {
+            // read the devices before entering the device update loop, once this monitor's
+            // firmware handlers are attached: a blank device found here is listed, so only this
+            // scan reports it
+            m_usb_core.ScanDevices(null, m_device_list, null);
+
             // One scan per second; the loop exits after EndMonitor clears the flag, when the
             // process shuts down (also if EndMonitor came before this monitor existed) or when
             // CheckDevices throws.
@@ -92,6 +94,12 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             {
                 CheckDevices();
                 Thread.Sleep(1000);
+            }
+
+            // the plugged-in devices' connections are closed, so their reader threads end
+            foreach (USBDevice usb_device in m_device_list.ToArray())
+            {
+                DeleteDevice(usb_device);
             }
         }
 
