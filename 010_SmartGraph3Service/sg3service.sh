@@ -16,6 +16,8 @@ cmd=$1
 dir=$(realpath -m "${2:?usage: $0 start|stop DIR [PORT]}")
 port=${3:-8765}
 exe=${SG3_SERVICE_EXE:-$(cd "$(dirname "$0")" && pwd)/bin/Debug/net48/SmartGraph3Service.exe}
+# lets Mono's SerialPort open the ptys of stand-in serial loggers (README, stubs/ptyshim)
+shim=$(cd "$(dirname "$0")/.." && pwd)/stubs/ptyshim/libtiocmshim.so
 
 case $cmd in
 start)
@@ -26,8 +28,8 @@ start)
 	rm -f "$dir/service.lock"
 	# mono-service sends itself to the background and writes its pid to the lock file
 	exec unshare --mount --propagation private sh -c \
-		'mount --bind "$1" /usr/share/SmartGraph3 && MONO_IOMAP=all exec mono-service -d:"$1" -l:"$1/service.lock" -m:SmartGraph3Service "$2"' \
-		sh "$dir" "$exe"
+		'mount --bind "$1" /usr/share/SmartGraph3 && MONO_IOMAP=all LD_PRELOAD="$3" exec mono-service -d:"$1" -l:"$1/service.lock" -m:SmartGraph3Service "$2"' \
+		sh "$dir" "$exe" "$shim"
 	;;
 stop)
 	pid=$(cat "$dir/service.lock")

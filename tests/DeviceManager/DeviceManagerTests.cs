@@ -12,6 +12,7 @@ namespace SmartGraph3.Tests.DeviceManager
 	using Lorlelio.SmartGraph3.BusinessLayer.DataSource.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
+	using Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model;
@@ -291,6 +292,47 @@ namespace SmartGraph3.Tests.DeviceManager
 					// the logger logs raw 16-bit readings; the channel spreads them over -30..70 °C
 					Assert.Equal(-30 + stand_in.WaitReported("LOG", 1, (t, v) => t == time) * 100 / 65535, value.Value, 4);
 				}
+
+				// the logger's configuration changed on the device (its name, by another program): the
+				// stored device takes it and the next poll's values go to its channels
+				long last = values.Max(v => v.MeasureDateTimeOffset.ToUnixTimeSeconds());
+				using (StandInDevice renamed = new StandInDevice("--kind logger2c --sample 1 --store 1 --history 5 --name Cellar --id " + stand_in.DeviceId))
+				using (SerialPty renamed_pty = new SerialPty(renamed))
+				{
+					Assert.False(double.IsNaN(renamed.WaitReported("LOG", 1, (t, v) => t > last)));
+					Assert.True(Manager.GetSerialDeviceData(null, new SerialPortInfo(renamed_pty.Path), true));
+					WaitIdle(device);
+					Assert.Equal(EventTypeEnum.DeviceStoredMeasureDataRead, LastEvent(device).EventType.EventType);
+					Assert.Equal("Cellar", Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.DeviceName);
+					Assert.Contains(StoredValues(device.SensorList.GetSensorByChannelNr(1)), v => v.MeasureDateTimeOffset.ToUnixTimeSeconds() > last);
+				}
+			}
+		}
+
+		[SocatFact]
+		public void SerialLoggerConfigurationIsWrittenToTheDevice()
+		{
+			using (StandInDevice stand_in = new StandInDevice("--kind logger4c"))
+			using (SerialPty pty = new SerialPty(stand_in))
+			{
+				Assert.True(Manager.IdentifySerialDevice(null, new SerialPortInfo(pty.Path), true));
+				IDevice device = Assert.Single(Store.GetAllDevices(null));
+
+				// the device dialog's edits, on a copy the data store hands out
+				IDevice edited = Store.GetDeviceBySG3Id(null, device.SG3DeviceId);
+				edited.ConfigData.EditedValues.DeviceName = "Cellar";
+				edited.ConfigData.EditedValues.SampleInterval = 30;
+				Assert.True(Manager.WriteConfigChanges(null, edited, true));
+				WaitIdle(device);
+				Assert.Equal(EventTypeEnum.DeviceConfigWritten, LastEvent(device).EventType.EventType);
+				SerialConnection connection = new SerialConnection(pty.Path, 3000);
+				Assert.True(connection.Open());
+				Logger_4CDevice reread = new Logger_4CDevice(null);
+				Assert.True(reread.ReadDeviceConfig(null, null, null, null, connection));
+				connection.Close();
+				Assert.Equal("Cellar", reread.ConfigData.DeviceName);
+				Assert.Equal(30u, reread.ConfigData.SampleInterval);
+				Assert.Equal(reread.ConfigData.ConfigCRC, Store.GetDeviceBySG3Id(null, device.SG3DeviceId).ConfigData.ConfigCRC);
 			}
 		}
 	}

@@ -64,13 +64,14 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                                     // numbering stays stable between uploads.
                                     newch.ChannelNr = origch.ChannelNr;
                                 }
-                                if (!(dev is LoggerNGDevice)) {
+                                // Logger channels have no group configuration.
+                                if (!(dev is LoggerNGDevice) && newch.ChannelGroupConfigData != null) {
                                     // The alarm-active flag is kept from storage for every device
                                     // type except LoggerNGDevice.
                                     newch.ChannelGroupConfigData.CurrentValues.AlarmActive = origch.ChannelGroupConfigData.AlarmActive;
                                 }
                                 // ... read only - must still be stored
-                                if (!dev.CanWriteConfig) {
+                                if (!dev.CanWriteConfig && newch.ChannelGroupConfigData != null) {
                                     newch.ChannelGroupConfigData.CurrentValues.SensorName = origch.ChannelGroupConfigData.SensorName;
                                     newch.ChannelGroupConfigData.CurrentValues.AlarmHyst = origch.ChannelGroupConfigData.AlarmHyst;
                                     newch.ChannelGroupConfigData.CurrentValues.AlarmMax = origch.ChannelGroupConfigData.AlarmMax;

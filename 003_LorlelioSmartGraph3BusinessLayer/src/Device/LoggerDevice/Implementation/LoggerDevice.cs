@@ -182,9 +182,9 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation
 			{
 				return NotSupported("writing the configuration");
 			}
-			if (m_ee_image == null)
+			// a device rebuilt from the data store holds no image: the device's own is the base
+			if (m_ee_image == null && (m_ee_image = ReadEEProm(connection, 0, m_valid_ee_data_len, m_tfer_blocklen)) == null)
 			{
-				SetError(SG3ErrorCodeEnum.ErrorDeviceNotConfigured, "configuration not read from the device");
 				return false;
 			}
 			DeviceConfigData cfg = (DeviceConfigData)ConfigData;
