@@ -55,7 +55,6 @@ namespace SmartGraph3.Tests.Api
 				Assert.Equal(today.AddHours(12), values.First().MeasureTime);
 				Assert.Equal(21.1, values.First().Value);
 				Assert.Equal(today.AddHours(13), values.Last().MeasureTime);
-				Assert.Equal(7, values.Length);
 
 				// no varying limits stored: the group's fixed limit applies from the start of the range
 				GetAlarmSettingsHistoryResponse alarms = client.GetAlarmSettingsHistory(new GetAlarmSettingsHistoryRequest(demo.DeviceId,

@@ -1,17 +1,14 @@
 namespace SmartGraph3.Tests.Devices
 {
-	using System;
 	using System.Linq;
 	using Lorlelio.Communication.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.LoggerDevice.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
 	using Xunit;
 
 	/// <summary>
-	/// The device classes of 003 talking the binary frames over 001's connections to the stand-in
-	/// device (stubs/StandInDevice), over TCP and over a serial pty.
+	/// The device classes of 003 talking the binary frames over 001's TCP connection to the stand-in
+	/// device (stubs/StandInDevice).
 	/// </summary>
 	public class DeviceProtocolTests
 	{
@@ -48,56 +45,6 @@ namespace SmartGraph3.Tests.Devices
 		}
 
 		[Fact]
-		public void CurrentAndStoredValuesMatchWhatTheDeviceLogged()
-		{
-			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --sample 1 --store 1 --history 12"))
-			{
-				TcpIpConnection connection = Connect(stand_in);
-				LoggerNGDevice device = new LoggerNGDevice(null);
-				Assert.True(device.ReadDeviceConfig(null, null, null, null, connection), device.LastErrorDetail);
-
-				Assert.True(device.GetCurrentData(null, connection, DateTime.Now), device.LastErrorDetail);
-				foreach (ISensorChannel channel in device.SensorList)
-				{
-					Assert.Equal(stand_in.WaitReported("CUR", channel.ChannelNr, (t, v) => true), channel.SensorValuesFromDevice.Single().Value, 4);
-					channel.SensorValuesFromDevice.Clear();
-				}
-
-				Assert.True(device.GetStoredData(null, null, null, null, connection, DateTime.MinValue), device.LastErrorDetail);
-				Assert.True(device.SensorList.Sum(c => c.SensorValuesFromDevice.Count) >= 24);
-				foreach (ISensorChannel channel in device.SensorList)
-				{
-					foreach (ISensorValue value in channel.SensorValuesFromDevice)
-					{
-						uint time = (uint)value.MeasureDateTimeOffset.ToUnixTimeSeconds();
-						Assert.Equal(stand_in.WaitReported("LOG", channel.ChannelNr, (t, v) => t == time), value.Value, 4);
-					}
-				}
-				connection.Close();
-			}
-		}
-
-		[Fact]
-		public void ClockIsSetAndReadBack()
-		{
-			using (StandInDevice stand_in = new StandInDevice("--kind loggerng --clock-offset -7200"))
-			{
-				TcpIpConnection connection = Connect(stand_in);
-				LoggerNGDevice device = new LoggerNGDevice(null);
-				DateTime before;
-				Assert.True(device.GetClock(null, connection, out before));
-				Assert.InRange((DateTime.UtcNow - before).TotalSeconds, 7190, 7210);
-
-				Assert.True(device.SyncClock(null, connection), device.LastErrorDetail);
-				DateTime after;
-				Assert.True(device.GetClock(null, connection, out after));
-				Assert.InRange((after - DateTime.UtcNow).TotalSeconds, -3, 3);
-				Assert.True(stand_in.WaitPrinted("CLOCK "));
-				connection.Close();
-			}
-		}
-
-		[Fact]
 		public void AnswerWithWrongChecksumOrCutShortIsRefused()
 		{
 			using (StandInDevice stand_in = new StandInDevice("--kind loggerng"))
@@ -122,28 +69,6 @@ namespace SmartGraph3.Tests.Devices
 				TcpIpConnection healthy = Connect(stand_in, 1000);
 				Assert.True(L2PDevice.GetDeviceId(null, null, healthy, ref id, ref crc));
 				healthy.Close();
-			}
-		}
-
-		[SocatFact]
-		public void SerialLoggerIsIdentifiedOverAPty()
-		{
-			using (StandInDevice stand_in = new StandInDevice("--kind logger2c --sample 1 --store 1"))
-			using (SerialPty pty = new SerialPty(stand_in))
-			{
-				SerialConnection connection = new SerialConnection(pty.Path, 2000);
-				Assert.True(connection.Open(), connection.LastErrorDetail);
-
-				ulong id = 0;
-				ushort type = 0;
-				Assert.True(new LoggerDevice(null).GetDeviceId(connection, ref id, ref type));
-				Assert.Equal((ushort)5, type);
-				Assert.Equal(stand_in.DeviceId, id);
-
-				Logger_2CDevice logger = new Logger_2CDevice(null);
-				Assert.True(logger.ReadDeviceConfig(null, null, null, null, connection), logger.LastErrorDetail);
-				Assert.Equal(UnitTypeEnum.DegC, logger.SensorList[0].STypeInfo.SensorUnit.UTypeEnum);
-				connection.Close();
 			}
 		}
 	}

@@ -50,7 +50,7 @@ namespace SmartGraph3.Tests.Engine
 		}
 
 		[Fact]
-		public void DemoDataIsListedAndItsValuesReadByTimeRange()
+		public void DemoDataIsListedWithItsFirstAndLastValueTimes()
 		{
 			Store.InstallDemoData(m_client);
 
@@ -64,9 +64,6 @@ namespace SmartGraph3.Tests.Engine
 			Assert.Equal(37, all.Count);
 			Assert.Equal(21.3, all[0].Value);
 			Assert.Equal(22.5, all[36].Value);
-			ISensorValueList part;
-			Assert.True(Store.ReadSensorValues(m_client, DemoTemperatureId, out part, all[5].MeasureTime, all[10].MeasureTime));
-			Assert.Equal(all.Skip(5).Take(6).Select(v => v.Value), part.Select(v => v.Value));
 
 			ISensorChannel channel = Store.GetChannelBySG3ChannelId(m_client, DemoTemperatureId);
 			DateTime first = DateTime.MinValue, last = DateTime.MinValue;

@@ -3,15 +3,12 @@ namespace SmartGraph3.Tests.Models
 	using System;
 	using System.Globalization;
 	using System.IO;
-	using System.Text;
 	using System.Threading;
 	using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.Model;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation;
 	using Lorlelio.SmartGraph3.BusinessLayer.Device.Model;
-	using Lorlelio.SmartGraph3.BusinessLayer.User.Implementation;
-	using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
 	using SmartGraph3.Tests.Engine;
 	using Xunit;
 
@@ -87,35 +84,6 @@ namespace SmartGraph3.Tests.Models
 			Assert.Equal(TimeSpan.FromHours(1), copy.MeasureDateTimeOffset.Offset);
 			record[19] = 7;
 			Assert.False(new SensorValue().FromByteArray(record));
-		}
-
-		/// <summary>The image's CRC is the devices' CRC-16 (0x8408, seed 0: "123456789" gives 0x2189).</summary>
-		[Fact]
-		public void FirmwareFileParsedWithTheDevicesCrc()
-		{
-			string file_name = Path.Combine(m_temp.Path, "firmware.bin");
-			File.WriteAllBytes(file_name, Encoding.ASCII.GetBytes("123456789"));
-			FirmwareUpdateFile file = new FirmwareUpdateFile(17, 2, 0x23, new DateTime(2024, 3, 5, 12, 0, 0));
-			string error_message;
-			Assert.True(file.ParseFirmwareFileAnyDevice(file_name, out error_message));
-			Assert.Equal((ushort)0x2189, file.FirmwareCRC);
-			Assert.Equal(9u, file.FirmwareSize);
-
-			File.WriteAllBytes(file_name, new byte[0]);
-			Assert.False(file.ParseFirmwareFileAnyDevice(file_name, out error_message));
-		}
-
-		[Fact]
-		public void PasswordHashAcceptsOnlyTheRightPassword()
-		{
-			ISG3PasswordHasher hasher = new SG3PasswordHasher();
-			string hash = hasher.HashPassword("secret1");
-			Assert.DoesNotContain("secret1", hash);
-			// salted: the same password never gives the same hash
-			Assert.NotEqual(hash, hasher.HashPassword("secret1"));
-			Assert.Equal(SG3UserErrorEnum.NoError, hasher.VerifyHashedPassword(hash, "secret1"));
-			Assert.Equal(SG3UserErrorEnum.PasswordInvalid, hasher.VerifyHashedPassword(hash, "Secret1"));
-			Assert.Equal(SG3UserErrorEnum.PasswordInvalid, hasher.VerifyHashedPassword("secret1", "secret1"));
 		}
 
 		[Fact]

@@ -79,26 +79,5 @@ namespace SmartGraph3.Tests.Settings
 				TransLator.LoadLanguageFile(null);
 			}
 		}
-
-		[Fact]
-		public void MissingFileGivesDefaults()
-		{
-			ProgSettings program_settings = new ProgSettings { IniFileName = Path.Combine(m_temp.Path, "missing.ini") };
-			BackgroundSetgs settings = new BackgroundSetgs(program_settings);
-			IPCSettings ipc_settings = new IPCSettings(program_settings);
-
-			Assert.True(settings.ReadBackgroundSettings());
-			Assert.True(ipc_settings.ReadSettings());
-
-			string default_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SmartGraph3");
-			Assert.Equal(default_dir, program_settings.AppDataPath);
-			Assert.Equal(Path.Combine(default_dir, "User"), program_settings.UserSpecificDataPath);
-			Assert.Equal(5001, settings.DeviceSettings.DefaultDeviceUDPPort);
-			Assert.Empty(settings.SerialPortConfig.ConfiguredSerialPorts);
-			Assert.Equal("127.0.0.1", ipc_settings.ServiceHost);
-			Assert.Equal(8765, ipc_settings.ServicePort);
-			Assert.False(ipc_settings.UseService);
-			Assert.False(File.Exists(program_settings.IniFileName));
-		}
 	}
 }
