@@ -18,7 +18,6 @@ namespace Lorlelio.SmartGraph3.GUI
 		private void SetLanguage()
 		{
 			mx_menu_file.Header = TransLator.TransLate("MENU_FILE", "<_File>");
-			mx_menu_logon.Header = TransLator.TransLate("MENU_LOGON", "<logon>");
 			mx_menu_user_admin.Header = TransLator.TransLate("MENU_USER_ADMIN", "<users>");
 			mx_menu_program_settings.Header = TransLator.TransLate("MENU_PROGRAM_SETTINGS", "<program settings>");
 			mx_menu_colors.Header = TransLator.TransLate("MENU_COLORS", "<colors>");

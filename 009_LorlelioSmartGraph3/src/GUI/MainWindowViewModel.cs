@@ -58,7 +58,6 @@ namespace Lorlelio.SmartGraph3.GUI
 			DataDisplays = new ObservableCollection<IDataDisplayViewModel>();
 			DataDisplayEntries = new ObservableCollection<DataDisplayTreeviewViewModel>();
 
-			LogonCommand = new CommandLogon(window, background_services, app_settings);
 			UserAdminCommand = new CommandUserAdmin(window, background_services, app_settings, Devices);
 			ProgramSettingsCommand = ProgramSettingsAndRedraw(new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services));
 			ColorSettingsCommand = ProgramSettingsAndRedraw(new CommandProgramSettings(window, app_settings, m_dialog_manager, background_services, true));
@@ -95,7 +94,6 @@ namespace Lorlelio.SmartGraph3.GUI
 
 		#region commands
 
-		public ICommand LogonCommand { get; private set; }
 		public ICommand UserAdminCommand { get; private set; }
 		public ICommand ProgramSettingsCommand { get; private set; }
 		public ICommand ColorSettingsCommand { get; private set; }

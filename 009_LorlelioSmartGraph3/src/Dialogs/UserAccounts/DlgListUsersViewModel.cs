@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using Lorlelio.SmartGraph3.AppConfig.Model;
 using Lorlelio.SmartGraph3.BusinessLayer.AppBackground.Services.Model;
-using Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation;
-using Lorlelio.SmartGraph3.BusinessLayer.Protocol.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.User.Implementation;
 using Lorlelio.SmartGraph3.BusinessLayer.User.Model;
 using Lorlelio.SmartGraph3.Dialogs.Commands;
