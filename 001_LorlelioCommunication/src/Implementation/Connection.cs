@@ -44,10 +44,10 @@ namespace Lorlelio.Communication.Implementation {
     public abstract void SetCommTimeout(uint timeout);
 
     /// <summary>
-    /// The base answers true; only SerialConnection overrides it, and also with true, so a TCP/IP
-    /// connection reports true as well.
+    /// The base answers false; only SerialConnection overrides it, with true, so a TCP/IP
+    /// connection reports false.
     /// </summary>
-    public virtual bool IsSerialConnection { get { return true; } }
+    public virtual bool IsSerialConnection { get { return false; } }
 
     public Guid LastDevice {
       get { return m_last_device; }
