@@ -66,9 +66,10 @@ namespace Lorlelio.Communication.Implementation {
         if (!validIpName) {
           // Keine gueltige IP-V4-Adresse. Nehme es als Hostnamen an und versuche es aufzuloesen
           try {
-            // Takes the first resolved address, which can be IPv6 while the socket is IPv4-only;
-            // Connect then fails through the catches below.
-            ip_address = Dns.GetHostEntry(DestinationAddress).AddressList[0];
+            // Takes the first resolved address of the socket's address family; if there is none,
+            // ip_address stays null and is reported below.
+            ip_address = Array.Find(Dns.GetHostEntry(DestinationAddress).AddressList,
+                                    a => a.AddressFamily == m_socket.AddressFamily);
           }
           catch (SocketException e) {
             ErrorLog.WriteLog("TcpIpConnection.Open(): invalid ip address/host name {0} {1}",
