@@ -161,11 +161,21 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                         // .. add new sensor channels for logger device with first free channel number
                         if (newch.ChannelNr == 0) {
                             if (connected_device is LoggerDevice) {
-                                // Every channel of a new logger that has no number gets
-                                // SensorList.Count + 1. With 3 channels, each unnumbered channel
-                                // gets 4. The number depends on the list size, not on the
-                                // channel's position in the list.
-                                newch.ChannelNr = (ushort)(connected_device.SensorList.Count + 1);
+                                // Every channel of a new logger that has no number gets the
+                                // lowest channel number not yet used by the device's channels.
+                                ushort nr = 1;
+                                bool used = true;
+                                while (used) {
+                                    used = false;
+                                    foreach (ISensorChannel ch in connected_device.SensorList) {
+                                        if (ch.ChannelNr == nr) {
+                                            used = true;
+                                            nr++;
+                                            break;
+                                        }
+                                    }
+                                }
+                                newch.ChannelNr = nr;
                             }
                         }
                     }
@@ -252,6 +262,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
 
                 } catch (Exception x) {
                     ErrorLog.WriteLog("{0}.{1}(): exception {2}", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name, x.ToString());
+                    return false;
                 } finally {
                     m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
                 }
