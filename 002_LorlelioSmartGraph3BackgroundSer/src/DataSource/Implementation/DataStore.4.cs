@@ -353,6 +353,27 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 		}
 
 		/// <summary>
+		/// True when dir_name is device_name + "_" + digits + ".bak".
+		/// </summary>
+		private static bool IsBackupDirName(string dir_name, string device_name)
+		{
+			string prefix = device_name + "_";
+			if (!dir_name.StartsWith(prefix) || !dir_name.EndsWith(".bak") || dir_name.Length <= prefix.Length + 4)
+			{
+				return false;
+			}
+			string num = dir_name.Substring(prefix.Length, dir_name.Length - prefix.Length - 4);
+			foreach (char c in num)
+			{
+				if (c < '0' || c > '9')
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// Scans the sibling directories of the device folder for backups named
 		/// "&lt;device&gt;_&lt;number&gt;.bak". It deletes enough of them to leave room for one new
 		/// backup and returns the last parsed backup number in max_file_nr, or 0 if none parse.
@@ -378,10 +399,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 				foreach (DirectoryInfo file_dir in dirs)
 				{
 					i++;
-					// Any sibling whose name starts with the device name and ends in ".bak" counts
-					// as a backup. A device whose name is a prefix of another device's name
-					// therefore also counts that device's backups.
-					if (file_dir.Name.StartsWith(di.Name) && file_dir.Name.EndsWith(".bak"))
+					// Any sibling named device name + "_" + digits + ".bak" counts as a backup.
+					if (IsBackupDirName(file_dir.Name, di.Name))
 					{
 						// file is in data directory
 						num_backup_dirs++;
@@ -431,8 +450,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 					if (this.m_max_device_backup_dirs == 0)
 					{
 						// With no backups kept, deletion starts at the first directory, and the
-						// test below also accepts non-.bak folders that start with the device
-						// name.
+						// test below also accepts the device folder itself.
 						backup_start = 0;
 					}
 
@@ -446,8 +464,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 							// and moves on to the next index.
 							string old_dir_name = dirs[j].FullName;
 
-							if (dirs[j].Name.StartsWith(di.Name) && old_dir_name.EndsWith(".bak") ||
-								dirs[j].Name.StartsWith(di.Name) && this.m_max_device_backup_dirs == 0)
+							if (IsBackupDirName(dirs[j].Name, di.Name) ||
+								dirs[j].Name == di.Name && this.m_max_device_backup_dirs == 0)
 							{
 								Directory.Delete(old_dir_name, true);
 
@@ -673,7 +691,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			try
 			{
 				// FileShare.Read lets readers open the file while it is being written.
-				file_stream = File.Open(file_name, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read);
+				file_stream = File.Open(file_name, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read);
 			}
 			catch (Exception exc)
 			{
