@@ -373,6 +373,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             catch (Exception ex)
             {
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", ex.ToString());
+                device = null;
             }
 
 			if (ErrorLog.IsDebugLevelActive(DebugFlags.DebugDeviceManager))
