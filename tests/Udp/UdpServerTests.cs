@@ -201,16 +201,19 @@ namespace SmartGraph3.Tests.Udp
 			byte[] answer = new IpConfigAnswer(0x0050C2A1B2EE, 30).GetBuffer();
 			byte[] garbled = (byte[])answer.Clone();
 			garbled[11] ^= 0x40;      // the lowest MAC byte: the frame check no longer fits
+			byte[] no_start = (byte[])answer.Clone();
+			no_start[0] = 0x02;       // no start byte: the whole datagram is dropped
 			NetNamespaces.Run(net.Device1, () =>
 			{
 				using (UdpClient udp = new UdpClient())
 				{
+					udp.Send(no_start, no_start.Length, "10.231.0.1", 5002);
 					udp.Send(garbled, garbled.Length, "10.231.0.1", 5002);
 					udp.Send(answer, answer.Length, "10.231.0.1", 5002);
 				}
 			});
 
-			// the answer after it is read whole and listed; the garbled one left no device and no stray bytes
+			// the answer after them is read whole and listed; the garbled ones left no device and no stray bytes
 			Assert.True(TestEnv.WaitFor(() => net.Host.Devices().Any(d => d.StartsWith("0050C2A1B2EE 10.231.0.30 "))), string.Join("\n", net.Host.Devices()));
 			Assert.DoesNotContain(net.Host.Devices(), d => d.StartsWith("0050C2A1B2AE"));
 			Assert.True(net.Host.Running);

@@ -52,7 +52,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     private readonly CriticalSection                   m_critical_section      = new CriticalSection("UDPServerThread", 5000, (DebugFlags)DebugFlags.DebugUDPServerLocking);
     private readonly UDPNetworkDeviceList              m_device_list           = new UDPNetworkDeviceList();
     /// <summary>
-    /// Only the server thread reads and writes this buffer, through ReadUDP and BytesAvailable.
+    /// Only the server thread reads and writes this buffer, through ReadUDP, BytesAvailable and
+    /// ReceiveFrame, which drops it after a frame it rejects.
     /// </summary>
     private readonly List <byte>                       m_receive_buffer        = new List<byte>();
     private          DateTime                          m_last_device_scan      = DateTime.MinValue;
@@ -264,15 +265,15 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         }
 
         int size_available = m_udp_server_socket.Available;
-        if ( size_available > 0 )
+        if ( size_available > 0 && m_receive_buffer.Count == 0 )
         {
           byte[]  buffer1    = new byte [size_available];
           // On a datagram socket, Receive returns at most one datagram. Bytes it does not take
           // stay in the socket and are picked up by later calls.
           int     size_rx    = m_udp_server_socket.Receive ( buffer1, 0, size_available, System.Net.Sockets.SocketFlags.None );
 
-          // m_receive_buffer holds bytes across calls, so a frame can be assembled from bytes
-          // queued earlier.
+          // m_receive_buffer holds the rest of one datagram across calls; the next datagram is
+          // taken only once it is empty, so a frame is never assembled from two datagrams.
           for ( int l = 0; l < size_rx; l++ )                                                         //add received data to receive-buffer
           {
             m_receive_buffer.Add ( buffer1[l] );
@@ -367,6 +368,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         if ( buffer_1[0] != 0x01 )  // on udp don't scan buffer for SOH, only CONTENT FRAMES should be on UDP
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): SOH invalid");    
+          m_receive_buffer.Clear ( );
           return false;
         }
         switch (buffer_1[1])
@@ -390,6 +392,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
           default:
             {
               ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): frame version invalid");      
+              m_receive_buffer.Clear ( );
               return false;
             }
         }
@@ -408,6 +411,8 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         if ( ( len_read < total_len )  && ( !ReadUDP ( buffer_2, total_len - len_read, ref len_read ) ) ) 
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): error reading frame content"); 
+          m_receive_buffer.Clear ( );
+          return false;
         }
 
         #endregion
@@ -725,10 +730,20 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
       // Clearing drops every entry, known devices included. Without clearing, entries are only
       // restamped with the new scan time.
-      if ( clear_list )
-        m_device_list.ClearList ( );
-      else 
-        m_device_list.UpdateLastScanTime ( m_last_device_scan );
+      if ( m_critical_section.LockSection ( MethodBase.GetCurrentMethod().Name ) )
+      {
+        try
+        {
+          if ( clear_list )
+            m_device_list.ClearList ( );
+          else 
+            m_device_list.UpdateLastScanTime ( m_last_device_scan );
+        }
+        finally
+        {
+          m_critical_section.ReleaseSection ( MethodBase.GetCurrentMethod().Name );
+        }
+      }
 
       // The GUIs are told before the request goes out, so a cleared list is shown at once. Answers
       // then arrive through further change events.
