@@ -145,13 +145,14 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
         /// </summary>
         public bool WriteAppSettings()
         {
-            // The steps run in this order and the first exception stops the rest. Writes done
-            // before it stay written. The results of WriteDiagramConfig and WriteSensorTypeConfig
-            // are ignored, so true only means nothing threw.
+            // The steps run in this order; a failed program-settings write or the first exception
+            // stops the rest. Writes done before it stay written. The results of
+            // WriteDiagramConfig and WriteSensorTypeConfig are ignored.
             try
             {
                 // save config
-                ProgramSettings.WriteProgramSettings();
+                if (!ProgramSettings.WriteProgramSettings())
+                    return false;
                 WriteDiagramConfig();
                 WriteSensorTypeConfig();
                 AutoUpdateSettings.WriteIni();

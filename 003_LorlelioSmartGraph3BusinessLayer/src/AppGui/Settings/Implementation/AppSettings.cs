@@ -101,7 +101,8 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.AppGui.Settings.Implementation
         {
             try
             {
-                ProgramSettings.WriteProgramSettings();
+                if (!ProgramSettings.WriteProgramSettings())
+                    return false;
                 DiagramSettings.WriteConfig();
                 AutoUpdateSettings.WriteIni();
 
