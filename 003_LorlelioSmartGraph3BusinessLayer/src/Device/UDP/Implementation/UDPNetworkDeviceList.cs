@@ -17,7 +17,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Implementation
         }
 
         /// <summary>
-        /// Every public method except GetNumNewDevices takes this section before touching the list
+        /// Every public method takes this section before touching the list
         /// and releases it in finally. The 5000 looks like the lock wait, so a caller blocked
         /// longer gets nothing done.
         /// </summary>
@@ -161,20 +161,35 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.UDP.Implementation
         }
 
         /// <summary>
-        /// Counts without taking the critical section, so a concurrent add or clear can make the
-        /// enumeration throw.
+        /// Counts while holding the critical section; returns 0 if the lock cannot be taken.
         /// </summary>
         public int GetNumNewDevices()
         {
             int retval = 0;
-            foreach (var device in this)
+            if (!m_critical_section.LockSection(MethodBase.GetCurrentMethod().Name))
             {
-                if (device.IsNewDevice)
-                {
-                    retval++;
-                }
+                return retval;
             }
-            return retval;
+            try
+            {
+                foreach (var device in this)
+                {
+                    if (device.IsNewDevice)
+                    {
+                        retval++;
+                    }
+                }
+                return retval;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", ex.ToString());
+                return 0;
+            }
+            finally
+            {
+                m_critical_section.ReleaseSection(MethodBase.GetCurrentMethod().Name);
+            }
         }
     }
 }
