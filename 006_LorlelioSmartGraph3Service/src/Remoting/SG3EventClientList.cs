@@ -51,6 +51,7 @@ namespace Lorlelio.SmartGraph3.Service.Remoting
                 ErrorLog.WriteLog("{0}.{1}(): could not lock event list !",
                     MethodBase.GetCurrentMethod().DeclaringType,
                     MethodBase.GetCurrentMethod().Name);
+                return;
             }
 
             try
