@@ -87,7 +87,22 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
             }
 
             // ... User specific config files 
-            if (!UserFileExists(fname))
+            bool user_file_exists;
+            try
+            {
+                user_file_exists = UserSpecificConfigFileStore.ConfigFileExists(AppUser, fname);
+            }
+            catch(Exception exc)
+            {
+                ErrorLog.WriteLog(
+                 MethodBase.GetCurrentMethod().DeclaringType + "." +
+                 MethodBase.GetCurrentMethod().Name +
+                 "(): *** exception *** checking file {0} - {1}",
+                 fname, exc.ToString());
+                return false;
+            }
+
+            if (!user_file_exists)
             {
                 // ... The user specific file does not exists yet, try to update them with an existing local default file
                 if (File.Exists(default_name))
