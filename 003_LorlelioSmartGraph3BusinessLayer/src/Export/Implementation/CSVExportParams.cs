@@ -80,30 +80,35 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Export.Implementation
             }
         }
 
-        public void WriteExportConfig(string filename)
+        /// <summary>
+        /// False when a value could not be written; the values after it are not written.
+        /// </summary>
+        public bool WriteExportConfig(string filename)
         {
             try
             {
                 IniFile ini = new IniFile(filename);
-                ini.IniWriteBool(INI_SECTION, "IncludeHeader", IncludeHeader);
-                ini.IniWriteUniString(INI_SECTION, "DateFormat", DateFormat);
-                ini.IniWriteUniString(INI_SECTION, "TimeFormat", TimeFormat);
-                ini.IniWriteBool(INI_SECTION, "TimeInUTC", TimeInUTC);
-                ini.IniWriteUniString(INI_SECTION, "DecimalSeparator", DecimalSeparator);
-                ini.IniWriteUniString(INI_SECTION, "CSVSeparator", CSVSeparator);
-                ini.IniWriteUniString(INI_SECTION, "ErrorValue", ErrorValue);
-                ini.IniWriteUniString(INI_SECTION, "ExportFileName", ExportFileName);
-                ini.IniWriteBool(INI_SECTION, "AppendFile", AppendFile);
-                ini.IniWriteBool(INI_SECTION, "ValuesInQuotes", ValuesInQuotes);
+                bool ok = ini.IniWriteBool(INI_SECTION, "IncludeHeader", IncludeHeader)
+                    && ini.IniWriteUniString(INI_SECTION, "DateFormat", DateFormat)
+                    && ini.IniWriteUniString(INI_SECTION, "TimeFormat", TimeFormat)
+                    && ini.IniWriteBool(INI_SECTION, "TimeInUTC", TimeInUTC)
+                    && ini.IniWriteUniString(INI_SECTION, "DecimalSeparator", DecimalSeparator)
+                    && ini.IniWriteUniString(INI_SECTION, "CSVSeparator", CSVSeparator)
+                    && ini.IniWriteUniString(INI_SECTION, "ErrorValue", ErrorValue)
+                    && ini.IniWriteUniString(INI_SECTION, "ExportFileName", ExportFileName)
+                    && ini.IniWriteBool(INI_SECTION, "AppendFile", AppendFile)
+                    && ini.IniWriteBool(INI_SECTION, "ValuesInQuotes", ValuesInQuotes);
                 foreach (CSVExportHeaderParam header_param in m_header_params)
                 {
-                    ini.IniWriteBool(INI_SECTION_HEADER, header_param.Name, header_param.Include);
+                    ok = ok && ini.IniWriteBool(INI_SECTION_HEADER, header_param.Name, header_param.Include);
                 }
+                return ok;
             }
             catch (Exception ex)
             {
                 ErrorLog.WriteLog("{0}.{1}(): exception writing {2} - {3}", MethodBase.GetCurrentMethod().DeclaringType,
                     MethodBase.GetCurrentMethod().Name, filename, ex.ToString());
+                return false;
             }
         }
 

@@ -36,7 +36,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Export.Model
         /// </summary>
         string ExportFolder { get; }
 
-        void WriteExportConfig(string filename);
+        bool WriteExportConfig(string filename);
         void ReadExportConfig(string filename);
 
     }

@@ -69,8 +69,12 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
                 return false;
             }
 
-            // The write result is not checked before PutFile.
-            m_csv_export_params.WriteExportConfig(file);
+            // The write result is checked before PutFile.
+            if (!m_csv_export_params.WriteExportConfig(file))
+            {
+                ErrorLog.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + "(): could not write file ?");
+                return false;
+            }
 
             if (AppSettings.UserManagementActive)
                 return PutFile(file, CONFIG_FILENAME);
