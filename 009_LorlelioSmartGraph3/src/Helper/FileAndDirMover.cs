@@ -48,13 +48,18 @@ namespace Lorlelio.SmartGraph3.Helper
                     destination = string.Concat(destination_dir.FullName, "\\", dir.Name);
                     source = dir.FullName;
 
-                    // With fail_if_exists false, an existing target directory is kept. Across
-                    // partitions, the recursion below merges into it.
+                    // With fail_if_exists false, an existing target directory is kept. On the
+                    // same partition it is merged here; across partitions, the recursion below
+                    // merges into it.
                     if (Directory.Exists(destination))
                     {
                         if (fail_if_exists)
                         {
                             throw new IOException("directory already exists");
+                        }
+                        else if (same_partition && !CopyDirectory(source, destination, true, false, log_moves))
+                        {
+                            return false;
                         }
                     }
                     else
