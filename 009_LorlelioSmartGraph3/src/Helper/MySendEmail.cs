@@ -43,10 +43,19 @@ namespace Lorlelio.SmartGraph3.Helper
             // The log file is opened here, so a missing file throws before anything is sent.
             attachment = new Attachment(ProgramSettings.LogFileName);
             message.Attachments.Add(attachment);
-            // The parameterless client takes host and port from the mail settings in the
-            // application configuration.
-            SmtpClient client = new SmtpClient();
-            client.Send(message);
+            try
+            {
+                // The parameterless client takes host and port from the mail settings in the
+                // application configuration.
+                using (SmtpClient client = new SmtpClient())
+                {
+                    client.Send(message);
+                }
+            }
+            finally
+            {
+                message.Dispose();
+            }
             // Failures are not caught, so the method either returns true or throws.
             return true;
 
