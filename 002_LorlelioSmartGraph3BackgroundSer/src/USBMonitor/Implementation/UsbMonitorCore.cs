@@ -570,11 +570,12 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 Buffer.BlockCopy(rx_array, 0, tmp, 0, (int)bytes_available);
 
 
-                // Asks for the bytes still missing. A failure here is only logged, and the frame
-                // is still built from whatever tmp holds.
+                // Asks for the bytes still missing. A frame shorter than its header states is
+                // rejected.
                 if (!usb_connection.Read(tmp, (total_bytes - bytes_read), ref bytes_read))
                 {
                     ErrorLog.WriteLog(@"{0}.{1}(): error reading frame header", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
+                    return false;
                 }
 
                 request = new BinaryFrame(tmp, is_new_frame);
