@@ -25,7 +25,6 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
         /// </summary>
         public void InstallDemoData(ISG3GuiClient client)
         {
-            StringUtility strUtl = new StringUtility();
 
             LoggerNGDevice newDevice = new LoggerNGDevice(DeviceSettings);
 
@@ -42,7 +41,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // The device GUID is a constant, so every call of this method produces a device with
             // the same SG3DeviceId and SG3DeviceNr.
             newDevice.SG3DeviceId = new Guid("E95E9D53-9424-422E-8F4F-F3D747FE1678");
-            newDevice.SG3DeviceNr = (ulong)1;
+            newDevice.SG3DeviceNr = 1;
 
             #region __SensorList__
 
@@ -57,17 +56,17 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
             // wichtig: 1 = 1.Kanalgruppe, 2 = 2.Kanalgruppe etc.
             // => nicht die Nummer des Messkanals verwenden, da dieser
             // u.U. auch einen höhere Nr. haben kann (bei LoggerNG)
-            newSensor.ChannelGroupId = (uint)1;
+            newSensor.ChannelGroupId = 1;
 
             // Datentyp in LoggerNG (0=int/Integer, 1==21=float/Single, 22=double/Double, 23==255=String(>> Länge siehe Doku: Kanalbeschreibung)
-            newSensor.DataType = (byte)22;
+            newSensor.DataType = 22;
             // Kanalnummer wird im L2P für verschiedene Dinge verwendet (z.B. Limits)
             // wichtig: 1 = 1.Kanalgruppe, 2 = 2.Kanalgruppe etc.
             // => nicht die Nummer des Messkanals verwenden, da dieser
             // u.U. auch einen höhere Nr. haben kann (bei LoggerNG)
-            newSensor.ChannelNr = (ushort)100;
+            newSensor.ChannelNr = 100;
             // Messwerttyp
-            newSensor.MeasurementType = (byte)16;
+            newSensor.MeasurementType = 16;
             // Sensor verwendet
             newSensor.IsActive = true;
             // Both the active flag and the config active flag are set, as they are for the
@@ -102,16 +101,16 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
             // Following the rule stated for the first channel, the second channel group gets id 2.
             // The measuring channel number is not used here.
-            newSensor.ChannelGroupId = (uint)2;
+            newSensor.ChannelGroupId = 2;
 
             // Same data type code as the temperature channel. The list in the first channel's
             // comment maps 22 to double, which matches the double constants stored below.
-            newSensor.DataType = (byte)22;
+            newSensor.DataType = 22;
             // Channel number 200 sits beside group id 2, just as 100 sits beside group id 1. The
             // group id, not this number, carries the group position.
-            newSensor.ChannelNr = (ushort)200;
+            newSensor.ChannelNr = 200;
             // Same measurement type code as the temperature channel.
-            newSensor.MeasurementType = (byte)16;
+            newSensor.MeasurementType = 16;
             newSensor.IsActive = true;
             // Both flags are set, as on the temperature channel.
             newSensor.IsConfigActive = true;

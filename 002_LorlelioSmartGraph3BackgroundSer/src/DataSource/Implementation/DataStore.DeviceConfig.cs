@@ -123,7 +123,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                             connected_device.SG3DeviceNr = m_device_list.GetNextDeviceNr();
                         }
                         m_device_list.AddDevice(connected_device);
-                        // Writes the merged uploaded configuration and raises DEVICE_CREATED.
+                        // Writes the merged uploaded configuration and raises EventTypeDeviceConfigChanged.
                         // SetDevice rebuilds the device list from storage, so the list reflects
                         // what is on disk afterwards.
                         SetDevice(client, connected_device, true);
@@ -249,7 +249,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                     // If writing the device directory fails, the method returns false but still
                     // releases the list lock. The add/delete lock is released by the outer
                     // finally.
-                    if (!device.WriteToDirectory(client, (IDeviceStatusSender)DeviceManager, this, dir)) {
+                    if (!device.WriteToDirectory(client, DeviceManager, this, dir)) {
                         ErrorLog.WriteLog("{0}.{1}(): error writing device configuration !", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
                         return false;
                     }
@@ -272,7 +272,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                 if (invoke_change) {
                     InvokeDeviceDataChangeEvent(client, device.SG3DeviceId, DeviceEventTypeEnum.EventTypeDeviceConfigChanged, null, 0, 0, null);
                 }
-                // STATUS_NONE is raised to STATUS_OK. Any other status is kept.
+                // StatusUnknown is raised to StatusIdle. Any other status is kept.
                 device.SetStatus(client, StatusSender, device.Status.StatusEnum == DeviceStatusEnum.StatusUnknown ? DeviceStatusEnum.StatusIdle : device.Status.StatusEnum, 0.0);
                 if (device.IsLoggerNGDeviceFamily) {
                     // A failure while raising the LoggerNG event is logged and does not change the

@@ -22,7 +22,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 {
 	public partial class DataStore : ISG3DataSource
 	{
-		#region ISG2DataSource Member
+		#region ISG3DataSource Member
 
 		/// <summary>
 		/// Looks up a sensor channel by its SG3 id and returns its device through the ref
@@ -539,7 +539,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 		private bool InternalRemoveDataDir(string device_dir_name)
 		{
 			string old_dir_name = device_dir_name;
-			uint dummy_1 = 0;	// max used number not needed here
+			uint max_backup_nr = 0;
 
 			// The trailing separator is stripped so that the "_<number>.bak" suffix is added to
 			// the folder name itself rather than after the separator.
@@ -550,7 +550,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
 			// Pruning runs first so the rename below never exceeds the configured number of
 			// backups. It also supplies the highest backup number in use.
-			this.CheckNumDirs(device_dir_name, out dummy_1);
+			this.CheckNumDirs(device_dir_name, out max_backup_nr);
 
 			if (this.m_max_device_backup_dirs == 0)
 			{
@@ -581,7 +581,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 			string new_name = null;
 			// Numbering continues after the last backup found. For example, after 5 the first
 			// candidate is "Dev_0000000006.bak".
-			uint file_num = dummy_1 + 1;
+			uint file_num = max_backup_nr + 1;
 
 			do
 			{

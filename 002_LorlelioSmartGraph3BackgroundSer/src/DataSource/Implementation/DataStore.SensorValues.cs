@@ -618,7 +618,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
     public bool GetLastValueDateTimeForDevice(IDevice dev, ref DateTime last_dt)
     {
       DateTime d = DateTime.MinValue;
-      DateTime first;
+      DateTime sensor_last_dt;
 
 
       // Only active channels count. The earliest of their last value times is returned, which is
@@ -628,20 +628,20 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
       {
         if (sc.IsActive)
         {
-          first = new DateTime();
-          if (GetLastValueDateTimeForSensor(sc, ref first))
+          sensor_last_dt = new DateTime();
+          if (GetLastValueDateTimeForSensor(sc, ref sensor_last_dt))
           {
             // MinValue means no value was found yet. A sensor whose real last time is MinValue
             // would be treated the same way.
             if (d == DateTime.MinValue)
             {
-              d = first;
+              d = sensor_last_dt;
             }
             else
             {
-              if (first < d)
+              if (sensor_last_dt < d)
               {
-                d = first;
+                d = sensor_last_dt;
               }
             }
           }

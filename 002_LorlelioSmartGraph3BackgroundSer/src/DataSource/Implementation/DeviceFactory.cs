@@ -138,7 +138,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                             }
                             else
                             {
-                                ((ICollection<IDevice>)device_list).Add(device);
+                                device_list.Add(device);
                             }
                         }
                     }
@@ -251,7 +251,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                         // since the result is matched against known devices through this id.
                         device.ConfigData.DeviceSpecificId = device_specific_id;
 
-                        if (device.ReadDeviceConfig(client, (IDeviceStatusSender)DeviceManager, DataSource, ProtocolManager, connection) == true)
+                        if (device.ReadDeviceConfig(client, DeviceManager, DataSource, ProtocolManager, connection) == true)
                         {
                             // GetConfiguredDevice may replace device through the ref argument, so
                             // the returned object can differ from the one created above.
@@ -273,7 +273,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
                         // The device class is picked from the USB product id alone. Which ids are
                         // accepted depends on AllowTallafenDevices.
-                        DeviceTypeEnum device_type = vid_pid_info.GetDeviceClass((int)usb_connection.USBProductID);
+                        DeviceTypeEnum device_type = vid_pid_info.GetDeviceClass(usb_connection.USBProductID);
 
                         switch (device_type)
                         {
@@ -353,7 +353,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
 
                             if (read_config == true)
                             {
-						        if (device.ReadDeviceConfig(client, (IDeviceStatusSender)DeviceManager, DataSource, ProtocolManager, connection) == true)
+						        if (device.ReadDeviceConfig(client, DeviceManager, DataSource, ProtocolManager, connection) == true)
 						        {
 							        DataSource.GetConfiguredDevice(client, ref device, ref config_changed, ref is_new, ref config_change_raised);
 						        }

@@ -223,11 +223,11 @@ internal class MeasureFileManager
 
             foreach (var year_dir in dirs)
             {
-                bool bAllGood = false;
+                bool skip_year_dir = false;
                 // Only four-character names are taken as years; any other folder is skipped.
                 if (year_dir.Name.Length != 4)
                 {
-                    bAllGood = true;
+                    skip_year_dir = true;
                 }
                 else
                 {
@@ -241,25 +241,24 @@ internal class MeasureFileManager
                         {
                             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting year from directory name {0} - {1} - skipping", year_dir.FullName, ex.Message);
                         }
-                        bAllGood = true;
+                        skip_year_dir = true;
                     }
                 }
 
-                if (!bAllGood)
+                if (!skip_year_dir)
                 {
-                    var year_dirInfo = new DirectoryInfo(year_dir.FullName);
-                    var dirs2 = year_dirInfo.GetDirectories();
+                    var dirs2 = year_dir.GetDirectories();
                     Array.Sort(dirs2, delegate (DirectoryInfo d1, DirectoryInfo d2) { return System.String.CompareOrdinal(d1.Name, d2.Name); });
 
                     foreach (var month_dir in dirs2)
                     {
-                        bool bAllGood2 = false;
+                        bool skip_month_dir = false;
                         // Only two-character month names are taken; a name such as "13" passes
                         // this test and then fails when the DateTime is built, which aborts the
                         // whole update.
                         if (month_dir.Name.Length != 2)
                         {
-                            bAllGood2 = true;
+                            skip_month_dir = true;
                         }
                         else
                         {
@@ -273,42 +272,41 @@ internal class MeasureFileManager
                                 {
                                     ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting month from directory name {0} - {1} - skipping", month_dir.FullName, ex.Message);
                                 }
-                                bAllGood2 = true;
+                                skip_month_dir = true;
                             }
                         }
 
-                        if (!bAllGood2)
+                        if (!skip_month_dir)
                         {
-                            var month_dirInfo = new DirectoryInfo(month_dir.FullName);
-                            var files = month_dirInfo.GetFiles();
+                            var files = month_dir.GetFiles();
                             Array.Sort(files, delegate (FileInfo d1, FileInfo d2) { return System.String.CompareOrdinal(d1.Name, d2.Name); });
 
                             foreach (var data_file in files)
                             {
-                                bool bAllGood3 = false;
+                                bool skip_file = false;
                                 // A day file name is yyyyMMdd.bin, twelve characters long, for
                                 // example "20240305.bin" in folder 2024\03.
                                 if (data_file.Name.Length != 12)
                                 {
-                                    bAllGood3 = true;
+                                    skip_file = true;
                                 }
                                 else if (data_file.Extension != ".bin")
                                 {
-                                    bAllGood3 = true;
+                                    skip_file = true;
                                 }
 
-                                if (!bAllGood3)
+                                if (!skip_file)
                                 {
                                     // The file must repeat its own year and month folders, so a
                                     // file placed in the wrong folder is ignored.
                                     string needed_prefix = $"{iYear_num:D4}{iMonth_num:D2}";
                                     if (!data_file.Name.StartsWith(needed_prefix))
                                     {
-                                        bAllGood3 = true;
+                                        skip_file = true;
                                     }
                                 }
 
-                                if (!bAllGood3)
+                                if (!skip_file)
                                 {
                                     // Characters 6 and 7 hold the day, for example "05" in
                                     // "20240305.bin".
@@ -323,11 +321,11 @@ internal class MeasureFileManager
                                         {
                                             ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "():  error converting day from file name {0} - {1} - skipping", data_file.FullName, ex.Message);
                                         }
-                                        bAllGood3 = true;
+                                        skip_file = true;
                                     }
                                 }
 
-                                if (!bAllGood3)
+                                if (!skip_file)
                                 {
 									var one_measure_file = new MeasureFileInfo();
 									one_measure_file.Info = data_file;

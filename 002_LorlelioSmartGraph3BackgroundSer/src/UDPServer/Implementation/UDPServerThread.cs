@@ -49,7 +49,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
     /// All access to m_device_list from GUI calls and from the server thread goes through this
     /// section.
     /// </summary>
-    private readonly CriticalSection                   m_critical_section      = new CriticalSection("UDPServerThread", 5000, (DebugFlags)DebugFlags.DebugUDPServerLocking);
+    private readonly CriticalSection                   m_critical_section      = new CriticalSection("UDPServerThread", 5000, DebugFlags.DebugUDPServerLocking);
     private readonly UDPNetworkDeviceList              m_device_list           = new UDPNetworkDeviceList();
     /// <summary>
     /// Only the server thread reads and writes this buffer, through ReadUDP, BytesAvailable and
@@ -365,7 +365,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
 
         // Only content frames are expected on UDP, so a wrong first byte rejects the whole frame
         // instead of searching further in the buffer for a start byte.
-        if ( buffer_1[0] != 0x01 )  // on udp don't scan buffer for SOH, only CONTENT FRAMES should be on UDP
+        if ( buffer_1[0] != (byte)ProtocolChars.SOH )  // on udp don't scan buffer for SOH, only CONTENT FRAMES should be on UDP
         {
           ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): SOH invalid");    
           m_receive_buffer.Clear ( );
@@ -373,7 +373,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
         }
         switch (buffer_1[1])
         {
-          case 0x10:   
+          case BinaryFrame.VersionShort:
             {
               // Version 0x10 frame: the payload length is the single byte at index 6, and the 12
               // header bytes are added. For example, byte 6 = 20 gives a 32-byte frame.
@@ -381,7 +381,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.UDPServer.Implementation
               is_new_protocol   = false;
               break;
             }    
-          case 0x20:
+          case BinaryFrame.VersionLong:
             {
               // Version 0x20 frame: the length is the 16-bit value at index 6 in host byte order,
               // plus 13. On a little-endian host, bytes 0x2C,0x00 give 44 + 13 = 57.

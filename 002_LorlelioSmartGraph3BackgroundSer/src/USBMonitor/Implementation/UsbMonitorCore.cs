@@ -353,7 +353,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
         private void AddDeviceToList(ISG3GuiClient client, USBConnection usb_connection, USBDeviceList device_list, USBDeviceList configured_devices)
         {
             USBDevice usb_device  = null;
-            bool first_identification = false;
+            bool is_blank = false;
 
             if (configured_devices != null)
             {
@@ -371,7 +371,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             }
 
             usb_device = new USBDevice(usb_connection);
-            if (IdentifyDevice(client, usb_device, ref first_identification))
+            if (IdentifyDevice(client, usb_device, ref is_blank))
             {
                 // Blank devices are reported through the firmware event and listed too, so a
                 // later scan does not report a device that stays plugged in again.
@@ -440,7 +440,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                             IUSBVidPidInfo usb_vid_pid_info = new USBVidPidInfo(m_sg3_background_services.BackgroundSettings.DeviceSettings.AllowTallafenDevices);
 
                             // The product ID selects the device class used in the database lookup.
-                            IDevice sg3_device = m_sg3_background_services.DataSource.GetDeviceByDeviceSpecificId(null, device_specific_id, usb_vid_pid_info.GetDeviceClass((int)usb_device.USBProductID));
+                            IDevice sg3_device = m_sg3_background_services.DataSource.GetDeviceByDeviceSpecificId(null, device_specific_id, usb_vid_pid_info.GetDeviceClass(usb_device.USBProductID));
 
                             if (sg3_device != null)
                             {
@@ -542,13 +542,13 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 //Check which PDU format we have to read
                 switch (rx_array[1])
                 {
-                    case 16:
+                    case BinaryFrame.VersionShort:
                         // Version 16 has a one-byte length at offset 6. For example, a length of
                         // 20 gives 20 + 12 = 32 bytes in total.
                         total_bytes = (uint)(rx_array[6] + 12);
                         is_new_frame = false;
                         break;
-                    case 32:
+                    case BinaryFrame.VersionLong:
                         // Version 32 has a two-byte length at offsets 6–7, in host byte order,
                         // plus one extra byte. For example, 256 gives 256 + 12 + 1 = 269 bytes.
                         total_bytes = (uint)(BitConverter.ToUInt16(rx_array, 6) + 12 + 1);

@@ -174,10 +174,10 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
 		{
 			try
 			{
-				// 0x0219 is WM_DEVICECHANGE. The device list is updated only while the section is
+				// The device list is updated only while the section is
 				// held, so GetConnectionForDevice never reads it mid-change. If the lock fails,
 				// the change is only logged and this notice is lost.
-				if (m.Msg == 0x0219)
+				if (m.Msg == Win32DeviceManagement.WM_DEVICECHANGE)
 				{
 					if (!m_critical_section.LockSection(MethodInfo.GetCurrentMethod().Name))
 					{

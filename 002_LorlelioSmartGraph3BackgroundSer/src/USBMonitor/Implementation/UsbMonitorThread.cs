@@ -118,7 +118,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
                 // If Start throws, m_thread_started stays false and a later call can retry.
                 m_usb_thread.Start();
                 // Set only after Start returned, so a failed start never leaves the flag true.
-                m_thread_started = true; // <== SG-1768: must be *after* start to avoid getting incredible duplicated thread started !!!
+                m_thread_started = true;
             }
             catch (Exception e)
             {
@@ -264,7 +264,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.USBMonitor.Implementation
             {
                 // The device argument is always null here; the device itself waits in
                 // m_blank_device.
-                InternalNewDeviceNeedsFirmwareEvent((IUSBDevice)null, ea);
+                InternalNewDeviceNeedsFirmwareEvent(null, ea);
             }
         }
 
