@@ -253,13 +253,12 @@ namespace Lorlelio.Communication.Implementation
                 {
                     // Removes 32 bytes for the fixed part and halves the rest for two-byte
                     // characters. For example, a size of 100 gives (100 - 32) / 2 = 34 characters.
-                    StringSize = Convert.ToInt32((DevBroadcastHeader.dbch_size - 32) / 2);
+                    StringSize = (DevBroadcastHeader.dbch_size - 32) / 2;
                     DevBroadcast.dbcc_name = new Char[StringSize + 1];
                     System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, DevBroadcast);
                     // Takes exactly StringSize characters from the start of the name array, so any
                     // trailing terminator is left out.
-                    string retVal = new string(DevBroadcast.dbcc_name, 0, StringSize);
-                    return retVal;
+                    return new string(DevBroadcast.dbcc_name, 0, StringSize);
                 }
             }
             catch (System.Exception e)
@@ -280,7 +279,7 @@ namespace Lorlelio.Communication.Implementation
         public static bool FindDeviceFromGuid(System.Guid my_guid, ref string[] device_path_name)
         {
             Int32 required_size = 0;
-            IntPtr preocols_buffer = IntPtr.Zero;
+            IntPtr detail_data_buffer = IntPtr.Zero;
             bool found = false;
             IntPtr device_info_set = new IntPtr();
             bool is_last_device = false;
@@ -311,19 +310,19 @@ namespace Lorlelio.Communication.Implementation
                         result = SetupDiGetDeviceInterfaceDetail(device_info_set, ref device_interface_data, IntPtr.Zero, 0, ref required_size, IntPtr.Zero);
                         // Frees the previous device's buffer first, so at most one buffer is
                         // allocated at any time.
-                        if (preocols_buffer != IntPtr.Zero)
+                        if (detail_data_buffer != IntPtr.Zero)
                         {
-                            Marshal.FreeHGlobal(preocols_buffer);
+                            Marshal.FreeHGlobal(detail_data_buffer);
                         }
-                        preocols_buffer = Marshal.AllocHGlobal(required_size);
+                        detail_data_buffer = Marshal.AllocHGlobal(required_size);
                         // Writes the cbSize of SP_DEVICE_INTERFACE_DETAIL_DATA, which is its fixed
                         // header size and not the buffer size. On 32-bit it is 4 plus the
                         // character size, giving 6 with two-byte characters. On 64-bit it is 8
                         // because of alignment.
-                        Marshal.WriteInt32(preocols_buffer, System.IntPtr.Size == 4 ? (int)(4 + System.Runtime.InteropServices.Marshal.SystemDefaultCharSize) : 8);
-                        result = SetupDiGetDeviceInterfaceDetail(device_info_set, ref device_interface_data, preocols_buffer, required_size, ref required_size, IntPtr.Zero);
+                        Marshal.WriteInt32(detail_data_buffer, System.IntPtr.Size == 4 ? 4 + System.Runtime.InteropServices.Marshal.SystemDefaultCharSize : 8);
+                        result = SetupDiGetDeviceInterfaceDetail(device_info_set, ref device_interface_data, detail_data_buffer, required_size, ref required_size, IntPtr.Zero);
                         // The path string starts right after the 4-byte cbSize field.
-                        IntPtr pDevicePathName = new System.IntPtr(preocols_buffer.ToInt64() + 4);
+                        IntPtr pDevicePathName = new System.IntPtr(detail_data_buffer.ToInt64() + 4);
                         // The caller must size device_path_name for every interface found. An
                         // index past its end throws, and the exception is logged and rethrown.
                         device_path_name[count] = Marshal.PtrToStringAuto(pDevicePathName);
@@ -344,9 +343,9 @@ namespace Lorlelio.Communication.Implementation
             finally
             {
                 // The buffer and the info set are released on both return and exception.
-                if(preocols_buffer != IntPtr.Zero)
+                if(detail_data_buffer != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(preocols_buffer);
+                    Marshal.FreeHGlobal(detail_data_buffer);
                 }
                 if(device_info_set != IntPtr.Zero)
                 {

@@ -36,7 +36,7 @@ namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
 
       private readonly IIPCSettings      m_ipc_settings;
 
-      private readonly CriticalSection m_critical_section_client      = new CriticalSection("IPCClient", (int)(3000 * 60), DebugFlags.SpecialIPCDebug);  ///< critical section LOCK object
+      private readonly CriticalSection m_critical_section_client      = new CriticalSection("IPCClient", 3000 * 60, DebugFlags.SpecialIPCDebug);  ///< critical section LOCK object
       #endregion
 
 

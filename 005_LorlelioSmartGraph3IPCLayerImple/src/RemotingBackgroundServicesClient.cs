@@ -104,7 +104,7 @@ namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
       // presumably ends KeepRunning and so the event loop.
       m_background_services.Disconnect(m_client);
 
-      (AppCntl.Instance as IAppControl).ShutDown();
+      AppCntl.Instance.ShutDown();
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ namespace Lorlelio.SmartGraph3.IPCLayer.Implementation
     {
       // Polling loop: it runs until the application control stops KeepRunning, sleeping one second
       // whenever nothing is pending so an idle service is asked about once a second.
-      IAppControl appCntl = AppCntl.Instance as IAppControl;
+      IAppControl appCntl = AppCntl.Instance;
 
       while (appCntl.KeepRunning == true)
       {

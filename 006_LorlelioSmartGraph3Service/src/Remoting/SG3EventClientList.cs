@@ -19,7 +19,7 @@ namespace Lorlelio.SmartGraph3.Service.Remoting
         /// <summary>
         /// maximum inactivity time before removing a client from the list - 5 minutes
         /// </summary>
-        private const long MAX_DELTA_TICKS = 5 * 60 * 10000000L;
+        private const long MAX_DELTA_TICKS = 5 * 60 * TimeSpan.TicksPerSecond;
 
         /// <summary>
         /// critical section
