@@ -110,22 +110,22 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         /// </summary>
         public ushort UpdCRC16(byte val, ushort crc)
         {
-            const ushort _MB = 0x8408;
-            ushort x1 = 0;
-            ushort y1 = 0;
+            const ushort POLYNOMIAL = 0x8408;
+            ushort bit = 0;
+            ushort xor_mask = 0;
 
-            for (x1 = 0; x1 < 8; x1++)
+            for (bit = 0; bit < 8; bit++)
             {
                 if (((crc & 0x1) ^ (val & 0x1)) != 0)
                 {
-                    y1 = _MB;
+                    xor_mask = POLYNOMIAL;
                 }
                 else
                 {
-                    y1 = 0;
+                    xor_mask = 0;
                 }
                 crc = (ushort) (crc >> 1);
-                crc = (ushort) (crc ^ y1);
+                crc = (ushort) (crc ^ xor_mask);
                 val = (byte) (val >> 1);
             }
             return (crc);

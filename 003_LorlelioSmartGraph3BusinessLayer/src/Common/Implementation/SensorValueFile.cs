@@ -118,7 +118,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
         /// </summary>
         private bool OpenFile(IProtocolManager protocol_manager, string filename, bool write_access)
         {
-            int more = 0;
+            int tries = 0;
             string err_msg = "";
             SG3ErrorCodeEnum sg3_error_code = SG3ErrorCodeEnum.NoError;
             do
@@ -135,17 +135,17 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     if (sg3_error_code == SG3ErrorCodeEnum.ErrorOpeningFile)
                     {
                         Thread.Sleep(250);
-                        more++;
+                        tries++;
                     }
                     else
                         break;
                 }
-            } while (more < 10);
+            } while (tries < 10);
 
             // protocol opening error
             if (protocol_manager != null)
             {
-                ((IIPCProtocolManager)protocol_manager).AddEvent(
+                protocol_manager.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.Exception,
                     sg3_error_code, filename, err_msg, true, true);
             }
@@ -314,7 +314,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                                 MethodBase.GetCurrentMethod().Name,
                                 file_name));
                             // protocol file corrupt error
-                            ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                            protocol_manager?.AddEvent(
                                 null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                                 SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
 
@@ -324,7 +324,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             if (!ReCreateCorruptFile(file_name, true, ref sg3_error_code, ref err_msg))
                             {
                                 // protocol error
-                                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                                protocol_manager?.AddEvent(
                                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                                     sg3_error_code, file_name, err_msg, true, true);
                                 return (false);
@@ -420,7 +420,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     file_name, ex.ToString()));
 
                 // protocol err write error
-                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                protocol_manager?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorWritingFile, file_name, ex.Message, true, true);
 
@@ -470,7 +470,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().DeclaringType,
                         MethodBase.GetCurrentMethod().Name,
                         SensorValue.ByteLength, read));
-                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                    protocol_manager?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                     return (false);
@@ -482,7 +482,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().Name,
                         file_name));
                     // protocol file corrupt error
-                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                    protocol_manager?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                     return (false);
@@ -496,7 +496,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     MethodBase.GetCurrentMethod().Name,
                     ex.ToString()));
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                protocol_manager?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
                 return (false);
@@ -540,7 +540,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().DeclaringType,
                         MethodBase.GetCurrentMethod().Name,
                         SensorValue.ByteLength, read));
-                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                    protocol_manager?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                     return (false);
@@ -552,7 +552,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                         MethodBase.GetCurrentMethod().Name,
                         file_name));
                     // protocol file corrupt error
-                    ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                    protocol_manager?.AddEvent(
                         null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                         SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                     return (false);
@@ -566,7 +566,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     MethodBase.GetCurrentMethod().Name,
                     ex.ToString()));
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                protocol_manager?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
                 return (false);
@@ -637,7 +637,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             MethodBase.GetCurrentMethod().DeclaringType,
                             MethodBase.GetCurrentMethod().Name,
                             SensorValue.ByteLength, read));
-                        ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                        protocol_manager?.AddEvent(
                             null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                             SG3ErrorCodeEnum.ErrorReadingFile, file_name, "", true, true);
                         return (false);
@@ -649,7 +649,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                             MethodBase.GetCurrentMethod().Name,
                             file_name));
                         // protocol file corrupt error
-                        ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                        protocol_manager?.AddEvent(
                             null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                             SG3ErrorCodeEnum.ErrorFileCorrupt, file_name, "", true, true);
                         return (false);
@@ -689,7 +689,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Common.Implementation
                     file_name, ex.ToString()));
 
                 // protocol read error
-                ((IIPCProtocolManager)protocol_manager)?.AddEvent(
+                protocol_manager?.AddEvent(
                     null, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError,
                     SG3ErrorCodeEnum.ErrorReadingFile, file_name, ex.Message, true, true);
 

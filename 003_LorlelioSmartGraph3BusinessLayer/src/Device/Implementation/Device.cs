@@ -38,7 +38,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.Implementation
 		[NonSerialized]
 		private volatile bool m_abort;
 		/// <summary>Bus address of the device (to-address of the addressed requests; 0 = the device on the link).</summary>
-		protected ushort m_bus_addr = 0;
+		protected ushort m_bus_addr = BinaryFrame.DefaultAddress;
 		/// <summary>Own address of the PC (from-address).</summary>
 		protected ushort m_pc_addr = 0;
 		private string m_last_error_detail = "";

@@ -196,14 +196,14 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 				ErrorLog.WriteLog("{0}.{1}(): invalid frame (length/checksum) as answer to command {2}", GetType().Name, MethodBase.GetCurrentMethod().Name, request.GetCmd());
 				return false;
 			}
-			int header = GetDataOffset();
+			int data_offset = GetDataOffset();
 			if (GetCmd() != request.GetCmd() || GetDataLength() < 1)
 			{
 				ErrorLog.WriteLog("{0}.{1}(): answer command {2} to request {3}", GetType().Name, MethodBase.GetCurrentMethod().Name, GetCmd(), request.GetCmd());
 				return false;
 			}
-			status = m_buffer[header];
-			if (request.HasSubCommand() && (GetDataLength() < 2 || m_buffer[header + 1] != request.m_buffer[request.GetDataOffset()]))
+			status = m_buffer[data_offset];
+			if (request.HasSubCommand() && (GetDataLength() < 2 || m_buffer[data_offset + 1] != request.m_buffer[request.GetDataOffset()]))
 			{
 				ErrorLog.WriteLog("{0}.{1}(): answer to command {2} lacks its sub-command", GetType().Name, MethodBase.GetCurrentMethod().Name, request.GetCmd());
 				return false;

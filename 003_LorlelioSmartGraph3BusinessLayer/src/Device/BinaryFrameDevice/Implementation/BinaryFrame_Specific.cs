@@ -28,7 +28,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
   {
     public GetIPConfigRequest()
     {
-      InitFrame(false, 30, 16, null, 0);
+      InitFrame(false, 30, VersionShort, null, 0);
     }
   }
   public class SetIPConfigRequest : BinaryFrame
@@ -95,7 +95,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       // InitFrame without to/from addresses. It is assumed to fall back to its own default
       // addressing.
-      InitFrame(false, 31, 16, data_buf, num_bytes);
+      InitFrame(false, 31, VersionShort, data_buf, num_bytes);
     }
   }
   internal class GetCurrentDataSCRequest : BinaryFrame
@@ -106,7 +106,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // ChannelNr is copied as two bytes. The copy length only fits a 16-bit channel number.
       Buffer.BlockCopy(BitConverter.GetBytes(channel.ChannelNr), 0, data_buf, 0, 2);
 
-      InitFrame(false, 35, 16, data_buf, 2, to, from);
+      InitFrame(false, 35, VersionShort, data_buf, 2, to, from);
     }
   }
   internal class GetStoredDataStartRequest : BinaryFrame
@@ -116,11 +116,11 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       DateTimeCalculator dt_cal = new DateTimeCalculator();
       byte[] data_buf;
       int index = 0;
-      UInt32 unit_time = 0;
+      UInt32 utc32_time = 0;
       // Always true, so the payload is always 10 bytes and the per-channel branch below is never
       // reached.
       bool send_all_channels = true;
-      string Function = "";
+      string log_text = "";
       if (send_all_channels)
         data_buf = new byte[10];
       else
@@ -131,36 +131,36 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // Sub-command 16 starts a stored-data transfer. Sub-command 32 on the same command 36
       // fetches the following frames.
       data_buf[index] = 16;
-      Function += string.Format("<sub_cmd:{0}>", data_buf[index]);
+      log_text += string.Format("<sub_cmd:{0}>", data_buf[index]);
       index++;
 
-      unit_time = 0;
+      utc32_time = 0;
       // DateTime.MinValue (or earlier) is sent as 0, meaning no start bound.
       if (start_time > DateTime.MinValue)
       {
         // Converted to a 32-bit UTC seconds value. Times outside its range depend on
         // DateTimeCalculator.
-        unit_time = dt_cal.DateTime2UTC32(start_time);
-        Function += string.Format("<start_time:{0} {1} {2}>", unit_time, start_time.ToShortDateString(), start_time.ToLongTimeString());
+        utc32_time = dt_cal.DateTime2UTC32(start_time);
+        log_text += string.Format("<start_time:{0} {1} {2}>", utc32_time, start_time.ToShortDateString(), start_time.ToLongTimeString());
       }
       else
-        Function += string.Format("<start_time:{0}>", unit_time);
+        log_text += string.Format("<start_time:{0}>", utc32_time);
 
-      Buffer.BlockCopy(BitConverter.GetBytes(unit_time), 0, data_buf, index, 4);
+      Buffer.BlockCopy(BitConverter.GetBytes(utc32_time), 0, data_buf, index, 4);
       index += 4;
 
 
-      unit_time = 0;
+      utc32_time = 0;
       // Same rule as the start time: MinValue sends 0, meaning no end bound.
       if (end_time > DateTime.MinValue)
       {
-        unit_time = dt_cal.DateTime2UTC32(end_time);
-        Function += string.Format("<end_time:{0} {1} {2}>", unit_time, end_time.ToShortDateString(), end_time.ToLongTimeString());
+        utc32_time = dt_cal.DateTime2UTC32(end_time);
+        log_text += string.Format("<end_time:{0} {1} {2}>", utc32_time, end_time.ToShortDateString(), end_time.ToLongTimeString());
       }
       else
-        Function += string.Format("<end_time:{0}>", unit_time);
+        log_text += string.Format("<end_time:{0}>", utc32_time);
 
-      Buffer.BlockCopy(BitConverter.GetBytes(unit_time), 0, data_buf, index, 4);
+      Buffer.BlockCopy(BitConverter.GetBytes(utc32_time), 0, data_buf, index, 4);
       index += 4;
 
       if (send_all_channels)
@@ -168,31 +168,31 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
         // A channel count of 0 asks for all channels, so no channel numbers follow.
         data_buf[index] = 0;
         index++;
-        Function += string.Format("<num_channels:{0}>", 0);
+        log_text += string.Format("<num_channels:{0}>", 0);
       }
       else
       {
         // The count is cast to a byte, so more than 255 active channels would wrap. The buffer was
         // sized from the same count, so the loop below must write exactly that many entries.
         data_buf[index] = (byte)channel_list.GetNumActiveChannels();
-        Function += string.Format("<num_channels:{0}>", data_buf[index]);
+        log_text += string.Format("<num_channels:{0}>", data_buf[index]);
         index++;
         foreach (ISensorChannel channel in channel_list)
         {
           if (channel.IsActive)
           {
             Buffer.BlockCopy(BitConverter.GetBytes(channel.ChannelNr), 0, data_buf, index, 2);
-            Function += string.Format("<channel_nr:{0}>", channel.ChannelNr);
+            log_text += string.Format("<channel_nr:{0}>", channel.ChannelNr);
             index += 2;
           }
         }
       }
-      // Only the debug-level check gates the logging. The Function string is built on every call
+      // Only the debug-level check gates the logging. The log_text string is built on every call
       // regardless.
       if (ErrorLog.IsDebugLevelActive(DebugFlags.F_CommandProcessor))
-        ErrorLog.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + "(): " + Function);
+        ErrorLog.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + "." + System.Reflection.MethodBase.GetCurrentMethod().Name + "(): " + log_text);
 
-      InitFrame(false, 36, 16, data_buf, (ushort)data_buf.Length, to, from);
+      InitFrame(false, 36, VersionShort, data_buf, (ushort)data_buf.Length, to, from);
     }
   }
   internal class GetStoredDataNextFrameRequest : BinaryFrame
@@ -213,7 +213,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[index] = get_next ? (byte)0x01 : (byte)0x00;
       index++;
 
-      InitFrame(false, 36, 16, data_buf, (ushort)data_buf.Length, to, from);
+      InitFrame(false, 36, VersionShort, data_buf, (ushort)data_buf.Length, to, from);
     }
   }
   internal class ResetRequest : BinaryFrame
@@ -226,14 +226,14 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // The only payload byte is the sub-command value for the reset.
       data_buf[0] = 16;
 
-      InitFrame(false, 37, 16, data_buf, 1, to, from);
+      InitFrame(false, 37, VersionShort, data_buf, 1, to, from);
     }
   }
   internal class GetStatusRequest : BinaryFrame
   {
     public GetStatusRequest(ushort to, ushort from)
     {
-      InitFrame(false, 38, 16, null, 0, to, from);
+      InitFrame(false, 38, VersionShort, null, 0, to, from);
     }
   }
   internal class SetTimeRequest : BinaryFrame
@@ -255,14 +255,14 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(local_offset), 0, data_buf, index, 4);
       index += 4;
 
-      InitFrame(false, 39, 16, data_buf, (ushort)data_buf.Length, to, from);
+      InitFrame(false, 39, VersionShort, data_buf, (ushort)data_buf.Length, to, from);
     }
   }
   internal class GetTimeRequest : BinaryFrame
   {
     public GetTimeRequest(ushort to, ushort from)
     {
-      InitFrame(false, 40, 16, null, 0, to, from);
+      InitFrame(false, 40, VersionShort, null, 0, to, from);
     }
   }
   internal class GetCurrentDataMCRequest : BinaryFrame
@@ -290,7 +290,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
         }
       }
 
-      InitFrame(false, 47, 16, data_buf, (ushort)data_buf.Length, to, from);
+      InitFrame(false, 47, VersionShort, data_buf, (ushort)data_buf.Length, to, from);
     }
   }
   internal class GetDeviceInfoDeviceNameRequest : BinaryFrame
@@ -304,7 +304,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // item is returned.
       data_buf[0] = 16;
 
-      InitFrame(false, 49, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 49, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetDeviceInfoVersionRequest : BinaryFrame
@@ -316,7 +316,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 19;
 
-      InitFrame(false, 49, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 49, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetDeviceInfoChannelsRequest : BinaryFrame
@@ -328,7 +328,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 22;
 
-      InitFrame(false, 49, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 49, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetDeviceInfoChannelInfoRequest : BinaryFrame
@@ -342,7 +342,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // The sub-command is followed by the 16-bit channel number.
       Buffer.BlockCopy(BitConverter.GetBytes(channel_nr), 0, data_buf, 1, 2);
 
-      InitFrame(false, 49, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 49, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class GetDeviceInfoChGroupsRequest : BinaryFrame
@@ -354,7 +354,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 23;
 
-      InitFrame(false, 49, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 49, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class GetDeviceInfoChGroupInfoRequest : BinaryFrame
@@ -367,7 +367,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 49;
       data_buf[1] = chgrp_nr;
 
-      InitFrame(false, 49, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 49, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   public class GetDeviceInfoMacAndCRCRequest : BinaryFrame
@@ -379,7 +379,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 96;
 
-      InitFrame(false, 49, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 49, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   // *********** SimpleDevice *************
@@ -397,7 +397,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[index] = data_len;
       index += 1;
 
-      InitFrame(false, 52, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 52, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class WriteEEPromRequest : BinaryFrame
@@ -417,7 +417,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(data_buf, buffer_offset, bin_data_buf, index, data_len);
       index += data_len;
 
-      InitFrame(false, 53, 16, bin_data_buf, (ushort)bin_data_buf.Length);
+      InitFrame(false, 53, VersionShort, bin_data_buf, (ushort)bin_data_buf.Length);
     }
   }
   // *********** Firmeware Updates ************
@@ -445,7 +445,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(crc), 0, data_buf, index, 2);
       index += 2;
 
-      InitFrame(false, 55, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 55, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class SendUpdateFirmwareDataRequest : BinaryFrame
@@ -463,7 +463,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       Buffer.BlockCopy(data_buf, (int)buffer_offset, bin_data_buf, index, data_len);
 
-      InitFrame(false, 55, 16, bin_data_buf, (ushort)bin_data_buf.Length);
+      InitFrame(false, 55, VersionShort, bin_data_buf, (ushort)bin_data_buf.Length);
     }
   }
   internal class SendUpdateFirmwareDataRequestLongFrame : BinaryFrame
@@ -485,7 +485,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       Buffer.BlockCopy(data_buf, (int)buffer_offset, bin_data_buf, index, data_len);
 
-      InitFrame(true, 55, 16, bin_data_buf, bin_data_buf.Length);
+      InitFrame(true, 55, VersionShort, bin_data_buf, bin_data_buf.Length);
     }
   }
   internal class EndFirmwareUpdateRequest : BinaryFrame
@@ -498,7 +498,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       // Sub-command 33 ends the sequence begun with sub-command 1.
       data_buf[0] = 33;//CMD_EXPORT_MCU_STOP_FIRMWARE_UPDATE
 
-      InitFrame(false, 55, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 55, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
 
@@ -512,7 +512,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 0;
 
-      InitFrame(false, 57, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 57, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class GetCalValueInfoRequest : BinaryFrame
@@ -526,7 +526,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[1] = cal_value_id;
 
 
-      InitFrame(false, 57, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 57, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class SetCalValuesRequest : BinaryFrame
@@ -546,7 +546,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
         cal_value.WriteToBuffer(data_buf, ref index);
       }
 
-      InitFrame(false, 57, 16, data_buf, index);
+      InitFrame(false, 57, VersionShort, data_buf, index);
     }
   }
   // ******** Device Config ***********
@@ -560,7 +560,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 18;
       data_buf[1] = chgroup_id;
 
-      InitFrame(false, 68, 16, data_buf, 2);
+      InitFrame(false, 68, VersionShort, data_buf, 2);
     }
   }
   internal class GetDeviceConfigChGroupUserOffsetRequest : BinaryFrame
@@ -573,7 +573,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 19;
       data_buf[1] = chgroup_id;
 
-      InitFrame(false, 68, 16, data_buf, 2);
+      InitFrame(false, 68, VersionShort, data_buf, 2);
     }
   }
   internal class GetDeviceConfigChannelGroupLabelRequest : BinaryFrame
@@ -586,7 +586,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 33;
       data_buf[1] = chgroup_id;
 
-      InitFrame(false, 68, 16, data_buf, 2);
+      InitFrame(false, 68, VersionShort, data_buf, 2);
     }
   }
   internal class GetDeviceConfigChannelStoreActiveRequest : BinaryFrame
@@ -600,7 +600,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(channel_nr), 0, data_buf, index, 2);
       index += 2;
 
-      InitFrame(false, 68, 16, data_buf, index);
+      InitFrame(false, 68, VersionShort, data_buf, index);
     }
   }
   internal class GetDeviceConfigDeviceLabelRequest : BinaryFrame
@@ -612,7 +612,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 49;
 
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigStoreParamsRequest : BinaryFrame
@@ -623,7 +623,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       data_buf = new byte[1];
       data_buf[0] = 65;
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigStoreActiveRequest : BinaryFrame
@@ -634,7 +634,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
 
       data_buf = new byte[1];
       data_buf[0] = 67;
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigActiveChannelsRequest : BinaryFrame
@@ -646,7 +646,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 35;
 
-      InitFrame(false, 68, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 68, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetDeviceConfigDeviceButtonDisabledRequest : BinaryFrame
@@ -658,7 +658,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 97;
 
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigSpeakerDisabledRequest : BinaryFrame
@@ -670,7 +670,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 98;
 
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigDeviceAltitudeRequest : BinaryFrame
@@ -682,7 +682,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 112;
 
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class GetDeviceConfigLicenseRequest : BinaryFrame
@@ -694,7 +694,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 129;
 
-      InitFrame(false, 68, 16, data_buf, 1);
+      InitFrame(false, 68, VersionShort, data_buf, 1);
     }
   }
   internal class SetDeviceConfigChGroupDisplayLineRequest : BinaryFrame
@@ -708,7 +708,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[1] = chgroup_id;
       data_buf[2] = display_line_nr;
 
-      InitFrame(false, 69, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 69, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
   internal class SetDeviceConfigChGroupAlarmSettingsRequest : BinaryFrame
@@ -746,7 +746,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       if (!value_formatter.WriteValue(data_type, data_buf, ref index, alarm_hyst))
         throw new SmartGraphException("Buffer Error");
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigChannelGroupLabelRequest : BinaryFrame
@@ -768,7 +768,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       m_string_util.String2ByteArrayUni(channel_label, data_buf, index, 80);
       index += 80;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigChannelStoreActiveRequest : BinaryFrame
@@ -784,7 +784,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(store_active), 0, data_buf, index, 1);
       index++;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigChGroupUserOffsetRequest : BinaryFrame
@@ -807,7 +807,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
         throw new SmartGraphException("Buffer Error");
 
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigDeviceLabelRequest : BinaryFrame
@@ -823,7 +823,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       m_string_util.String2ByteArrayUni(device_label, data_buf, index, 80);
       index += 80;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigStoreParamsRequest : BinaryFrame
@@ -843,7 +843,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(store_interval), 0, data_buf, index, 4);
       index += 4;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class GetDeviceConfigChGroupDisplayLineRequest : BinaryFrame
@@ -856,7 +856,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 17;
       data_buf[1] = chgroup_id;
 
-      InitFrame(false, 68, 16, data_buf, 2);
+      InitFrame(false, 68, VersionShort, data_buf, 2);
     }
   }
   internal class SetDeviceConfigStoreActiveRequest : BinaryFrame
@@ -870,7 +870,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(store_active), 0, data_buf, index, 1);
       index++;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigDeviceButtonDisabledRequest : BinaryFrame
@@ -884,7 +884,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(button_disabled), 0, data_buf, index, 1);
       index++;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigSpeakerDisabledRequest : BinaryFrame
@@ -898,7 +898,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(speaker_disabled), 0, data_buf, index, 1);
       index++;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigSaveConfigToEEPromRequest : BinaryFrame
@@ -908,7 +908,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       byte[] data_buf = new byte[1];
       data_buf[0] = 100; //CBP_DEVICE_CONFIG_SAVE_CONFIG_TO_EEPROM
 
-      InitFrame(false, 69, 16, data_buf, data_buf.Length);
+      InitFrame(false, 69, VersionShort, data_buf, data_buf.Length);
     }
   }
   internal class SetDeviceConfigClearEEPromRequest : BinaryFrame
@@ -918,7 +918,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       byte[] data_buf = new byte[1];
       data_buf[0] = 101; //CBP_DEVICE_CONFIG_CLEAR_EEPROM
 
-      InitFrame(false, 69, 16, data_buf, data_buf.Length);
+      InitFrame(false, 69, VersionShort, data_buf, data_buf.Length);
     }
   }
   internal class SetDeviceConfigActivateConfigFromEEPromRequest : BinaryFrame
@@ -928,7 +928,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       byte[] data_buf = new byte[1];
       data_buf[0] = 102; //CBP_DEVICE_CONFIG_ACTIVATE_CONFIG_FROM_EEPROM
 
-      InitFrame(false, 69, 16, data_buf, data_buf.Length);
+      InitFrame(false, 69, VersionShort, data_buf, data_buf.Length);
     }
   }
   internal class SetDeviceConfigDeviceAltitudeRequest : BinaryFrame
@@ -942,7 +942,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       Buffer.BlockCopy(BitConverter.GetBytes(device_altitude), 0, data_buf, index, 2);
       index += 2;
 
-      InitFrame(false, 69, 16, data_buf, index);
+      InitFrame(false, 69, VersionShort, data_buf, index);
     }
   }
   internal class SetDeviceConfigLicenseRequest : BinaryFrame
@@ -967,7 +967,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
         Buffer.BlockCopy(license_key, 0, data_buf, index, num_bytes);
         index += num_bytes;
       }
-      InitFrame(false, 69, 16, data_buf, (ushort)data_buf.Length);
+      InitFrame(false, 69, VersionShort, data_buf, (ushort)data_buf.Length);
     }
   }
 
@@ -979,7 +979,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
     /// </summary>
     public ClearDataStoreRequest(ushort to, ushort from)
     {
-      InitFrame(false, 70, 16, null, 0, to, from);
+      InitFrame(false, 70, VersionShort, null, 0, to, from);
     }
   }
   internal class ClearFilesRequest : BinaryFrame
@@ -988,7 +988,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
     {
       // Command 71 with an empty payload. The ext-sensor reads below also use 71 but with a
       // sub-command byte.
-      InitFrame(false, 71, 16, null, 0, to, from);
+      InitFrame(false, 71, VersionShort, null, 0, to, from);
     }
   }
   //SEC_MCU_CONFIG    
@@ -1001,7 +1001,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 16;
 
-      InitFrame(false, 71, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 71, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetExtSensorPortConfigRequest : BinaryFrame
@@ -1014,7 +1014,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 17;
       data_buf[1] = port_index;
 
-      InitFrame(false, 71, 16, data_buf, 2, 0, 0);
+      InitFrame(false, 71, VersionShort, data_buf, 2, 0, 0);
     }
   }
   internal class SetExtSensorPortConfigRequest : BinaryFrame
@@ -1029,7 +1029,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[1] = port_index;
       Buffer.BlockCopy(BitConverter.GetBytes(port_config), 0, data_buf, 2, 4);
 
-      InitFrame(false, 72, 16, data_buf, 6, 0, 0);
+      InitFrame(false, 72, VersionShort, data_buf, 6, 0, 0);
     }
   }
   internal class GetExtSensorConfigNumCalcChannelsRequest : BinaryFrame
@@ -1041,7 +1041,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf = new byte[1];
       data_buf[0] = 64;
 
-      InitFrame(false, 71, 16, data_buf, 1, 0, 0);
+      InitFrame(false, 71, VersionShort, data_buf, 1, 0, 0);
     }
   }
   internal class GetExtSensorCalcChannelConfigRequest : BinaryFrame
@@ -1054,22 +1054,22 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[0] = 65;
       data_buf[1] = channel_index;
 
-      InitFrame(false, 71, 16, data_buf, 2, 0, 0);
+      InitFrame(false, 71, VersionShort, data_buf, 2, 0, 0);
     }
   }
   internal class SetExtSensorCalcChannelConfigRequest : BinaryFrame
   {
-    public SetExtSensorCalcChannelConfigRequest(byte port_index, byte calc_srcchgrp, byte calc_order, float calc_scale_factor,
+    public SetExtSensorCalcChannelConfigRequest(byte channel_index, byte calc_srcchgrp, byte calc_order, float calc_scale_factor,
                                                 float calc_offset, byte num_decimals, byte unit_code, SensorTypeEnum sensor_type)
     {
       // The enum value is truncated to 16 bits. Values above 65535 would not survive.
       UInt16 sensor_type_code = (UInt16)sensor_type;
-      // Fixed layout: sub, port, source group, order, scale(float 4), offset(float 4), decimals,
+      // Fixed layout: sub, calc channel, source group, order, scale(float 4), offset(float 4), decimals,
       // unit, sensor type(2) = 16 bytes.
       byte[] data_buf = new byte[16];
 
       data_buf[0] = 65;
-      data_buf[1] = port_index;
+      data_buf[1] = channel_index;
       data_buf[2] = calc_srcchgrp;
       data_buf[3] = calc_order;
       Buffer.BlockCopy(BitConverter.GetBytes(calc_scale_factor), 0, data_buf, 4, 4);
@@ -1078,7 +1078,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.Implementa
       data_buf[13] = unit_code;
       Buffer.BlockCopy(BitConverter.GetBytes(sensor_type_code), 0, data_buf, 14, 2);
 
-      InitFrame(false, 72, 16, data_buf, 16, 0, 0);
+      InitFrame(false, 72, VersionShort, data_buf, 16, 0, 0);
     }
   }
 }

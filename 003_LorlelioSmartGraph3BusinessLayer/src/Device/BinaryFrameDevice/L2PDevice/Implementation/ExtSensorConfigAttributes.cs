@@ -114,14 +114,14 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
 			set { PortConfig = (PortConfig & 0x00FFFFFFu) | ((uint)value << 24); }
 		}
 
-		public bool WriteToIni(IniFile ini_file, string section, int channel_index)
+		public bool WriteToIni(IniFile ini_file, string section, int port_index)
 		{
-			return ini_file.IniWriteUInt32(section, "PortConfig" + channel_index, PortConfig);
+			return ini_file.IniWriteUInt32(section, "PortConfig" + port_index, PortConfig);
 		}
 
-		public bool ReadFromIni(IniFile ini_file, string section, int channel_index)
+		public bool ReadFromIni(IniFile ini_file, string section, int port_index)
 		{
-			PortConfig = ini_file.IniReadUInt32(section, "PortConfig" + channel_index, 0);
+			PortConfig = ini_file.IniReadUInt32(section, "PortConfig" + port_index, 0);
 			return true;
 		}
 	}

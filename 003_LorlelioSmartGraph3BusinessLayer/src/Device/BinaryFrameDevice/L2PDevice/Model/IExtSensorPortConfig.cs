@@ -14,7 +14,7 @@ namespace Lorlelio.SmartGraph3.BusinessLayer.Device.BinaryFrameDevice.L2PDevice.
         byte Byte0 { get; }
         byte Byte2 { get; set; }
         byte Byte3 { get; set; }
-        bool WriteToIni(IniFile ini_file, string section, int channel_index);
-        bool ReadFromIni(IniFile ini_file, string section, int channel_index);
+        bool WriteToIni(IniFile ini_file, string section, int port_index);
+        bool ReadFromIni(IniFile ini_file, string section, int port_index);
     }
 }
