@@ -76,7 +76,7 @@ namespace Lorlelio.SmartGraph3.Helper
 
                         if (log_moves)
                         {
-                            ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.DirMoved, SG3ErrorCodeEnum.NoError, source_path, string.Format("{0} -> {1}", source, destination), false, true);
+                            ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.DirMoved, SG3ErrorCodeEnum.NoError, source_path, string.Format("{0} -> {1}", source, destination), false, true);
                         }
                     }
                 }
@@ -84,7 +84,7 @@ namespace Lorlelio.SmartGraph3.Helper
                 {
                     ErrorLog.WriteLog(string.Concat(MethodBase.GetCurrentMethod().DeclaringType, ".", MethodBase.GetCurrentMethod().Name, "(): exception {0} copying directory {1} to {2}"), exc.ToString(), source, destination);
 
-                    ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorMovingDirectory, source_path, string.Format("{0} -> {1}{2}{3}", source, destination, Environment.NewLine, exc.Message), true, true);
+                    ProtocolManager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorMovingDirectory, source_path, string.Format("{0} -> {1}{2}{3}", source, destination, Environment.NewLine, exc.Message), true, true);
                     return false;
                 }
 
@@ -137,7 +137,7 @@ namespace Lorlelio.SmartGraph3.Helper
 
                         if (log_moves)
                         {
-                            ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileMoved, SG3ErrorCodeEnum.NoError, source_dir.FullName, string.Format("{0} -> {1}", source, destination), false, true);
+                            ProtocolManager.AddEvent(m_app_settings.Client, false, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileMoved, SG3ErrorCodeEnum.NoError, source_dir.FullName, string.Format("{0} -> {1}", source, destination), false, true);
                         }
                     }
                 }
@@ -145,7 +145,7 @@ namespace Lorlelio.SmartGraph3.Helper
                 {
                     ErrorLog.WriteLog(string.Concat(MethodBase.GetCurrentMethod().DeclaringType, ".", MethodBase.GetCurrentMethod().Name, "(): exception {0} moving file {1} to {2}"), exc.ToString(), source, destination);
 
-                    ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorMovingFile, source_dir.FullName, string.Format("{0} -> {1}{2}{3}", source, destination, Environment.NewLine, exc.Message), true, true);
+                    ProtocolManager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorMovingFile, source_dir.FullName, string.Format("{0} -> {1}{2}{3}", source, destination, Environment.NewLine, exc.Message), true, true);
 
                     return false;
                 }
@@ -169,7 +169,7 @@ namespace Lorlelio.SmartGraph3.Helper
                     {
                         ErrorLog.WriteLog(string.Concat(MethodBase.GetCurrentMethod().DeclaringType, ".", MethodBase.GetCurrentMethod().Name, "(): exception {0} deleting directory {1}"), exc.ToString(), dir.FullName);
 
-                        ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorDeletingDirectory, dir.FullName, exc.Message, true, true);
+                        ProtocolManager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorDeletingDirectory, dir.FullName, exc.Message, true, true);
                         return false;
                     }
                 }
@@ -186,7 +186,7 @@ namespace Lorlelio.SmartGraph3.Helper
             {
                 ErrorLog.WriteLog(string.Concat(MethodBase.GetCurrentMethod().DeclaringType, ".", MethodBase.GetCurrentMethod().Name, "(): exception {0} deleting directory {1}"), exc.ToString(), source_path);
 
-                ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorDeletingDirectory, source_path, exc.Message, true, true);
+                ProtocolManager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorDeletingDirectory, source_path, exc.Message, true, true);
                 return false;
             }
             return true;
@@ -211,7 +211,7 @@ namespace Lorlelio.SmartGraph3.Helper
                 {
                     ErrorLog.WriteLog(string.Concat(MethodBase.GetCurrentMethod().DeclaringType, ".", MethodBase.GetCurrentMethod().Name, "(): exception {0} creating directory {1}"), exc.ToString(), destination_path);
 
-                    ((IIPCProtocolManager)ProtocolManager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorCreatingDirectory, destination_path, exc.Message, true, true);
+                    ProtocolManager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.FileError, SG3ErrorCodeEnum.ErrorCreatingDirectory, destination_path, exc.Message, true, true);
                     return false;
                 }
             }

@@ -109,7 +109,7 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation
                                                  "(): device configuration from directory {0} - no device specific id set !? data directory must be invalid/corrupt !", 
                                                  device_info.FullName);
 
-                                ((IIPCProtocolManager)ProtocolManager).AddEvent((ISG3GuiClient)null, true,
+                                ProtocolManager.AddEvent((ISG3GuiClient)null, true,
                                                 ElementTypeEnum.System, Guid.Empty, EventTypeEnum.ConfigFileError, SG3ErrorCodeEnum.ErrorFileCorrupt,
                                                 device_info.FullName, "invalid device id", true, true);
 

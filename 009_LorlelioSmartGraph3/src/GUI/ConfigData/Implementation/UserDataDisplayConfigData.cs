@@ -46,7 +46,7 @@ namespace Lorlelio.SmartGraph3.GUI.ConfigData.Implementation
                 // The exception is logged and reported as an event but not rethrown, so the caller
                 // sees no failure.
                 ErrorLog.WriteLog(MethodBase.GetCurrentMethod().DeclaringType + "." + MethodBase.GetCurrentMethod().Name + "(): exception {0}", ex.ToString());
-                ((IIPCProtocolManager)m_protocol_manager).AddEvent(m_app_settings.Client, true, ElementTypeEnum.UserView, Guid.Empty, EventTypeEnum.Exception,
+                m_protocol_manager.AddEvent(m_app_settings.Client, true, ElementTypeEnum.UserView, Guid.Empty, EventTypeEnum.Exception,
                     SG3ErrorCodeEnum.ErrorWritingFile, "ViewConfiguration.xml", ex.Message, true, true);
             }
         }
