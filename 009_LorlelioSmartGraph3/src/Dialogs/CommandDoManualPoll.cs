@@ -36,10 +36,9 @@ namespace Lorlelio.SmartGraph3.Dialogs
 			m_background_services = background_services;
 			m_dialog_manager = dialog_manager;
 
-			IBackgroundSettings background_settings = m_background_services.GetBackgroundSettings();
 			m_app_settings = app_settings;
 
-			m_serial_port_config = background_settings.SerialPortConfig; ;
+			m_serial_port_config = m_background_services.GetBackgroundSettings().SerialPortConfig;
 		}
 
 		#endregion
@@ -77,8 +76,8 @@ namespace Lorlelio.SmartGraph3.Dialogs
 				if (observable_collection == null)
 					return;
 
-				IIPCDataSource ipc_data_source = (IIPCDataSource) DataSource;
-				IIPCDeviceManager ipc_device_manager = (IIPCDeviceManager) DeviceManager;
+				IIPCDataSource ipc_data_source = DataSource;
+				IIPCDeviceManager ipc_device_manager = DeviceManager;
 
 				// update the manual poll serial port information, if it has been changed
 				//

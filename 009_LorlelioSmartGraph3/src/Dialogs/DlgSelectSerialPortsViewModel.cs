@@ -36,8 +36,7 @@ namespace Lorlelio.SmartGraph3.Dialogs
 
                 // Ordering by length first puts "COM2" before "COM10", where a plain string
                 // compare would put "COM10" first.
-                IComparer comparer = new MyComparerClass();
-                Array.Sort(m_port_names, comparer);
+                Array.Sort(m_port_names, new PortNameComparer());
 
                 foreach (var port in m_port_names)
                 {
@@ -94,7 +93,7 @@ namespace Lorlelio.SmartGraph3.Dialogs
         /// <summary>
         /// sort list with user defined comparer method
         /// </summary>
-        public class MyComparerClass : IComparer
+        public class PortNameComparer : IComparer
         {
             /// <summary>
             /// For two strings the shorter one sorts first, and equal lengths use invariant-culture

@@ -32,7 +32,7 @@ namespace Lorlelio.SmartGraph3.Helper
         /// On the same partition subdirectories are moved whole; otherwise each level is copied,
         /// then deleted.
         /// </summary>
-        private bool CopyDirectory(string source_path, string destination_path, bool same_partition, bool fail_if_exists, bool log_moves)
+        private bool MoveDirectoryContents(string source_path, string destination_path, bool same_partition, bool fail_if_exists, bool log_moves)
         {
             DirectoryInfo source_dir = new DirectoryInfo(source_path);
             DirectoryInfo destination_dir = new DirectoryInfo(destination_path);
@@ -57,7 +57,7 @@ namespace Lorlelio.SmartGraph3.Helper
                         {
                             throw new IOException("directory already exists");
                         }
-                        else if (same_partition && !CopyDirectory(source, destination, true, false, log_moves))
+                        else if (same_partition && !MoveDirectoryContents(source, destination, true, false, log_moves))
                         {
                             return false;
                         }
@@ -94,7 +94,7 @@ namespace Lorlelio.SmartGraph3.Helper
                 {
                     // Subdirectories are handled before this level's files, so a failure deep in
                     // the tree ends the whole move.
-                    if (!CopyDirectory(source, destination, false, fail_if_exists, log_moves))
+                    if (!MoveDirectoryContents(source, destination, false, fail_if_exists, log_moves))
                     {
                         return false;
                     }
@@ -225,7 +225,7 @@ namespace Lorlelio.SmartGraph3.Helper
 
             DirectoryInfo destination_dir = new DirectoryInfo(destination_path);
 
-            return CopyDirectory(source_dir.FullName, destination_dir.FullName, source_dir.Root.FullName.Equals(destination_dir.Root.FullName), fail_if_exists, log_moves);
+            return MoveDirectoryContents(source_dir.FullName, destination_dir.FullName, source_dir.Root.FullName.Equals(destination_dir.Root.FullName), fail_if_exists, log_moves);
         }
     }
 }

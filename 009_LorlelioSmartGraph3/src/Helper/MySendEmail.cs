@@ -39,10 +39,8 @@ namespace Lorlelio.SmartGraph3.Helper
             message.Subject = Subject;
             message.Body = "Test Body";
 
-            Attachment attachment;
             // The log file is opened here, so a missing file throws before anything is sent.
-            attachment = new Attachment(ProgramSettings.LogFileName);
-            message.Attachments.Add(attachment);
+            message.Attachments.Add(new Attachment(ProgramSettings.LogFileName));
             try
             {
                 // The parameterless client takes host and port from the mail settings in the

@@ -54,7 +54,7 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
                 if (ProgramSettings.AppDataPath.EndsWith("\\"))
                     return ProgramSettings.AppDataPath + CONFIG_FILENAME;
 
-                return ProgramSettings.AppDataPath + "\\DiagramBackgroundColor.ini";
+                return ProgramSettings.AppDataPath + "\\" + CONFIG_FILENAME;
             }
         }
 

@@ -43,7 +43,7 @@ namespace Lorlelio.SmartGraph3.AppConfig.Implementation
                 if (ProgramSettings.AppDataPath.EndsWith("\\"))
                     return ProgramSettings.AppDataPath + CONFIG_FILENAME;
 
-                return ProgramSettings.AppDataPath + "\\SensorTypeColors.xml";
+                return ProgramSettings.AppDataPath + "\\" + CONFIG_FILENAME;
             }
         }
 

@@ -133,7 +133,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                                               string.Format("{0}.{1}", config_file.SoftwareVersion >> 4, config_file.SoftwareVersion & 0xF)), TransLator.TransLate("MSGBOX_CAPTION_ERROR", "<Error>"));
                             return;
                         }
-                        ((IIPCDeviceManager)m_background_services.DeviceManager).WriteBinaryDeviceConfig(m_app_settings.Client, selected_device, config_file);
+                        m_background_services.DeviceManager.WriteBinaryDeviceConfig(m_app_settings.Client, selected_device, config_file);
                     }
                 }
             }

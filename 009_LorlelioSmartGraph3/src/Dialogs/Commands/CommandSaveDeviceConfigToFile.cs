@@ -127,11 +127,10 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                             return;
                         }
                         // The file object only carries the target name. The device manager reads
-                        // the configuration from the device, and the cast requires it to implement
-                        // IIPCDeviceManager.
+                        // the configuration from the device.
                         IBinaryDeviceConfigFile config_file = new BinaryDeviceConfigFile();
                         config_file.FileName = filename;
-                        ((IIPCDeviceManager)m_background_services.DeviceManager).ReadBinaryDeviceConfig(m_app_settings.Client, selected_device, config_file);                      
+                        m_background_services.DeviceManager.ReadBinaryDeviceConfig(m_app_settings.Client, selected_device, config_file);                      
                     }
                 }
             }

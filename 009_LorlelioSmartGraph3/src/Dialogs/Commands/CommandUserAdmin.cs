@@ -47,7 +47,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
 
         public void Execute(object parameter)
         {
-            IIPCSmartGraphUserManager user_manager = (IIPCSmartGraphUserManager)m_background_services.UserManager;
+            IIPCSmartGraphUserManager user_manager = m_background_services.UserManager;
 
             if( user_manager.GetUserAuthorizationEnabled(m_app_settings.Client) == false)
             {
@@ -90,7 +90,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                     ICommand cmd = new CommandEditUser(m_parent_window, m_background_services, m_app_settings, null, null);
                     cmd.Execute(null);
 
-                    IIPCSmartGraphUserManager user_manager = (IIPCSmartGraphUserManager)m_background_services.UserManager;
+                    IIPCSmartGraphUserManager user_manager = m_background_services.UserManager;
 
                     user_manager.GetUserAuthorizationEnabled(m_app_settings.Client);
 
@@ -159,7 +159,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Commands
                                 ex.ToString());
 
                 MessageBox.Show(m_parent_window, TransLator.TransLate("USER_AUTH_INTERNAL_ERROR", "internal error in user authentication. Please check log files"));
-                IIPCSmartGraphUserManager user_manager = (IIPCSmartGraphUserManager)m_background_services.UserManager;
+                IIPCSmartGraphUserManager user_manager = m_background_services.UserManager;
                 user_manager.DisableUserAuthentication(m_app_settings.Client);
             }
         }

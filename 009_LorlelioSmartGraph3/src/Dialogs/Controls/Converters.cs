@@ -30,7 +30,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
     // Color Brush Converter
     //
 
-    [ValueConversion(typeof(double), typeof(byte))]
+    [ValueConversion(typeof(Color), typeof(SolidColorBrush))]
     public class ColorToBrushConverter : IValueConverter
     {
         public object Convert(object value, Type type_target, object param, CultureInfo culture)
@@ -119,8 +119,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
             Color the_color = (Color)value;
 
             Byte[] v = new Byte[3] { the_color.R, the_color.G, the_color.B };
-            Byte the_max = (Byte)Math.Max(v[0], Math.Max(v[1], v[2]));
-            Byte the_min = (Byte)Math.Min(v[0], Math.Min(v[1], v[2]));
+            Byte the_max = Math.Max(v[0], Math.Max(v[1], v[2]));
+            Byte the_min = Math.Min(v[0], Math.Min(v[1], v[2]));
             Byte[] the_preview_color = new Byte[3];
 
             // return that not to reset light mark
@@ -219,8 +219,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
             Color the_color = (Color)value;
             Thickness the_thickness = new Thickness();
 
-            Byte the_max = (Byte)Math.Max(the_color.R, Math.Max(the_color.G, the_color.B));
-            Byte the_min = (Byte)Math.Min(the_color.R, Math.Min(the_color.G, the_color.B));
+            Byte the_max = Math.Max(the_color.R, Math.Max(the_color.G, the_color.B));
+            Byte the_min = Math.Min(the_color.R, Math.Min(the_color.G, the_color.B));
             // Black has no min/max ratio and would divide by zero, so the pointer keeps its place.
             if (the_max == 0)
             {
@@ -261,8 +261,8 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
             Thickness the_thickness = new Thickness();
             the_thickness.Left = -1;
 
-            Byte the_max = (Byte)Math.Max(the_color.R, Math.Max(the_color.G, the_color.B));
-            Byte the_min = (Byte)Math.Min(the_color.R, Math.Min(the_color.G, the_color.B));
+            Byte the_max = Math.Max(the_color.R, Math.Max(the_color.G, the_color.B));
+            Byte the_min = Math.Min(the_color.R, Math.Min(the_color.G, the_color.B));
             if (the_max == the_min)
             {
                 return System.Windows.Data.Binding.DoNothing;

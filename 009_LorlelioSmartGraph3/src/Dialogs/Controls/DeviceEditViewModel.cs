@@ -131,7 +131,7 @@ namespace Lorlelio.SmartGraph3.Dialogs.Controls
 		/// The intervals offered for polling and sampling/storing (in seconds for the latter).
 		/// </summary>
 		public IEnumerable<TimeIVEnum> Intervals { get { return Enum.GetValues(typeof(TimeIVEnum)).Cast<TimeIVEnum>().Where(iv => iv != TimeIVEnum.Unknown); } }
-		public IEnumerable<uint> StoreIntervals { get { return Intervals.Select(iv => (uint)iv).Where(seconds => seconds <= 24 * 3600); } }
+		public IEnumerable<uint> StoreIntervals { get { return Intervals.Select(iv => (uint)iv).Where(seconds => seconds <= (uint)TimeIVEnum.Int24Hours); } }
 
 		public List<ISensorChannel> Channels { get; private set; }
 

@@ -32,9 +32,9 @@ namespace Lorlelio.SmartGraph3.GUI.ConfigData.Implementation
 
         public DeviceDataDisplayConfigData(
             Lorlelio.SmartGraph3.BusinessLayer.Protocol.Model.IProtocolManager protocol_manager,
-            IDiagramSettings color_config,
+            IDiagramSettings diagram_settings,
             IAppSettings app_settings)
-            : base(protocol_manager, color_config, app_settings)
+            : base(protocol_manager, diagram_settings, app_settings)
         {
         }
 

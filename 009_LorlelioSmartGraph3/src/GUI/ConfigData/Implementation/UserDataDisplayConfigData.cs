@@ -22,7 +22,7 @@ namespace Lorlelio.SmartGraph3.GUI.ConfigData.Implementation
         }
 
         public UserDataDisplayConfigData(UserDataDisplayConfigData config_data, IProtocolManager protocol_manager, IDiagramSettings diagram_settings, IAppSettings app_settings) :
-            base((DataDisplayConfigData)config_data, protocol_manager, diagram_settings, app_settings)
+            base(config_data, protocol_manager, diagram_settings, app_settings)
         {
         }
 

@@ -316,9 +316,9 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.View
         if (view_model == null)
           return; 
 
-        List<StatisticsTableRow> sstr = mx_statistics_table.ItemsSource as List<StatisticsTableRow> ;
+        List<StatisticsTableRow> statistics_rows = mx_statistics_table.ItemsSource as List<StatisticsTableRow> ;
         // Any other source type leaves the statistics table without columns.
-        if (sstr == null)
+        if (statistics_rows == null)
           return;
         DataGridTextColumn	text_column = new DataGridTextColumn ();
 
@@ -332,11 +332,11 @@ namespace Lorlelio.SmartGraph3.GUI.DataDisplay.View
 
         // statistics
         Style statisticsColumnStyle = this.FindResource ("StatisticsColumn") as Style;
-        if (sstr.Count > 0)
+        if (statistics_rows.Count > 0)
         {
           // The number of channel columns comes from the first row. Each binding indexes the row
           // object itself.
-          for (int column_index = 0; column_index < sstr[0].NumChannels; column_index++)
+          for (int column_index = 0; column_index < statistics_rows[0].NumChannels; column_index++)
           {
             text_column = new DataGridTextColumn ();
             if (statisticsColumnStyle != null)

@@ -77,9 +77,9 @@ namespace Lorlelio.SmartGraph3.AutoUpdate.Implementation
                 {
                     string major = SoftwareVersion.Substring(0, dot_idx);
                     string minor = SoftwareVersion.Substring(dot_idx + 1, SoftwareVersion.Length - (dot_idx + 1));
-                    byte l = byte.Parse(major);
-                    byte h = byte.Parse(minor);
-                    return (byte)((l << 4) + h);
+                    byte major_value = byte.Parse(major);
+                    byte minor_value = byte.Parse(minor);
+                    return (byte)((major_value << 4) + minor_value);
                 }
                 return byte.Parse(SoftwareVersion);
             }
