@@ -44,7 +44,7 @@ namespace SmartGraph3.Tests.Service
 
 		private static int RunScript(params string[] args)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(StandInDevice.RepoDir, "010_SmartGraph3Service", "sg3service.sh") + "\" "
+			ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(StandInDevice.RepoDir, "SmartGraph3Service", "sg3service.sh") + "\" "
 				+ String.Join(" ", args.Select(a => "\"" + a + "\"")));
 			psi.UseShellExecute = false;
 			psi.EnvironmentVariables["SG3_SERVICE_EXE"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmartGraph3Service.exe");

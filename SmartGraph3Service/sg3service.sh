@@ -2,8 +2,8 @@
 # Starts and stops SmartGraph3Service under mono-service with its INI, data, protocol and log
 # folders in one folder of your choosing, its remoting server on 127.0.0.1:PORT.
 #
-#   010_SmartGraph3Service/sg3service.sh start DIR [PORT]   (default port 8765)
-#   010_SmartGraph3Service/sg3service.sh stop DIR
+#   SmartGraph3Service/sg3service.sh start DIR [PORT]   (default port 8765)
+#   SmartGraph3Service/sg3service.sh stop DIR
 #
 # The service reads <common application data>/SmartGraph3/SmartGraph3.ini, which Mono puts at
 # /usr/share/SmartGraph3/SmartGraph3.ini. The service runs in a mount namespace of its own in
