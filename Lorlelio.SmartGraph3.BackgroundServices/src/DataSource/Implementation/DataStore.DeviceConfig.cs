@@ -113,16 +113,24 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                         SetDevice(client, dev, false);
                         // The stored instance is taken out of the in-memory list before the
                         // uploaded instance is added. This keeps the list from holding two entries
-                        // for the same device.
-                        m_device_list.RemoveDevice(dev);
-                        
-                        // Keeps the existing device number when there is one. A fresh number is
-                        // taken only when the stored device has none.
-                        if (connected_device.SG3DeviceNr == 0) {
-                            ErrorLog.WriteLog("{0}.{1}(): existing device without device nr !?", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
-                            connected_device.SG3DeviceNr = m_device_list.GetNextDeviceNr();
+                        // for the same device. The list lock keeps lookups from seeing it mid-change.
+                        if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name)) {
+                            ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
+                            return;
                         }
-                        m_device_list.AddDevice(connected_device);
+                        try {
+                            m_device_list.RemoveDevice(dev);
+
+                            // Keeps the existing device number when there is one. A fresh number is
+                            // taken only when the stored device has none.
+                            if (connected_device.SG3DeviceNr == 0) {
+                                ErrorLog.WriteLog("{0}.{1}(): existing device without device nr !?", MethodBase.GetCurrentMethod().DeclaringType, MethodBase.GetCurrentMethod().Name);
+                                connected_device.SG3DeviceNr = m_device_list.GetNextDeviceNr();
+                            }
+                            m_device_list.AddDevice(connected_device);
+                        } finally {
+                            m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
+                        }
                         // Writes the merged uploaded configuration and raises EventTypeDeviceConfigChanged.
                         // SetDevice rebuilds the device list from storage, so the list reflects
                         // what is on disk afterwards.
@@ -180,9 +188,17 @@ namespace Lorlelio.SmartGraph3.BackgroundServices.DataSource.Implementation {
                         }
                     }
                     
-                    // .. we must generate a new device nr for new devices ....
-                    connected_device.SG3DeviceNr = m_device_list.GetNextDeviceNr();
-                    m_device_list.AddDevice(connected_device);
+                    if (!m_critical_section_device_list.LockSection(MethodBase.GetCurrentMethod().Name)) {
+                        ProtocolManager.AddEvent(client, true, ElementTypeEnum.System, Guid.Empty, EventTypeEnum.CriticalSectionLockTimeout, SG3ErrorCodeEnum.ErrorLockingCriticalSection, "", "error locking device list", true, true);
+                        return;
+                    }
+                    try {
+                        // .. we must generate a new device nr for new devices ....
+                        connected_device.SG3DeviceNr = m_device_list.GetNextDeviceNr();
+                        m_device_list.AddDevice(connected_device);
+                    } finally {
+                        m_critical_section_device_list.ReleaseSection(MethodBase.GetCurrentMethod().Name);
+                    }
                     SetDevice(client, connected_device, true);
                 }
 
